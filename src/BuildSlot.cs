@@ -1,0 +1,14 @@
+using UnityEngine;
+using CroodsLibs;
+using Veldemex;
+using CroodsLibs.LocalData;
+
+/// <summary>
+/// A Building subtype that adds nothing beyond the base constructor.
+/// </summary>
+public class BuildSlot : Building
+{
+	public BuildSlot() : base()
+	{
+	}
+}

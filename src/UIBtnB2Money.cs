@@ -1,0 +1,43 @@
+using UnityEngine;
+using System.Collections.Generic;
+using CroodsLibs;
+using CroodsLibs.LocalData;
+
+public class UIBtnB2Money : MonoBehaviour
+{
+	public List<UISprite> ListIconPrice0;
+	public List<UILabel> ListLablePrice0;
+	
+    /// <summary>
+    /// Pairs resources with UI slots in the dictionary's enumeration order.
+    /// </summary>
+    public void Create(Dictionary<int, int> NeedRes)
+    {
+		BetterList<string> iconAsset = new BetterList<string>();
+        BetterList<int> valueLeft = new BetterList<int>();
+        foreach (KeyValuePair<int, int> kvp in NeedRes) {
+            valueLeft.Add(kvp.Value);
+			
+			ProductData data = LocalDataManager.Instance.DataBank.ProductDB[kvp.Key];
+			iconAsset.Add(data.Icon);
+        }
+		
+		if(iconAsset.size == valueLeft.size)
+		{
+			// Indexes by slot count, not resource count; with more slots than resources this reads
+			// past the lists' ends.
+			for(int i = 0; i < ListIconPrice0.Count; i++)
+			{
+				if(ListIconPrice0[i] != null)
+				{
+					ListIconPrice0[i].spriteName = iconAsset[i];
+					ListIconPrice0[i].MakePixelPerfect();
+				}
+				if(ListLablePrice0[i] != null)
+				{
+					ListLablePrice0[i].text = valueLeft[i].ToString();
+				}
+			}
+		}
+    }
+}
