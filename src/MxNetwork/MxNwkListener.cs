@@ -88,10 +88,19 @@ namespace MxNetwork
 
         void AcceptEnd(IAsyncResult asyncResult)
         {
-            // A replacement accept is posted before this one is handled, which keeps the number of
-            // pending accepts constant.
-            PostAccept();
-            Socket sockConnecter = m_sockListener.EndAccept(asyncResult);
+            Socket sockConnecter;
+            try
+            {
+                // A replacement accept is posted before this one is handled, which keeps the number of
+                // pending accepts constant.
+                PostAccept();
+                sockConnecter = m_sockListener.EndAccept(asyncResult);
+            }
+            catch (ObjectDisposedException)
+            {
+                // Dispose closed the listening socket; its pending accepts end here.
+                return;
+            }
             MxNwkChannelDesc pDesc = new MxNwkChannelDesc();
             pDesc.hChannel = MxNetworkManager.GetInstance().AssignChannelHandle();
             pDesc.Sock = sockConnecter;
@@ -102,7 +111,7 @@ namespace MxNetwork
 
         void PostAccept()
         {
-            m_sockListener.BeginAccept(0, m_onAccepted, null);
+            m_sockListener.BeginAccept(m_onAccepted, null);
         }
 
         public void Dispose()
@@ -110,7 +119,6 @@ namespace MxNetwork
             if (m_sockListener != null)
             {
                 m_sockListener.Close();
-                m_sockListener = null;
             }
         }
 
