@@ -1,6 +1,6 @@
 using UnityEngine;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Base for per-avatar AI components; SetEnable toggles the whole GameObject and always resets

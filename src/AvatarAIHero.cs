@@ -1,6 +1,6 @@
 using UnityEngine;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Hero stays behind the nearest warriors, moving to keep 400 units behind them and returning to

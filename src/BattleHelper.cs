@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Battle tutorial helper that turns off avatar talk, indicators and the finish step of the base

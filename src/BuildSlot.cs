@@ -1,7 +1,6 @@
 using UnityEngine;
 using CroodsLibs;
-using Veldemex;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// A Building subtype that adds nothing beyond the base constructor.

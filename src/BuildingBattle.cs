@@ -1,4 +1,4 @@
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using CroodsLibs;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using CroodsLibs;
-using CroodsLibs.Avatars;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using UnityEngine;
 
 public class BuildingBoss : BuildingSpawn

@@ -1,6 +1,5 @@
 using CroodsLibs;
-using CroodsLibs.Avatars;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Barracks that spawns its workers, and in battle respawns dead ones one at a time from a death

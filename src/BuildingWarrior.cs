@@ -1,6 +1,6 @@
 using UnityEngine;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Warrior factory that queues avatar production, offering to pay instead when resources run out.

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// ExecuteInEditMode makes Unity run this component's callbacks in the editor as well.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Confirmation box built by one of the Create overloads before Start runs; every button path ends

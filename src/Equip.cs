@@ -1,6 +1,6 @@
 using UnityEngine;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Visual part of an equipment item worn by an avatar; instance data is found through InstID.

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// 战斗技能

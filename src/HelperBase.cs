@@ -1,8 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Base for battle tutorial guides: queues dialog lines, shows them in a dialog box or as character

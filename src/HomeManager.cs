@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using CroodsLibs;
-using CroodsLibs.LocalData;
-using Battle;
+using static CroodsLibs.LocalData;
 
 public class HomeManager : MonoBehaviour {
 

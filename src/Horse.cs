@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Mount that loads its data by id and finds its riding and health-bar points among its mesh parts.

@@ -2,8 +2,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
-using CroodsProto;
+using static CroodsLibs.LocalData;
 using System.IO;
 
 public class Makeup : GameBehaviour {

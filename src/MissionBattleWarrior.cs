@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Counts spawns of team 0 warriors whose proto matches TargetID, or any warrior when TargetID is

@@ -1,6 +1,6 @@
 using UnityEngine;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Sea task mission. It leads from the map button through the task board and port info to the boat

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Build mission for buildings of proto TargetID. The pointer leads from the store button to the

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using AccountInfo = CroodsLibs.AccountInfo;
 using BuildingInstState = CroodsLibs.BuildingInstState;
 using BuildingInfo = CroodsLibs.BuildingInfo;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using EquipInfo = CroodsLibs.EquipInfo;
-using AccountInfo = CroodsLibs.AccountInfo;
 
 /// <summary>
 /// Counts equipment upgrades, one per event; TargetID 0 accepts any equipment.

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using AccountInfo = CroodsLibs.AccountInfo;
 using FarmInst = CroodsLibs.FarmInst;
 using FarmBlockState = CroodsLibs.FarmBlockState;
 using BuildingInstState = CroodsLibs.BuildingInstState;

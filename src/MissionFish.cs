@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using BuildingInfo = CroodsLibs.BuildingInfo;
-using AccountInfo = CroodsLibs.AccountInfo;
 
 /// <summary>
 /// Counts fish caught, adding the whole catch size from each gather event.

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using TribeInfo = CroodsLibs.TribeInfo;
-using AccountInfo = CroodsLibs.AccountInfo;
 using LocalDataManager = CroodsLibs.LocalDataManager;
 using BuildingType = CroodsLibs.LocalData.BuildingType;
 

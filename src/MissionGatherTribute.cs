@@ -1,9 +1,6 @@
 using UnityEngine;
 
 using TribeInfo = CroodsLibs.TribeInfo;
-using AccountInfo = CroodsLibs.AccountInfo;
-using AtlasName = GameDefine.AtlasName;
-using IconName = GameDefine.IconName;
 using LocalData = CroodsLibs.LocalData;
 using LocalDataManager = CroodsLibs.LocalDataManager;
 using TribeType = CroodsLibs.LocalData.TribeType;

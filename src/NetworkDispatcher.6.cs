@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using MxNetwork;
 using CroodsLibs;
-using ConnectEvent = Common.ConnectEvent;
 public partial class NetworkDispatcher : MonoBehaviour
 {
 	//完成当前地图的NPC任务

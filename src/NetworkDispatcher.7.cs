@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using CroodsLibs;
-using CroodsLibs.LocalData;
-using SLua;
-using NLua;
-using ErrorMsg = CommonDefine.ErrorMsg;
+using static CroodsLibs.LocalData;
 
 
 public partial class NetworkDispatcher : MonoBehaviour

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Single active instance; the last component to wake becomes Instance.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 public class UIAvatar : UIGameBehavier
 {

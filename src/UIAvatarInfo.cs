@@ -1,5 +1,5 @@
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Panel listing four attributes of an avatar against a prototype's data, in red for current values

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Level-up screen: stats at the previous grade on the left, current stats on the right.

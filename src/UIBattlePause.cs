@@ -1,5 +1,4 @@
 using UnityEngine;
-using Veldemex;
 using CroodsLibs;
 
 /// <summary>

@@ -2,9 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using Veldemex;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Result panel: Create must run before Start, because Start plays the intro once and the reward

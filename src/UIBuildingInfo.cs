@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Building detail popup. Create(owner, show_upgrade) must run before Start, because Start calls

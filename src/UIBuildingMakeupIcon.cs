@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// One selectable makeup entry: shows icon, name, lock state, unlock price and a model thumbnail,

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AnimationEvent = AnimationOrTween.AnimationEvent;
 
 /// <summary>
 /// Rotating item menu; items and their backgrounds turn about Z, and one star slot is made per

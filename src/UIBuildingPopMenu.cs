@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Tap menu for a building: a building still under construction gets Cancel and Skip, one upgrading

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// List entry for one equipment item. Every Create overload reads EquipDB by indexer, which throws

@@ -1,6 +1,7 @@
 using System;
+using CroodsLibs;
 using System.Collections.Generic;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using UnityEngine;
 
 public class UIEquipsChange : UIEquipItem {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Board listing the player's child tribes as tabs and, for the selected one, its friendship

@@ -1,7 +1,6 @@
 using UnityEngine;
-using croods_struct_def;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 public class UIHeroIcon : UISelectableItem
 {

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using EvnoviaLibs;
-using EvnoviaLibs.LocalData;
+using CroodsLibs;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Popup for one worn item: icon, name, description and its stats scaled by the item's grade, with

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using EvnoviaLibs;
-using EvnoviaLibs.LocalData;
+using CroodsLibs;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Tab page listing the master avatar's worn items, marking each one that can be upgraded or
@@ -44,7 +44,7 @@ public class UIHomeEquipList : UITabContentBase {
     public BetterList<UIHomeEquipIcon> CurItemList { get { return m_cur_item_obj_list; } }
     public UIHomeEquipStrengthen CurEquipStrengthen { get { return m_cur_equip_strenghten; } }
 
-    private EvnoviaLibs.LocalData.EquipType m_cur_equip_type;
+    private CroodsLibs.LocalData.EquipType m_cur_equip_type;
 
     protected override void Awake() {
         base.Awake();

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using EvnoviaLibs;
-using EvnoviaLibs.LocalData;
+using CroodsLibs;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Evolve screen for one equipment slot: current item and stats, the next item from

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Hero overview tab: shows the avatar held by the owning UIHome, its level, experience toward the

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Makeup tab: one type button each for Fire, Idol, Flag and Bell; the highlighted button picks the

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using CroodsLibs;
 
 /// <summary>

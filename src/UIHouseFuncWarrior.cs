@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Panel for the character assigned to a building: name, description, portrait, four attribute rows

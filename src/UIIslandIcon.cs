@@ -1,8 +1,7 @@
 using UnityEngine;
 using System;
-using croods_struct_def;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 public class UIIslandIcon : MonoBehaviour
 {

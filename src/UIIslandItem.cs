@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Map marker for one sea island. What it spawns and what a click does depend on IslandType; trade

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// One entry in the battle message log. The side (attacker or defender) decides the win colour,

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CroodsLibs.Protocol;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using CroodsLibs;
 
-using CroodsLibsPlus.MissionOrder;
 
 /// <summary>
 /// One entry on the mission board, showing a mission's name, info, progress, required goods and

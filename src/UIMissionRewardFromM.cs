@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using CroodsLibs;
-using CroodsLibs.Protocol;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
-using CroodsLibsPlus.MissionOrder;
 
 /// <summary>
 /// Popup listing a mission's info and reward rows.

@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using CroodsLibs;
-using CroodsLibs.Protocol;
-using CroodsLibs.LocalData;
-using CroodsLibsPlus.MissionOrder;
+using static CroodsLibs.LocalData;
 /// <summary>
 /// Popup for an order, showing its needs and rewards beside the requester's model or an avatar
 /// icon.

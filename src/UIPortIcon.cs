@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Port or island icon on the sea map. For ports it shows how many sub-routes are open, refreshed

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using CroodsLibs;
 using System.Collections.Generic;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Reward chest that is either tied to an island instance or to a box instance recorded in the memo
@@ -46,7 +46,7 @@ public class UIRewardBox : MonoBehaviour
     public void Create(GameObject parent, int boxID)
     {
         m_parent = parent;
-        TribeInstID = CroodsLibs.AccountInfo.TribeInstID;
+        TribeInstID = AccountInfo.TribeInstID;
         BoxInstID = boxID;
     }
 

@@ -1,5 +1,5 @@
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -57,9 +57,9 @@ public class UIRootBoxItem : MonoBehaviour
         {
             EventDelegate.Add(UIBtnClick.onClick, OnClickBox);
         }
-        if (CroodsLibs.NetworkDispatcher.Instance != null)
+        if (NetworkDispatcher.Instance != null)
         {
-            CroodsLibs.NetworkDispatcher.Instance.OnGetIslandByTribeAndPositionData += OnGetIslandByTribeAndPositionData;
+            NetworkDispatcher.Instance.OnGetIslandByTribeAndPositionData += OnGetIslandByTribeAndPositionData;
         }
     }
     void OnDestroy()
@@ -68,9 +68,9 @@ public class UIRootBoxItem : MonoBehaviour
         {
             GameObject.Destroy(m_cur_reward_box.gameObject);
         }
-        if (CroodsLibs.NetworkDispatcher.Instance != null)
+        if (NetworkDispatcher.Instance != null)
         {
-            CroodsLibs.NetworkDispatcher.Instance.OnGetIslandByTribeAndPositionData -= OnGetIslandByTribeAndPositionData;
+            NetworkDispatcher.Instance.OnGetIslandByTribeAndPositionData -= OnGetIslandByTribeAndPositionData;
         }
     }
     /// <summary>
@@ -210,9 +210,9 @@ public class UIRootBoxItem : MonoBehaviour
             god_x = random.Next(1001, 1003);
             // Online the island arrives later through OnGetIslandByTribeAndPositionData; offline
             // it is looked up and shown immediately.
-            if (CroodsLibs.AccountInfo.WorkingOnNetwork)
+            if (AccountInfo.WorkingOnNetwork)
             {
-                CroodsLibs.NetworkDispatcher.Instance.SubmitGetIslandInstByTribeAndPos(m_task_board.MyTribe.ID, m_task_inst.ProtoID, MyInst.Position);
+                NetworkDispatcher.Instance.SubmitGetIslandInstByTribeAndPos(m_task_board.MyTribe.ID, m_task_inst.ProtoID, MyInst.Position);
             }
             else
             {

@@ -1,10 +1,9 @@
 using UnityEngine;
 using System.Collections;
-using Veldemex;
 using System;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Shows queued lines one per click, or every 2 s in auto mode. Lines for the other battle phase

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// One tab of the structure panel: lists every building whose type matches this tab's function ID

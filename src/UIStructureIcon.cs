@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// A draggable icon for one building type, showing its model, built/max count, cost, or a lock or

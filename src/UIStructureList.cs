@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Tab panel with one tab per House, Production and Factory building type, each using the same

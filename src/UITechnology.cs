@@ -1,13 +1,5 @@
 using CroodsLibs;
-using CroodsLibs.Base;
-using CroodsLibs.Animation;
-using CroodsLibs.Building;
-using CroodsLibs.DataBase;
-using CroodsLibs.LocalData;
-using CroodsLibs.ModelNG;
-using LitJson;
-using Spine;
-using Spine.Unity;
+using static CroodsLibs.LocalData;
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;

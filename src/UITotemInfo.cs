@@ -1,6 +1,4 @@
-using CroodsLibs.DataBase;
-using CroodsLibs.LocalData;
-using LitJson;
+using static CroodsLibs.LocalData;
 using System;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using EvnoviaLibs;
+using CroodsLibs;
 
 /// <summary>
 /// Tooltip that removes itself on any click or drag of the drag controller, so it never outlives

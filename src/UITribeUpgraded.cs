@@ -1,8 +1,8 @@
 using UnityEngine;
-using EvnoviaLibs;
+using CroodsLibs;
 using System;
 using System.Collections.Generic;
-using EvnoviaLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Level-up panel listing buildings the current tribe grade unlocks, laid out in one centred row.

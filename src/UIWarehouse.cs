@@ -1,7 +1,7 @@
 using UnityEngine;
-using EvnoviaLibs;
+using CroodsLibs;
 using System;
-using EvnoviaLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Warehouse screen showing stored goods as a grid four columns wide.

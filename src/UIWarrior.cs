@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Text;
 
-using EvnoviaLibs;
-using EvnoviaLibs.LocalData;
+using CroodsLibs;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Warrior training screen; icons are added once per avatar and kept across refreshes.

@@ -1,6 +1,6 @@
 using UnityEngine;
-using EvnoviaLibs;
-using EvnoviaLibs.LocalData;
+using CroodsLibs;
+using static CroodsLibs.LocalData;
 
 /// <summary>
 /// Warrior icon used on the factory screen and the warrior upgrade screen; behaviour branches on

@@ -1,5 +1,5 @@
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 using System;
 using UnityEngine;
 

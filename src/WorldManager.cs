@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using CroodsLibs;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 
 public class WorldManager : MonoBehaviour 
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
-using CroodsLibs.LocalData.BaseData;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 namespace CroodsLibs
 {
     /// <summary>

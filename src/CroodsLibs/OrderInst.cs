@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using System;
-using CroodsLibs.LocalData;
+using static CroodsLibs.LocalData;
 namespace CroodsLibs
 {
     //订单实例类------------------------------------

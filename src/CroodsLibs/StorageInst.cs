@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 namespace CroodsLibs
 {
     //仓库数据单元实例类------------------------------------
@@ -91,9 +90,9 @@ namespace CroodsLibs
             {
                 // Returns null for a product ID not in ProductDB, so callers must check before
                 // using the data.
-                if (LocalData.LocalDataManager.Instance.DataBank.ProductDB.ContainsKey(this.ProductID))
+                if (LocalDataManager.Instance.DataBank.ProductDB.ContainsKey(this.ProductID))
                 {
-                    return LocalData.LocalDataManager.Instance.DataBank.ProductDB[this.ProductID];
+                    return LocalDataManager.Instance.DataBank.ProductDB[this.ProductID];
                 }
                 return null;
             }

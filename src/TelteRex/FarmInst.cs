@@ -1,10 +1,10 @@
 using System;
 
-using LocalData;
+using static CroodsLibs.LocalData;
 using UnityEngine;
 
 
-namespace TelteRex
+namespace CroodsLibs
 {
     /// <summary>
     /// Farm plot state machine: Weeds -&gt; Waiting (weeding), Waiting -&gt; Growing (seeding),

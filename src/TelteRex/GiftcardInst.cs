@@ -1,8 +1,8 @@
-using LocalData;
+using static CroodsLibs.LocalData;
 using UnityEngine;
 
 
-namespace TelteRex
+namespace CroodsLibs
 {
     /// <summary>
     /// A gift card instance; its static data is looked up by ProtoID.

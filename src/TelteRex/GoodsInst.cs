@@ -1,10 +1,10 @@
 using System;
 
-using LocalData;
+using static CroodsLibs.LocalData;
 using UnityEngine;
 
 
-namespace TelteRex
+namespace CroodsLibs
 {
     /// <summary>
     /// A trade listing holding a crystal count and an estimated diamond value.

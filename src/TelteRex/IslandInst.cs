@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 
-using LocalData;
+using static CroodsLibs.LocalData;
 using UnityEngine;
 
 
-namespace TelteRex
+namespace CroodsLibs
 {
     /// <summary>
     /// An island slot whose Type selects the meaning of ProductIDs/ProductNums and TargetID (order,

@@ -2,11 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using CSVForCS;
 
-using EvnoviaNetwork;
 
-namespace TelteRex
+namespace CroodsLibs
 {
   // 任务Instance
   public class TaskInst : BaseInst
