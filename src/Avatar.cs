@@ -870,7 +870,7 @@ public class Avatar : GameBehaviour
 							}
 						}
 					}else
-						if( fight_skill.MyData.MyType == CroodsLibs.LocalData.SkillType.None )
+						if( fight_skill.MyData.MyType == CroodsLibs.LocalData.SkillType.Internal )
 					{
 						// Internal skills of a hero on team 1 are never added, so they never fire.
 						if( MyAvatarType != CroodsLibs.LocalData.AvatarType.Hero || Team== 0)
@@ -929,7 +929,7 @@ public class Avatar : GameBehaviour
 				}
 			}
 		}else
-		if( sk_data.MyType == CroodsLibs.LocalData.SkillType.None )
+		if( sk_data.MyType == CroodsLibs.LocalData.SkillType.Internal )
 		{
 			for( int i=0;i<m_internal_skill_list.size;i++ )
 			{
@@ -1003,7 +1003,7 @@ public class Avatar : GameBehaviour
         for ( int i = 0; i < meshs.Length; i++)
         {
         	MeshRenderer mesh = meshs[i];
-            Common.GetMaterial(mesh).enabled = true;
+            mesh.enabled = true;
             m_base_mesh_obj_list.Add(mesh);
         }
 		
@@ -2039,7 +2039,7 @@ public class Avatar : GameBehaviour
 		}
 	}
 
-	public bool CastSkill( int skill_id , float tar_posx )
+	public bool CastSkill( int skill_id , float tar_posx = 0f )
 	{
 		bool used = false;
 
@@ -2292,7 +2292,7 @@ public class Avatar : GameBehaviour
 		}
 	}
 
-	public void MoveToTargetPos( GameBehaviour target , bool checkin )
+	public void MoveToTargetPos( GameBehaviour target , bool checkin = true )
 	{
 		CancelWalk(true);
 		
@@ -2326,7 +2326,7 @@ public class Avatar : GameBehaviour
 		MoveTarPosQueue.Add( mpos );
 	}
 
-	public void MoveToTarget( GameBehaviour target, Vector3 delta_pos, bool center , bool checkin , bool directly )
+	public void MoveToTarget( GameBehaviour target, Vector3 delta_pos, bool center , bool checkin , bool directly = false )
 	{
 		CancelWalk(true);
 		
@@ -2367,7 +2367,7 @@ public class Avatar : GameBehaviour
 		}
 	}
 
-	public void MoveToTargetImmediatly( GameBehaviour target, Vector3 delta_pos , bool in_door , bool checkin )
+	public void MoveToTargetImmediatly( GameBehaviour target, Vector3 delta_pos , bool in_door = false , bool checkin = true )
 	{
 		CancelWalk(false);
 

@@ -77,7 +77,7 @@ public class AvatarManager : MonoBehaviour
         m_equence_id = id;
     }
 
-    public Avatar CreateAvatar(bool manager, int inst_id, Common.GameState mode, int team, bool has_ai, Vector3 start_pos, bool for_ui)
+    public Avatar CreateAvatar(bool manager, int inst_id, Common.GameState mode, int team, bool has_ai, Vector3 start_pos, bool for_ui = false)
     {
         Avatar avatar = null;
 

@@ -1246,7 +1246,7 @@ public class BattleManager : MonoBehaviour
 		}
     }
 	
-	public int TryCreateWarriorByResources(int inst_id, int team)
+	public int TryCreateWarriorByResources(int inst_id, int team = 0)
 	{
 		int ret = 0;
 		AvatarInst inst = AvatarInfo.Instance.GetAvatarInst(inst_id);
@@ -1348,7 +1348,7 @@ public class BattleManager : MonoBehaviour
 		return ret;
 	}
 	
-	public Avatar[] FindAvatarListByRange (Vector3 loc_pos, int team, int avatar_type_mask, float range_max, float range_min, int max_count, bool only_front, bool include_ghost)
+	public Avatar[] FindAvatarListByRange (Vector3 loc_pos, int team, int avatar_type_mask, float range_max, float range_min, int max_count = 0, bool only_front = true, bool include_ghost = false)
 	{
 		BetterList<Avatar> ret = new BetterList<Avatar>();
 		

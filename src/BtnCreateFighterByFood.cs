@@ -150,7 +150,7 @@ public class BtnCreateFighterByFood : BtnCreateIcon
 
     public override void DoAction()
     {
-        if(BattleManager.Instance.MyPlayMode == BattlePlayMode.Play)
+        if(BattleManager.Instance.MyPlayMode == BattlePlayMode.Normal)
         {
             // A non-positive ID means nothing was created. In that case no sound plays and no
             // cooldown starts.

@@ -194,7 +194,7 @@ public class BtnCreateSkill : BtnCreateIcon
 
     public override void DoAction()
     {
-        if(BattleManager.Instance.MyPlayMode == BattlePlayMode.Play)
+        if(BattleManager.Instance.MyPlayMode == BattlePlayMode.Normal)
         {
             base.DoAction();
 

@@ -96,7 +96,7 @@ public class BuildingFactory : Building
 		PlayAnimation("Idle");
 	}
 
-	public virtual bool FinishProduceImmediately(bool close_ui)
+	public virtual bool FinishProduceImmediately(bool close_ui = false)
 	{
 		bool diamond_needed = false;
 		// Finishes with diamonds until one attempt fails. The result is true if at least one item

@@ -107,10 +107,10 @@ public class Bullet : GameBehaviour
 		}
 	}
 		
-	public void Create( FightSkill owner, bool in_root, GameBehaviour target, GameObject prefab_effect )
+	public void Create( FightSkill owner, bool in_root, GameBehaviour tar, GameObject prefab_effect )
 	{
 		OwnerSkill = owner;
-		m_cur_target = target;
+		m_cur_target = tar;
 		m_in_root = in_root;
 		
 		m_curve_pos = Vector2.zero;

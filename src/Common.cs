@@ -402,7 +402,7 @@ public class Common : MonoBehaviour {
 	public static string GetSecondsString(float total_seconds){
 		return (total_seconds.ToString() + string.Empty + Localization.Get("Second"));
 	}
-	public static string GetTimeStringBySeconds(int total_seconds, bool is_short){
+	public static string GetTimeStringBySeconds(int total_seconds, bool is_short = false){
 		// Only the largest unit is shown, plus at most one smaller unit when is_short is false;
 		// e.g. 3725 seconds gives 1 hour 2 minutes in long form and 1 hour in short form; days
 		// never get a second unit.
@@ -692,7 +692,7 @@ public class Common : MonoBehaviour {
 			m_cur_indicator.SetTarget(target, true);
 		}
 	}
-	public UIHelpIndicator ShowUIPointer(UIButton target, bool point_left){
+	public UIHelpIndicator ShowUIPointer(UIButton target, bool point_left = true){
 		UIHelpIndicator indicator = ShowUIPointer(target, point_left, Vector3.zero, false);
 		return indicator;
 	}
@@ -700,10 +700,10 @@ public class Common : MonoBehaviour {
 		UIHelpIndicator indicator = ShowUIPointer(target, point_left, delta_pos, false);
 		return indicator;
 	}
-	public void ShowUIPointerDelay(UIButton target, bool point_left, float delay, int depth){
+	public void ShowUIPointerDelay(UIButton target, bool point_left = true, float delay = 0.3f, int depth = 0){
 		StartCoroutine(WaitToShowUIPointer(target, point_left, delay, Vector3.zero, depth));
 	}
-	public void ShowUIPointerDelay(UIButton target, bool point_left, float delay, Vector3 delta_pos, int depth){
+	public void ShowUIPointerDelay(UIButton target, bool point_left, float delay, Vector3 delta_pos, int depth = 0){
 		StartCoroutine(WaitToShowUIPointer(target, point_left, delay, delta_pos, depth));
 	}
 	IEnumerator WaitToShowUIPointer(UIButton target, bool point_left, float delay, Vector3 delta_pos, int depth){

@@ -747,7 +747,7 @@ public class FightSkill : MonoBehaviour
         {
             return;
         }
-        TargetType cur_target_type = target.Team == Owner.Team ? TargetType.Ally : TargetType.Enemy;
+        TargetType cur_target_type = target.Team == Owner.Team ? TargetType.Friend : TargetType.Enemy;
         // Buffs attached at use time are treated as self buffs, even if their masks only allow
         // ally.
         if (self)

@@ -7,7 +7,7 @@ using CroodsLibs;
 /// <summary>
 /// Runs one tutorial step taken from CurHelperData: a trigger event starts it, the guide avatars
 /// are frozen and speak, an indicator points at a target, and a finish event or the indicator's
-/// target being destroyed ends it. A step moves Initial -&gt; Start -&gt; PreFinish -&gt; Finished,
+/// target being destroyed ends it. A step moves None -&gt; Start -&gt; PreFinish -&gt; Finished,
 /// and each handler checks that stage so repeated or late events are ignored.
 /// </summary>
 public class HelperManager : HelperBase
@@ -193,7 +193,7 @@ public class HelperManager : HelperBase
         // not started again.
         yield return new WaitForSeconds(0.2f);
 
-        if (CurHelperData.MyStage == LocalData.HelperStage.Initial)
+        if (CurHelperData.MyStage == LocalData.HelperStage.None)
         {
             CurHelperData.MyStage = LocalData.HelperStage.Start;
 
@@ -369,20 +369,20 @@ public class HelperManager : HelperBase
 
     /// <summary>
     /// Handles one trigger event for both phases. It starts the step only while it is still
-    /// Initial, and acts as the finish trigger only after it has started. If both types are the
+    /// None, and acts as the finish trigger only after it has started. If both types are the
     /// same, the first event starts the step and a later one finishes it.
     /// </summary>
     private void DoTriggerFunction(LocalData.HelperTriggerType trigger_type, GameBehaviour target)
     {
         //系统自动引导
         if (CurHelperData.MyTriggerType == trigger_type
-            && CurHelperData.MyStage == LocalData.HelperStage.Initial)
+            && CurHelperData.MyStage == LocalData.HelperStage.None)
         {
             m_cur_triggered_obj = target;
             StartHelper();
         }
         else if(CurHelperData.MyFinishTriggerType == trigger_type
-            && CurHelperData.MyStage != LocalData.HelperStage.Initial)
+            && CurHelperData.MyStage != LocalData.HelperStage.None)
         {
             // After a farm state change, finishing waits 0.3 s, so the farm's own state handling
             // can complete first.
@@ -404,13 +404,13 @@ public class HelperManager : HelperBase
     }
 
     /// <summary>
-    /// Runs at most once per step: the stage check skips Initial, PreFinish and Finished. Steps
+    /// Runs at most once per step: the stage check skips None, PreFinish and Finished. Steps
     /// with a TaskID hand over to a battle task and only start it when TaskHeroID is positive;
     /// FinishHelper is not called on that path.
     /// </summary>
     public override void PreFinishHelper(bool trigger_finish)
     {
-        if (CurHelperData.MyStage != LocalData.HelperStage.Initial
+        if (CurHelperData.MyStage != LocalData.HelperStage.None
             && CurHelperData.MyStage != LocalData.HelperStage.PreFinish
             && CurHelperData.MyStage != LocalData.HelperStage.Finished)
         {

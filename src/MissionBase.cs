@@ -161,7 +161,7 @@ public class MissionBase : MonoBehaviour {
 	/// Shows the dialog or indicator first, then broadcasts so every other mission drops its
 	/// pointer stage.
 	/// </summary>
-	public virtual void StartIndicator(bool auto)
+	public virtual void StartIndicator(bool auto = true)
 	{
 		if (!Common.Instance.CheckCurrentMyTribe ()) {
 			return;
@@ -306,7 +306,7 @@ public class MissionBase : MonoBehaviour {
 	/// Clears open UIs, then points at the named button if it exists. If it does not, the name is
 	/// kept and the pointer waits for the tribe info UI.
 	/// </summary>
-	protected void PoinToTribeButton(string btn_name, bool point_to_left)
+	protected void PoinToTribeButton(string btn_name, bool point_to_left = true)
 	{
 		UIManager.Instance.ClearUIs ();
 		m_cur_tribe_btn_name = btn_name;

@@ -386,8 +386,8 @@ public class MissionManager : MonoBehaviour
         }
 
         // The mission button is only pointed at when no window is open, the indicated quest forces
-        // the indicator and is at its Start step, and no other pointer is showing.
-        if (m_cur_opened_ui == null && CurIndicateMission != null && CurIndicateMission.MyData.ForceIndicator && CurIndicateMission.CurStep == MissionBase.MStep.Start && Common.Instance.CurIndicator == null)
+        // the indicator and is still at step None, and no other pointer is showing.
+        if (m_cur_opened_ui == null && CurIndicateMission != null && CurIndicateMission.MyData.ForceIndicator && CurIndicateMission.CurStep == MissionBase.MStep.None && Common.Instance.CurIndicator == null)
         {
             ShowTipsToBtnMission();
         }

@@ -92,7 +92,7 @@ public class MissionSkillUpgrade : MissionBase
 	{
 		if( IsCurrentMission && MyInst.CurStepValue < 3 )
 		{
-			if( HomeManager.Instance != null && Common.Instance.CurGameState == Common.GameState.UI )
+			if( HomeManager.Instance != null && Common.Instance.CurGameState == Common.GameState.Home )
 			{
 				TryToShowDialogAndIndicator();
 			}

@@ -82,7 +82,7 @@ public class MissionTask : MissionBase
 	{
 		// An upgrade of the player's home can unlock the task, so a waiting mission restarts its
 		// guide once the task becomes valid.
-		if( m_cur_step == MStep.waiting && IsCurrentMission)
+		if( m_cur_step == MStep.None && IsCurrentMission)
 		{
 			if( WorldManager.Instance.MyHome != null && inst.ID == WorldManager.Instance.MyHome.MyInst.ID )
 			{

@@ -20,7 +20,7 @@ public class MissionTribeName : MissionBase
 	
 	protected override void UpdateIndicator ()
 	{
-        if (Common.Instance.CurGameState == Common.GameState.UI )
+        if (Common.Instance.CurGameState == Common.GameState.Home )
 		{
 			base .UpdateIndicator () ;
 			InputDlg dlg = UIManager.Instance.ShowChangeTribeName(false) ;

@@ -524,7 +524,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
 		bool ret;
 
 		int avaInsID = -1;
-		if(type == (int)CroodsLibs.LocalData.ProductType.EXP) {
+		if(type == (int)CroodsLibs.LocalData.ProductType.TribeExp) {
             ret = B2bool( pkt.ReadUInt8());
 			avaInsID = pkt.ReadInt32();
         } else {

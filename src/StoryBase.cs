@@ -46,7 +46,7 @@ public class StoryBase : MonoBehaviour {
     
     protected virtual void Start() {
         // Resumes from the persisted step: not started, waiting on a task, or already triggered.
-        if(MyInst.CurStep == StoryStep.NotStart){
+        if(MyInst.CurStep == StoryStep.None){
             StartTrigger();
         }else if(MyInst.CurStep == StoryStep.Task){
             CheckTask();

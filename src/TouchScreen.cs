@@ -79,7 +79,7 @@ public class TouchScreen : MonoBehaviour
     private void OnClick()
     {
         if (MyHero != null && BattleManager.Instance.CurBattleStage == BattleManager.BattleStage.Start
-            && BattleManager.Instance.MyPlayMode == BattlePlayMode.Play)
+            && BattleManager.Instance.MyPlayMode == BattlePlayMode.Normal)
         {
             /* 主角移动 */
             Vector2 scr_pos = Vector2.zero;
@@ -99,7 +99,7 @@ public class TouchScreen : MonoBehaviour
     void OnPress(bool press)
     {
         if (MyHero != null && BattleManager.Instance.CurBattleStage == BattleManager.BattleStage.Start
-            && BattleManager.Instance.MyPlayMode == BattlePlayMode.Play)
+            && BattleManager.Instance.MyPlayMode == BattlePlayMode.Normal)
         {
             Vector2 scr_pos = Vector2.zero;
             if (Input.touches.Length > 0)

@@ -189,7 +189,7 @@ public class UIHomeMounts : UITabContentBase
 			{
 				// The price text weighs the first resource cost against the remaining resource
 				// storage.
-				int remain = AccountInfo.MyTribe.GetRemainProductStorage((int)ProductType.Resource);
+				int remain = AccountInfo.MyTribe.GetRemainProductStorage(m_horse_product_data.ResourceID1);
 				UILabelMoney.text = Common.GetNeedNumString(m_horse_product_data.ResourceNum1, remain);
 			}
 		}

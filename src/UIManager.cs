@@ -336,7 +336,7 @@ public class UIManager : MonoBehaviour
 	/// The three CreateConfirmDialog overloads share m_cur_confirm_obj, so at most one confirm
 	/// dialog of any kind is open. Each returns null if its prefab is unset.
 	/// </summary>
-	public ConfirmDlg CreateConfirmDialog(string title, string tips, string btn_text, Dictionary<int,int> products)
+	public ConfirmDlg CreateConfirmDialog(string title, string tips, string btn_text, Dictionary<int,int> products = null)
 	{
 		CloseConfirmDialog();
 		ConfirmDlg dlg = null;
@@ -349,7 +349,7 @@ public class UIManager : MonoBehaviour
 		return dlg;
 	}
 
-	public ConfirmDlg CreateConfirmDialog(string title, string tips, string icon_name, string btn_text, string btnNo_text, Dictionary<int,int> products)
+	public ConfirmDlg CreateConfirmDialog(string title, string tips, string icon_name, string btn_text, string btnNo_text, Dictionary<int,int> products = null)
 	{
 		CloseConfirmDialog();
 		ConfirmDlg dlg = null;
@@ -492,7 +492,7 @@ public class UIManager : MonoBehaviour
 		return m_cur_store;
 	}
 
-	public UITaskBoard ShowMap(MapType maptype, int task_id, bool cover_fog)
+	public UITaskBoard ShowMap(MapType maptype, int task_id = 0, bool cover_fog = true)
 	{
 		// When HomeManager has a map camera, the map is shown by turning that camera on and
 		// WorldManager off. The arguments are unused, and the board comes from HomeManager, not

@@ -258,7 +258,7 @@ public class UIMissionItem : MonoBehaviour {
     }
 
     /// <summary>
-    /// Button wiring is changed only for Principal missions; entries of other types keep whatever
+    /// Button wiring is changed only for Main missions; entries of other types keep whatever
     /// their prefab set up.
     /// </summary>
     public void UpdateMissionStatus()
@@ -273,7 +273,7 @@ public class UIMissionItem : MonoBehaviour {
         {
             UISpriteMark.gameObject.SetActive(MyMission.MyInst.MyStep == MissionStep.Achieve);
         }
-        if (MyMission.MyInst.MyData.MyType == MissionType.Principal)
+        if (MyMission.MyInst.MyData.MyType == MissionType.Main)
         {
             if (UIBtnConfirm != null && UIBtnGo != null)
             {

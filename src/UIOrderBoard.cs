@@ -164,9 +164,9 @@ public class UIOrderBoard : UIGameBehavier
     {
         if (OrderInfoRoot != null)
         {
-            // The detail panel is shown only for orders in the Ahead or Achieved state; any other
+            // The detail panel is shown only for orders in the None or Achieved state; any other
             // state hides it.
-            if (inst.MyStatus == OrderState.Ahead || inst.MyStatus == OrderState.Achieved)
+            if (inst.MyStatus == OrderState.None || inst.MyStatus == OrderState.Achieved)
             {
                 m_cur_order_inst = inst;
                 OrderInfoRoot.gameObject.SetActive(true);

@@ -81,7 +81,7 @@ public class UIOrderItem : MonoBehaviour
 		OwnerUIOrderBoard = ownerui;
 		
 		// Only working orders fill the row; others keep whatever the prefab shows.
-		if(MyInst.MyStatus == OrderInst.Status.Working)
+		if(MyInst.MyStatus == OrderState.None)
 		{
 			int pid = 0;
 			if(UISpriteIcon != null)

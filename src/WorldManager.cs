@@ -1072,7 +1072,7 @@ public class WorldManager : MonoBehaviour
                             }
                             BuildListByProtoID[building.ProtoID].Add(building);
                         }
-                        if(building.MyInst.Position > m_max_position && building.MyType != BuildingType.MiningMachine)
+                        if(building.MyInst.Position > m_max_position && building.MyType != BuildingType.Mine)
                         {
                             m_max_position = building.MyInst.Position;
                         }
@@ -1180,7 +1180,7 @@ public class WorldManager : MonoBehaviour
 
                 // Mining machines never raise the highest position, so they are never the building
                 // that sets the end line.
-                if(item.MyInst.Position > m_max_position && item.MyType != BuildingType.MiningMachine)
+                if(item.MyInst.Position > m_max_position && item.MyType != BuildingType.Mine)
                 {
                     //Battle结束条件取最前方建筑，Home取最后方建筑
                     m_max_position = item.MyInst.Position;

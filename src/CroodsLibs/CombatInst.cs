@@ -186,7 +186,7 @@ namespace CroodsLibs {
         /// empty list and changes nothing. The return value is the attacker's loot. Loot goes out
         /// only when stars are above 0.
         /// </summary>
-        public List<StorageInst> FinishCombat(float total_time, bool attack_win, int stars, int souls) {
+        public List<StorageInst> FinishCombat(float total_time, bool attack_win, int stars, int souls = 0) {
             List<StorageInst> ret = new List<StorageInst>();
             if (!this.IsFinished) {
                 this.IsFinished = true;

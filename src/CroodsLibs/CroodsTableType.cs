@@ -71,6 +71,7 @@ namespace CroodsLibs
         /// The gaps between 2, 99, 100 and 999 mean these states are not a contiguous range; do not
         /// loop over them or compare with less-than.
         /// </summary>
+        None = -1,
         PreBuild = 0,   //预建造
         Idle = 1,//空闲
         Upgrade = 2,    //升级

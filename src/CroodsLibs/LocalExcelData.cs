@@ -52,6 +52,7 @@ namespace CroodsLibs
         {
             None = 0,
             Home = 1,
+            Passable = 2,
             BuildSlot = 3,
             Mine = 4,
             Pool = 5,

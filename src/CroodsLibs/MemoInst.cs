@@ -202,7 +202,7 @@ namespace CroodsLibs
     /// Picks an NPC tribe prototype from a seed made of the current millisecond plus seed. Returns
     /// null when no NPC tribes exist.
     /// </summary>
-    public TribeInst GetPKTribeInst(bool is_child, int seed)
+    public TribeInst GetPKTribeInst(bool is_child, int seed = 0)
     {
       //arguments
       TribeInst return_tribe = null;

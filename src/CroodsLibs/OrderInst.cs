@@ -199,7 +199,7 @@ namespace CroodsLibs
         //* 检查资源是否足够
         //* 扣除资源
         //* 添加奖励要求的资源
-        public List<StorageInst> FinishOrder(bool use_res,int combat_inst_id)
+        public List<StorageInst> FinishOrder(bool use_res,int combat_inst_id = 0)
         {
             List<StorageInst> rewards = new List<StorageInst>();
             // An order that is already Finished or Rejected returns an empty list and grants
@@ -209,7 +209,7 @@ namespace CroodsLibs
                 bool task_ok = false;
                 // With use_res false the Task goods check is skipped and the order counts as done
                 // without spending storage.
-                if (MyType == OrderType.Task)
+                if (MyType == OrderType.Product)
                 {
                     //检查是否有足够的库存
                     if (!use_res || MyTribeInst.UseStorage(this.Products))

@@ -1690,7 +1690,7 @@ namespace CroodsLibs
             return dadd;
         }
         //----------
-        public int AddExpByType(TribeExpEvent tevent, int count)
+        public int AddExpByType(TribeExpEvent tevent, int count = 1)
         {
             int add_exp = TribeInfo.Instance.GetTribeExpByEventType(tevent, count);
             if (add_exp > 0)

@@ -7,7 +7,7 @@ using UnityEngine;
 namespace CroodsLibs
 {
     /// <summary>
-    /// Farm plot state machine: Weeds -&gt; Waiting (weeding), Waiting -&gt; Growing (seeding),
+    /// Farm plot state machine: Pre (weeds) -&gt; Waiting (weeding), Waiting -&gt; Growing (seeding),
     /// Growing -&gt; GrowUp (diamond speed-up), GrowUp -&gt; Waiting (harvest). Each step fires
     /// OnFarmInstUpdate through ChangeState.
     /// </summary>
@@ -59,7 +59,7 @@ namespace CroodsLibs
         public bool DoWeeds(bool use_res)
         {
             bool ret = false;
-            if (MyState == FarmBlockState.Weeds)
+            if (MyState == FarmBlockState.Pre)
             {
                 // MyTribeInst is dereferenced here before the null check further down, so use_res
                 // true needs a tribe.
@@ -84,7 +84,7 @@ namespace CroodsLibs
 
         /// <summary>
         /// Price doubles with every plot already cleared of weeds, this one excluded because it is
-        /// still Weeds. Example: base 10 with 3 cleared plots costs 10 * 2^3 = 80.
+        /// still Pre. Example: base 10 with 3 cleared plots costs 10 * 2^3 = 80.
         /// </summary>
         public int GetWeedsMoney()
         {
@@ -92,7 +92,7 @@ namespace CroodsLibs
             for (int i = 0; i < MyTribeInst.FarmInstList.Count; i++)
             {
                 var inst = MyTribeInst.FarmInstList[i];
-                if(inst.MyState != FarmBlockState.Weeds)
+                if(inst.MyState != FarmBlockState.Pre)
                 {
                     num++;
                 }
