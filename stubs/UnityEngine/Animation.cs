@@ -23,8 +23,8 @@ namespace UnityEngine
         [NonSerialized] float t;
 
         public float speed = 1f;
-        public float length { get { return clip.length; } }
-        public float time { get { return t; } set { t = value; } }
+        internal float length { get { return clip.length; } }
+        internal float time { get { return t; } set { t = value; } }
     }
 
     public sealed class Animation : Behaviour

@@ -20,14 +20,13 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return tf; } }
+        public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
         public bool activeSelf { get { return m_active; } }
         public bool activeInHierarchy { get { return !destroyed && Chain && !tf.root.go.asset; } }
         internal bool Chain { get { return m_active && (tf.m_parent == null || tf.m_parent.go.Chain); } }
         internal bool IsAsset { get { return tf.root.go.asset; } }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public void SetActive(bool value)
         {
             if (m_active == value) return;
@@ -44,7 +43,7 @@ namespace UnityEngine
             comps.Add(c);
             return c;
         }
-        public Component AddComponent(Type componentType)
+        internal Component AddComponent(Type componentType)
         {
             Component c = Add(componentType);
             if (c is MonoBehaviour b) Player.Refresh(b);
@@ -57,7 +56,7 @@ namespace UnityEngine
             foreach (Component c in comps) if (c is T t) return t;
             return default(T);
         }
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             foreach (Component c in comps) if (type.IsInstanceOfType(c)) return c;
             return null;

@@ -27,8 +27,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
 
-        // Destroy takes effect at the end of the frame (or t seconds later).
-        public static void Destroy(Object obj, float t = 0f) { if (obj) Player.QueueDestroy(obj, Time.time + t); }
+        // Destroy takes effect at the end of the frame.
+        public static void Destroy(Object obj) { if (obj) Player.QueueDestroy(obj); }
         public static void DestroyImmediate(Object obj) { Player.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
@@ -36,8 +36,7 @@ namespace UnityEngine
             if (g) g.transform.root.gameObject.keep = true;
         }
 
-        public static Object Instantiate(Object original) { return Player.Clone(original, null, Quaternion.identity); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Player.Clone(original, position, rotation); }
+        public static Object Instantiate(Object original) { return Player.Clone(original); }
 
         public static T FindObjectOfType<T>() where T : Object
         {

@@ -38,7 +38,7 @@ namespace UnityEngine
 
         internal static readonly List<GameObject> all = new List<GameObject>();
         static readonly List<MonoBehaviour> live = new List<MonoBehaviour>(), toStart = new List<MonoBehaviour>();
-        static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
+        static readonly List<Object> toDestroy = new List<Object>();
         static readonly List<Coroutine> routines = new List<Coroutine>();
         static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly List<Component> ticking = new List<Component>();
@@ -85,8 +85,9 @@ namespace UnityEngine
             foreach (Component c in ticking.ToArray()) c.Tick(Time.deltaTime);
             foreach (MonoBehaviour b in live.ToArray()) if (b.on && b.started) Call(b, "LateUpdate");
             RunRoutines(true);
-            foreach (var d in toDestroy.ToArray())
-                if (d.Value <= Time.time) { toDestroy.Remove(d); DestroyNow(d.Key); }
+            Object[] dead = toDestroy.ToArray();
+            toDestroy.Clear();
+            foreach (Object o in dead) DestroyNow(o);
             if (pendingLevel != null)
             {
                 string level = pendingLevel;
@@ -267,7 +268,7 @@ namespace UnityEngine
 
         // ---- destruction ----
 
-        internal static void QueueDestroy(Object o, float at) { toDestroy.Add(new KeyValuePair<Object, float>(o, at)); }
+        internal static void QueueDestroy(Object o) { toDestroy.Add(o); }
 
         internal static void DestroyNow(Object o)
         {
@@ -360,7 +361,7 @@ namespace UnityEngine
             object w = c.wait;
             if (w is WaitForEndOfFrame) return endOfFrame && c.phase < phase;
             if (endOfFrame || Time.frameCount <= c.frame) return false;
-            if (w is WaitForSeconds) return Time.time >= c.until;
+            if (w is WaitForSeconds) return Time.time >= c.until - 1e-4f;
             if (w is Coroutine o) return o.done;
             if (w is WWW www) return www.isDone;
             if (w is AsyncOperation op) return op.isDone;
@@ -389,7 +390,7 @@ namespace UnityEngine
         {
             foreach (Invocation i in invokes.ToArray())
             {
-                if (!invokes.Contains(i) || Time.time < i.at) continue;
+                if (!invokes.Contains(i) || Time.time < i.at - 1e-4f) continue;
                 if (i.rate < 0) invokes.Remove(i);
                 else i.at += Math.Max(i.rate, FrameStep);
                 if (!Call(i.b, i.name)) Debug.LogError("Trying to Invoke method: " + i.b.GetType().Name + "." + i.name + " couldn't be called.");
@@ -398,7 +399,7 @@ namespace UnityEngine
 
         // ---- cloning ----
 
-        internal static Object Clone(Object original, Vector3? position, Quaternion rotation)
+        internal static Object Clone(Object original)
         {
             GameObject src = original as GameObject ?? (original as Component)?.go;
             if (src == null) return original ? original.Copy() : null;
@@ -407,8 +408,8 @@ namespace UnityEngine
             foreach (var p in map.ToArray())
                 if (p.Key is Component c && !(c is Transform)) CopyFields(c, (Component)p.Value, map);
             root.name = src.name + "(Clone)";
-            root.transform.lp = position ?? src.transform.position;
-            root.transform.lr = position.HasValue ? rotation : src.transform.rotation;
+            root.transform.lp = src.transform.position;
+            root.transform.lr = src.transform.rotation;
             RefreshTree(root);
             return map[original];
         }
@@ -507,11 +508,13 @@ namespace UnityEngine
             }
             foreach (GameObject g in all.ToArray())
                 if (!g.destroyed && !g.IsAsset && g.transform.m_parent == null && !g.keep) DestroyNow(g);
+            bool first = Application.loadedLevelName == null;
             Application.loadedLevelName = name;
             Application.loadedLevel = sceneOrder.IndexOf(name);
             try { build(); }
             catch (Exception e) { Debug.LogException(e); }
-            foreach (MonoBehaviour b in live.ToArray()) if (b.on) Call(b, "OnLevelWasLoaded", Application.loadedLevel, true);
+            // as in Unity, the first scene of the run gets no OnLevelWasLoaded
+            if (!first) foreach (MonoBehaviour b in live.ToArray()) if (b.on) Call(b, "OnLevelWasLoaded", Application.loadedLevel, true);
         }
 
         // ---- resources ----

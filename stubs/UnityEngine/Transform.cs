@@ -20,7 +20,7 @@ namespace UnityEngine
             get { return m_parent == null ? lp : m_parent.TransformPoint(lp); }
             set { lp = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
         }
-        public Quaternion rotation
+        internal Quaternion rotation
         {
             get { return m_parent == null ? lr : m_parent.rotation * lr; }
             set { lr = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }

@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public bool isDone { get; private set; }
         public string error { get; private set; }
-        public byte[] bytes { get { return data ?? new byte[0]; } }
         public string text { get { return data == null ? "" : TextAsset.Decode(data); } }
         public AssetBundle assetBundle { get { return data == null ? null : AssetBundle.Read(data, url); } }
     }
