@@ -179,7 +179,7 @@ namespace UnityEngine
             string key = type.FullName + "|" + name + "|" + arg;
             if (methods.TryGetValue(key, out MethodInfo found)) return found;
             for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     int n;
                     if (m.Name != name || m.IsGenericMethodDefinition || (n = m.GetParameters().Length) > 1) continue;
@@ -435,55 +435,61 @@ namespace UnityEngine
             return g;
         }
 
-        // Copies what Unity would serialize: public fields of the game's types (all fields of the
-        // engine's own), lists and arrays copied element by element, [Serializable] classes deeply, references into
-        // the cloned hierarchy remapped to the clone.
+        // Copies what Unity would serialize: public fields of the game's types (all fields of the engine's own) holding
+        // values, strings, engine objects, [Serializable] classes, or arrays and lists of those. Lists, arrays and
+        // [Serializable] classes are copied, not shared; references into the cloned hierarchy are remapped to the clone.
         static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
         {
             for (Type t = from.GetType(); t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
             {
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(engine || f.IsPublic)) continue;
-                    if (CopyValue(f.GetValue(from), f.FieldType, map, depth, out object v)) f.SetValue(to, v);
-                }
+                    if (!f.IsInitOnly && (engine || f.IsPublic) && !f.IsDefined(typeof(NonSerializedAttribute), false) && Serialized(Element(f.FieldType) ?? f.FieldType))
+                        f.SetValue(to, Copy(f.GetValue(from), f.FieldType, map, depth));
             }
         }
 
-        static bool CopyValue(object v, Type type, Dictionary<Object, Object> map, int depth, out object result)
+        static Type Element(Type t)
         {
-            result = v;
-            if (v is Object o) { if (map.TryGetValue(o, out Object m)) result = m; return true; }
-            if (v == null || type.IsValueType || v is string || v is Type) return true;
-            if (depth > 7) return false;
-            if (v is Array a)
+            if (t.IsArray) return t.GetArrayRank() == 1 ? t.GetElementType() : typeof(object);
+            return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+        }
+
+        static bool Serialized(Type t)
+        {
+            return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || Custom(t);
+        }
+
+        static bool Custom(Type t)
+        {
+            return t.IsClass && !t.IsAbstract && !t.IsGenericType && t.IsDefined(typeof(SerializableAttribute), false)
+                && t.Namespace?.StartsWith("System") != true && !typeof(Delegate).IsAssignableFrom(t);
+        }
+
+        static object Copy(object v, Type type, Dictionary<Object, Object> map, int depth)
+        {
+            if (v == null || type.IsValueType || v is string) return v;
+            if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
+            Type et = Element(type);
+            if (type.IsArray)
             {
-                Type et = type.GetElementType() ?? typeof(object);
+                var a = (Array)v;
                 Array n = Array.CreateInstance(et, a.Length);
-                for (int i = 0; i < a.Length; i++) if (CopyValue(a.GetValue(i), et, map, depth + 1, out object e)) n.SetValue(e, i);
-                result = n;
-                return true;
+                for (int i = 0; i < a.Length; i++) n.SetValue(Copy(a.GetValue(i), et, map, depth), i);
+                return n;
             }
+            if (et != null)
+            {
+                var n = (IList)Activator.CreateInstance(type);
+                foreach (object x in (IList)v) n.Add(Copy(x, et, map, depth));
+                return n;
+            }
+            if (depth >= 7) return null;
             Type vt = v.GetType();
-            if (vt.IsGenericType && vt.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                Type et = vt.GetGenericArguments()[0];
-                var n = (IList)Activator.CreateInstance(vt);
-                foreach (object x in (IList)v) n.Add(CopyValue(x, et, map, depth + 1, out object e) ? e : null);
-                result = n;
-                return true;
-            }
-            if (vt.IsDefined(typeof(SerializableAttribute), false) && !vt.IsGenericType && vt.Namespace?.StartsWith("System") != true && !typeof(Delegate).IsAssignableFrom(vt))
-            {
-                object n = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
-                ConstructorInfo ctor = vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                if (ctor != null) n = ctor.Invoke(null);
-                CopyFields(v, n, map, depth + 1);
-                result = n;
-                return true;
-            }
-            return false;
+            object c = vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(vt, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
+            CopyFields(v, c, map, depth + 1);
+            return c;
         }
 
         // ---- scenes ----
