@@ -11,7 +11,7 @@ namespace UnityEngine
     public static class Application
     {
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static string persistentDataPath { get { return Player.PersistentDataPath; } }
+        public static string persistentDataPath { get { return Directory.CreateDirectory(Player.PersistentDataPath).FullName; } }
         public static string dataPath { get { return Path.Combine(Player.AssetsRoot, "Assets"); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
         public static int targetFrameRate { get; set; } = -1;

@@ -69,7 +69,7 @@ namespace UnityEngine
         /// <summary>Runs frames of FrameStep seconds until the given game time has passed.</summary>
         public static void Run(float seconds)
         {
-            int n = Math.Max(1, (int)Math.Round(seconds / FrameStep));
+            int n = (int)Math.Ceiling(seconds / FrameStep - 1e-4);
             for (int i = 0; i < n; i++) Step();
         }
 
