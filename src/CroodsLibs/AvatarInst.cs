@@ -460,6 +460,7 @@ namespace CroodsLibs
 
             return tempData;
         }
+        [System.Xml.Serialization.XmlIgnore]
         public LocalData.ObjectDataWith2ndAttribs CurGradeAttribsData
         {
             get 
