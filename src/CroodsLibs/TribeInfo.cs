@@ -60,14 +60,7 @@ namespace CroodsLibs
                 parent_inst.UpdateChildTribe(inst);
             }
 
-            foreach (TribeInst child_inst in inst.ChildTribeInstList.ToArray())
-            {
-                if (GetTribeInst(child_inst.ID) != child_inst)
-                {
-                    UpdateTribeInst(child_inst);
-                }
-            }
-
+            Register(inst.ChildTribeInstList, GetTribeInst, UpdateTribeInst);
             Register(inst.BuildingInstList, BuildingInfo.Instance.GetBuildingInst, BuildingInfo.Instance.UpdatgeBuildingInst);
             Register(inst.AvatarInstList, AvatarInfo.Instance.GetAvatarInst, AvatarInfo.Instance.UpdatgeAvatarInst);
             Register(inst.WarriorInstList, AvatarInfo.Instance.GetAvatarInst, AvatarInfo.Instance.UpdatgeAvatarInst);
