@@ -22,26 +22,16 @@ public class GameBehaviour : MonoBehaviour
         All = (int)(LocalData.AvatarType.Hero | LocalData.AvatarType.Warrior | LocalData.AvatarType.Boss | LocalData.AvatarType.Building),
     }
 
-    [HideInInspector]
-    public int InstID;
-    [HideInInspector]
-    public int ProtoID;
-    [HideInInspector]
-    public int GameBehaviorID;
-    [HideInInspector]
-    public int Team;
-    [HideInInspector]
-    public float MaxHP;
-    [HideInInspector]
-    public float CurAtt;
-    [HideInInspector]
-    public float WorkTime;
-    [HideInInspector]
-    public float CurDistToTarget;
-    [HideInInspector]
-    public int TotalBuffCount;
-    [HideInInspector]
-    public Vector2 BodyRect;
+    [HideInInspector] public int InstID;
+    [HideInInspector] public int ProtoID;
+    [HideInInspector] public int GameBehaviorID;
+    [HideInInspector] public int Team;
+    [HideInInspector] public float MaxHP;
+    [HideInInspector] public float CurAtt;
+    [HideInInspector] public float WorkTime;
+    [HideInInspector] public float CurDistToTarget;
+    [HideInInspector] public int TotalBuffCount;
+    [HideInInspector] public Vector2 BodyRect;
 
     public GameObject PrefabMesh;
     public GameObject ModelRoot;
@@ -57,29 +47,18 @@ public class GameBehaviour : MonoBehaviour
     public string IdlePointName = string.Empty;
     public string Idle2PointName = string.Empty;
     public string DestroyPointName = string.Empty;
-    [HideInInspector]
-    public GameObject HitPoint;
-    [HideInInspector]
-    public GameObject ShootPoint;
-    [HideInInspector]
-    public GameObject IdlePoint;
-    [HideInInspector]
-    public GameObject Idle2Point;
-    [HideInInspector]
-    public GameObject DestroyPoint;
+    [HideInInspector] public GameObject HitPoint;
+    [HideInInspector] public GameObject ShootPoint;
+    [HideInInspector] public GameObject IdlePoint;
+    [HideInInspector] public GameObject Idle2Point;
+    [HideInInspector] public GameObject DestroyPoint;
 
-    [HideInInspector]
-    public UIHpBar CurHPBar;
-    [HideInInspector]
-    public MeshColor CurMeshColor;
-    [HideInInspector]
-    public MeshRenderer[] CurMeshRenders = new MeshRenderer[0];
-    [HideInInspector]
-    public BetterList<GameObject> CurMeshObjList = new BetterList<GameObject>();
-    [HideInInspector]
-    public BetterList<Avatar> AttakerList = new BetterList<Avatar>();
-    [HideInInspector]
-    public BetterList<Avatar> TempWorkerList = new BetterList<Avatar>();
+    [HideInInspector] public UIHpBar CurHPBar;
+    [HideInInspector] public MeshColor CurMeshColor;
+    [HideInInspector] public MeshRenderer[] CurMeshRenders = new MeshRenderer[0];
+    [HideInInspector] public BetterList<GameObject> CurMeshObjList = new BetterList<GameObject>();
+    [HideInInspector] public BetterList<Avatar> AttakerList = new BetterList<Avatar>();
+    [HideInInspector] public BetterList<Avatar> TempWorkerList = new BetterList<Avatar>();
 
     protected Transform mTrans;
     protected BoxCollider m_collider;
