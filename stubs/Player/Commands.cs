@@ -71,14 +71,16 @@ namespace GameStart
             output.WriteLine("no handler " + handler + " on " + name + " or its parents");
         }
 
-        // The renderer's part: one line per active object carrying a label with text or one of the game's components.
+        // The renderer's part: one line per active object carrying a label or input with text or one of the game's components.
         static void Show(Transform t, int depth, TextWriter output)
         {
             GameObject g = t.gameObject;
             if (!g.activeSelf) return;
             string[] game = g.GetComponents<MonoBehaviour>().Where(b => b.GetType().Assembly == typeof(HomeManager).Assembly).Select(b => b.GetType().Name).ToArray();
             UILabel label = g.GetComponent<UILabel>();
-            string text = label != null && !string.IsNullOrEmpty(label.text) ? label.text.Replace("\n", "\\n") : null;
+            UIInput input = g.GetComponent<UIInput>();
+            string text = label != null ? label.text : input != null ? input.value : null;
+            text = string.IsNullOrEmpty(text) ? null : text.Replace("\n", "\\n");
             if (game.Length > 0 || text != null)
             {
                 output.WriteLine(new string(' ', 2 * depth) + g.name + (game.Length > 0 ? " [" + string.Join(", ", game) + "]" : "") + (text != null ? ": " + text : ""));
