@@ -119,6 +119,9 @@ UIRootBoxItem: UISpriteBG=UISprite+TweenAlpha
 UITaskBoard: UIBtnBoat=UIButton+TweenRotation
 UITechnology: WarriorListRoot=UIGrid");
 
+        // Objects the code finds by a name other than their field's.
+        static readonly Dictionary<string, string> names = Table("UITribeInfo: UIBtnHeroHome=BtnHero");
+
         // Entries of the list fields the code indexes (one per star, price, attribute, tab, hero skill slot ...).
         static readonly Dictionary<string, string> counts = Table(@"
 : StarList=3 StarRoot=3 Stars=3 UISpriteStarList=3 ListIconPrice0=3 ListLablePrice0=3
@@ -239,7 +242,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
                 || type == typeof(PoolBlock) || type.Name.StartsWith("ProgressBar") || type == typeof(OrderItemTween));
             if (part && !name.StartsWith("Owner") && depth <= 8)
             {
-                GameObject g = Child(c.gameObject, name, Carried(c, decl, name, type));
+                GameObject g = Child(c.gameObject, Lookup(names, c, decl, name, out string n) ? n : name, Carried(c, decl, name, type));
                 foreach (Component k in g.GetComponents<Component>()) if (k.GetType().Assembly == game) Fill(k, depth + 1);
                 return type == typeof(GameObject) ? g : (object)g.GetComponents<Component>().First(type.IsInstanceOfType);
             }
