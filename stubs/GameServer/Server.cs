@@ -245,22 +245,24 @@ namespace GameServer
                 Req r = new Req(pkt, h);
                 try
                 {
-                    handler(r);
-                }
-                catch (Fail e)
-                {
-                    r.A = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_ACK);
-                    r.A.SetPacketResult((uint)e.Code);
-                    Log("0x{0:X8} {1}: error 0x{2:X8}", (uint)id, id, (uint)e.Code);
+                    try
+                    {
+                        handler(r);
+                    }
+                    catch (Fail e)
+                    {
+                        r.A = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_ACK);
+                        r.A.SetPacketResult((uint)e.Code);
+                        Log("0x{0:X8} {1}: error 0x{2:X8}", (uint)id, id, (uint)e.Code);
+                    }
+                    if (pkt.GetPacketType() == (byte)MxNwkPacket.MxNwkPacketType.NPT_REQUEST)
+                    {
+                        MxNetworkManager.GetInstance().SendAck(pkt, r.A);
+                    }
                 }
                 catch (Exception e)
                 {
                     Log("unanswered 0x{0:X8} {1}: {2}", (uint)id, id, e);
-                    return;
-                }
-                if (pkt.GetPacketType() == (byte)MxNwkPacket.MxNwkPacketType.NPT_REQUEST)
-                {
-                    MxNetworkManager.GetInstance().SendAck(pkt, r.A);
                 }
             }
         }
