@@ -642,7 +642,7 @@ public class BattleManager : MonoBehaviour
 		if (MyPlayMode == BattlePlayMode.Normal && BattleInfo.Instance.CurCombatType != CombatType.None) {
 			for (int i = 0; i < AttackerTribe.BattleMissionInstList.Count; i++) {
 				MissionInst minst = AttackerTribe.BattleMissionInstList[i];
-				if (minst.MyStep == MissionInst.MissionStep.Start) {
+				if (minst.MyStep == MissionStep.WaitToAchieve) {
 					MissionBase mbase = CreateMission(minst);
 					m_cur_mission_item_list.Add(mbase);
 				}
@@ -1421,7 +1421,7 @@ public class BattleManager : MonoBehaviour
 		float cur_dist = 100000f;
 		for (int i = 0; i < WorldManager.Instance.BuildingList.size; i++) {
 			Building one = WorldManager.Instance.BuildingList[i];
-			if (one == null || one is BuildSlot || one.MyType == LocalData.BuildingType.Passable || one.MyData.MyBuildingTarget == LocalData.BuildingTarget.None || one.CurStateMachine.CurState is BuildingDestroyState) {
+			if (one == null || one is BuildSlot || one.MyType == LocalData.BuildingType.Passable || one.MyData.MyBuildingTarget == LocalData.BuildingTargetType.None || one.CurStateMachine.CurState is BuildingDestroyState) {
 				continue;
 			}
 			if (only_forward) {

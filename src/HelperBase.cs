@@ -209,11 +209,11 @@ public abstract class HelperBase : MonoBehaviour
     {
         // With no pointer target, a manual-trigger guide ends right after its dialog, and only
         // when called from FinishDialog.
-        if (CurHelperData.MyIndicatorTargetType == IndicatorType.None)
+        if (CurHelperData.MyIndicatorTargetType == HelperTargetType.None)
         {
             if (check_finish)
             {
-                if (CurHelperData.MyFinishTriggerType == FinishTriggerType.Manual)
+                if (CurHelperData.MyFinishTriggerType == HelperTriggerType.Manual)
                 {
                     PreFinishHelper(false);
                 }

@@ -933,7 +933,7 @@ public class HomeManager : MonoBehaviour {
             // Non-defense buildings go at the end of the row. Targeted defense buildings go just
             // after the last defense building, or onto its slot if that one blocks the road.
             int in_place = WorldManager.Instance.MaxBuildingPosition;
-            if (bd.MyType == BuildingType.Defense && bd.MyBuildingTarget != BuildingTarget.None) {
+            if (bd.MyType == BuildingType.Defense && bd.MyBuildingTarget != BuildingTargetType.None) {
                 in_place = 0;
                 for (int i = 0; i < WorldManager.Instance.BuildingList.size; i++) {
                     Building ba = WorldManager.Instance.BuildingList[i];

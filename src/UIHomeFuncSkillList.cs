@@ -131,7 +131,7 @@ public class UIHomeFuncSkillList : UITabContentBase
 				{
 					
 					LocalData.SkillData skill_data = LocalDataManager.Instance.DataBank.SkillDB[skill_id];
-					if (skill_data.MyType != LocalData.TriggerType.Passive)
+					if (skill_data.MyType != LocalData.SkillType.Passive)
 					{
 						GameObject obj = Common.CreateObject(PrefabSkillItem, SkillRoot);
 						UIHomeSkillBlock uiitem = obj.GetComponent<UIHomeSkillBlock>();

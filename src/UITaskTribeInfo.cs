@@ -564,7 +564,7 @@ public class UITaskTribeInfo : UIGameBehavier
                         UILableHeroExp.text = "+" + si.Count.ToString();
                     }
                 }
-                else if (si.ProductID == (int)ProductName.Star)
+                else if (si.ProductID == (int)ProductType.Star)
                 {
                     if (UILableStar != null)
                     {

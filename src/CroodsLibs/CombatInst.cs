@@ -208,7 +208,7 @@ namespace CroodsLibs {
                                     if (souls > CommonManager.Instance.MaxSoulPerBattle) {
                                         souls = CommonManager.Instance.MaxSoulPerBattle;
                                     }
-                                    ret.Add(new StorageInst((int)LocalData.BasicMaterialType.SoulCount, souls));
+                                    ret.Add(new StorageInst((int)LocalData.ProductType.Soul, souls));
                                 }
                                 // 额外奖励：boss精华
                                 if (task_data.EnermyID > 0 && LocalDataManager.Instance.DataBank.AvatarDB.ContainsKey(task_data.EnermyID)) {
@@ -262,7 +262,7 @@ namespace CroodsLibs {
                         // Next(1, 5) has an exclusive upper bound, so rateF is between 1 and 4.
                         int rateF = rd.Next(1, 5);
                         int money = CommonManager.Instance.DiamondToMoney * 10 * (1 + rateF / 10);
-                        ret.Add(new StorageInst((int)LocalData.BasicMaterialType.MoneyCount, money));
+                        ret.Add(new StorageInst((int)LocalData.ProductType.Money, money));
                         this.MyTribeInst.AddStorage(ret);
                         this.SaveRewards(true, ret);
 
@@ -287,8 +287,8 @@ namespace CroodsLibs {
                                 // The loss is rounded up. For example, 1001 money at a rate of 0.1
                                 // gives 100.1, so 101 is taken. Only money and woods are taken,
                                 // and they are stored as the target's side of the record.
-                                reward_list.Add(new StorageInst((int)LocalData.BasicMaterialType.MoneyCount, (int)Math.Ceiling(target_tribe.Money * CommonManager.Instance.PKLostResourceRate)));
-                                reward_list.Add(new StorageInst((int)LocalData.BasicMaterialType.WoodsCount, (int)Math.Ceiling(target_tribe.Woods * CommonManager.Instance.PKLostResourceRate)));
+                                reward_list.Add(new StorageInst((int)LocalData.ProductType.Money, (int)Math.Ceiling(target_tribe.Money * CommonManager.Instance.PKLostResourceRate)));
+                                reward_list.Add(new StorageInst((int)LocalData.ProductType.Woods, (int)Math.Ceiling(target_tribe.Woods * CommonManager.Instance.PKLostResourceRate)));
                                 target_tribe.ReduceWoodsAndMoney(reward_list);
                                 this.SaveRewards(false, reward_list);
                                 // Stars are taken only when the configured loss is positive, so a
@@ -356,7 +356,7 @@ namespace CroodsLibs {
         public Dictionary<int, int> GetDefenceRewards() {
             Dictionary<int, int> rewards = new Dictionary<int, int>();
             if (this.DefenceDiamonds > 0 && this.TargetTribeInst != null) {
-                rewards.Add((int)LocalData.BasicMaterialType.DiamondCount, this.DefenceDiamonds);
+                rewards.Add((int)LocalData.ProductType.Diamond, this.DefenceDiamonds);
                 this.TargetTribeInst.AddDiamond(this.DefenceDiamonds);
                 this.DefenceDiamonds = 0;
                 if (OnCombatInstUpdate != null) {

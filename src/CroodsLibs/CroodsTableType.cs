@@ -138,6 +138,22 @@ namespace CroodsLibs
         Tribe = 4,
     }
     /// <summary>
+    /// IslandInst.TargetID before any search (None) and after its target is cleared (Null)
+    /// </summary>
+    public enum IslandTargetType
+    {
+        None = -1,
+        Null = 0,
+    }
+    /// <summary>
+    /// Stars of an island combat settled without a battle; ReduceTen is a win, so the target
+    /// loses its share of money and woods
+    /// </summary>
+    public enum IslandResultType
+    {
+        ReduceTen = 1,
+    }
+    /// <summary>
     /// 交易订单类型
     /// </summary>
     public enum OrderType

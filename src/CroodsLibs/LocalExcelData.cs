@@ -197,6 +197,7 @@ namespace CroodsLibs
             NormalAttack = 1, // 平a
             External = 2, // 外功
             Evolution = 3, // 进化
+            Passive = 4,
         }
 
         public enum EquipType : int
@@ -317,6 +318,7 @@ namespace CroodsLibs
             FuncUISelectEquip = 53,
             FuncUISelectMakeup = 54,
             FuncUISelectSkill = 55,
+            Manual = 99,
         }
 
         public enum HelperTargetType : int

@@ -93,7 +93,7 @@ namespace CroodsLibs
                                 drops += product_data.Money * product.Count;
                             }
                         }
-                        list.Add(new StorageInst((int)ProductTypeId.Money, drops));
+                        list.Add(new StorageInst((int)ProductType.Money, drops));
                     }
                 }
                 else if(MyType == IslandType.Pirate)                //海盗掠夺收获
@@ -102,7 +102,7 @@ namespace CroodsLibs
                     {
                         list = new List<StorageInst>();
                         TribeData tribe_data = LocalDataManager.Instance.DataBank.TribeDB[TargetID];
-                        list.Add(new StorageInst((int)ProductTypeId.Money, tribe_data.Money));
+                        list.Add(new StorageInst((int)ProductType.Money, tribe_data.Money));
                     }
                 }
                 else

@@ -252,19 +252,19 @@ namespace CroodsLibs
       {
         // Rewards are listed only while an enemy is set. Money and Woods are added only when the
         // tribe prototype gives positive values.
-        rt.Add(new StorageInst(StorageInst.StorageTypeEnum.PKChildWin, CommonManager.Instance.PKChildWin));
+        rt.Add(new StorageInst((int)LocalData.ProductType.Star, CommonManager.Instance.PKChildWin));
         if (LocalDataManager.Instance.DataBank.TribeDB.ContainsKey(CurEnermyTribeID))
         {
           LocalData.TribeData tribe_data = LocalDataManager.Instance.DataBank.TribeDB[CurEnermyTribeID];
           if (tribe_data.Money > 0)
           {
-            rt.Add(new StorageInst(StorageInst.StorageTypeEnum.Money, tribe_data.Money));
+            rt.Add(new StorageInst((int)LocalData.ProductType.Money, tribe_data.Money));
           }
           if (tribe_data.Woods > 0)
           {
-            rt.Add(new StorageInst(StorageInst.StorageTypeEnum.Woods, tribe_data.Woods));
+            rt.Add(new StorageInst((int)LocalData.ProductType.Woods, tribe_data.Woods));
           }          
-          rt.Add(new StorageInst(StorageInst.StorageTypeEnum.WantedAward, CommonManager.Instance.FriendshipPerStar));
+          rt.Add(new StorageInst((int)LocalData.ProductType.Friendship, CommonManager.Instance.FriendshipPerStar));
         }  
       }
       return rt;
@@ -381,7 +381,7 @@ namespace CroodsLibs
             souls = CommonManager.Instance.MaxSoulPerBattle;
           }
 
-          storages.Add(new StorageInst(StorageInst.StorageTypeEnum.Soul, souls));
+          storages.Add(new StorageInst((int)LocalData.ProductType.Soul, souls));
         }
         if (storages.Count > 0)
         {
@@ -474,8 +474,8 @@ namespace CroodsLibs
             ChangeBindTribe(target_proto_id);
             // 记录本次PK中抢夺奖励
             m_cur_pk_rewards = new Dictionary<int, int>();
-            m_cur_pk_rewards.Add((int)StorageInst.StorageTypeEnum.Money, (int)Math.Ceiling(BindTribeInst.MaxMoney * 0.58));
-            m_cur_pk_rewards.Add((int)StorageInst.StorageTypeEnum.Woods, (int)Math.Ceiling(BindTribeInst.MaxWoods * 0.42));
+            m_cur_pk_rewards.Add((int)LocalData.ProductType.Money, (int)Math.Ceiling(BindTribeInst.MaxMoney * 0.58));
+            m_cur_pk_rewards.Add((int)LocalData.ProductType.Woods, (int)Math.Ceiling(BindTribeInst.MaxWoods * 0.42));
             if (OnTaskInstUpdate != null)
             {
               OnTaskInstUpdate(this);
