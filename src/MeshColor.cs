@@ -207,7 +207,7 @@ public class MeshColor : MonoBehaviour {
 		}
 	}
 
-	public void StartFlash(BlendMode bmode, Color start_color, Color tar_color, float interval, float duration, bool plus_color)
+	public void StartFlash(BlendMode bmode, Color start_color, Color tar_color, float interval, float duration, bool plus_color = true)
 	{
 		if (!Enable)
 			return;

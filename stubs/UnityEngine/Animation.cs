@@ -7,10 +7,13 @@ namespace UnityEngine
 {
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+
     public sealed class AnimationClip : Object
     {
         // A placeholder clip lasts what the host set for its name (Player.SetClipLength), else Player.DefaultClipLength.
         public float length { get { return Player.ClipLength(name); } }
+        public WrapMode wrapMode = WrapMode.Default;
         internal static AnimationClip Placeholder(string name) { return new AnimationClip { name = name }; }
     }
 

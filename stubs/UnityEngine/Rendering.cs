@@ -60,7 +60,10 @@ namespace UnityEngine
         }
     }
 
-    public class MeshRenderer : Renderer { }
+    public class MeshRenderer : Renderer
+    {
+        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+    }
     public class SpriteRenderer : Renderer { }
 
     public class Mesh : Object
@@ -100,6 +103,7 @@ namespace UnityEngine
     }
     public class BoxCollider : Collider
     {
+        public Vector3 center = Vector3.zero;
         public Vector3 size = Vector3.one;
     }
     public class MeshCollider : Collider { }
