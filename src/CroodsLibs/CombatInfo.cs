@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace CroodsLibs
 {
     /// <summary>
-    /// Registry of CombatInst by id. A combat is listed in its attacker's CombatInstList and in
-    /// its target's DefenseCombatInstList.
+    /// Registry of CombatInst by id. A combat is listed (once per id) in its attacker's
+    /// CombatInstList and in its target's DefenseCombatInstList.
     /// </summary>
     public class CombatInfo
     {
@@ -49,11 +49,11 @@ namespace CroodsLibs
         public void UpdatgeCombatInst(CombatInst inst)
         {
             m_combat_insts[inst.ID] = inst;
-            if (inst.MyTribeInst != null && !inst.MyTribeInst.CombatInstList.Contains(inst))
+            if (inst.MyTribeInst != null && !inst.MyTribeInst.CombatInstList.Exists(c => c.ID == inst.ID))
             {
                 inst.MyTribeInst.CombatInstList.Add(inst);
             }
-            if (inst.TargetTribeInst != null && !inst.TargetTribeInst.DefenseCombatInstList.Contains(inst))
+            if (inst.TargetTribeInst != null && !inst.TargetTribeInst.DefenseCombatInstList.Exists(c => c.ID == inst.ID))
             {
                 inst.TargetTribeInst.DefenseCombatInstList.Add(inst);
             }

@@ -48,7 +48,7 @@ namespace CroodsLibs
         /// </summary>
         public OrderInst GenerateOrderInst(int tribe_inst_id, int island_inst_id, Dictionary<int, int> products)
         {
-            OrderInst inst = NewOrderInst(tribe_inst_id, OrderType.Task);
+            OrderInst inst = NewOrderInst(tribe_inst_id, OrderType.Product);
             inst.IslandInstID = island_inst_id;
             SetProductsAndRewards(inst, products, 0);
             return inst;
