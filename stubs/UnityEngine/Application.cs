@@ -66,6 +66,7 @@ namespace UnityEngine
 
         public string text { get { return Decode(data); } }
         public byte[] bytes { get { return data; } }
+        public override string ToString() { return text; }
 
         internal static string Decode(byte[] b) { return new StreamReader(new MemoryStream(b), Encoding.UTF8, true).ReadToEnd(); }
     }
