@@ -88,7 +88,7 @@ public class FarmGrowingState : FarmState
 	int GetStage(FarmBlock block)
 	{
 		int stage = 1 + Mathf.FloorToInt(block.CurGrowingTime / block.MaxGrowingTime * block.MaxGrowingStage);
-		return Mathf.Clamp(stage, 1, block.MaxGrowingStage);
+		return (int)Mathf.Clamp(stage, 1, block.MaxGrowingStage);
 	}
 }
 

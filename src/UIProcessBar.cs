@@ -59,7 +59,7 @@ public class UIProcessBar : MonoBehaviour
 
         if (UILabelTime != null)
         {
-            UILabelTime.text = Common.GetTimeStringBySeconds(Mathf.CeilToInt(Mathf.Max(m_total_time - cur_time, 0)));
+            UILabelTime.text = Common.GetTimeStringBySeconds(Mathf.CeilToInt(Mathf.Clamp(m_total_time - cur_time, 0, m_total_time)));
         }
     }
 }

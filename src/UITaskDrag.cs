@@ -67,7 +67,7 @@ public class UITaskDrag : MonoBehaviour
         if (m_scale_time < m_scale_duration)
         {
             m_scale_time += Time.deltaTime;
-            ApplyScale(Mathf.Lerp(m_from_scale, m_to_scale, m_scale_time / m_scale_duration));
+            ApplyScale(m_from_scale + (m_to_scale - m_from_scale) * Mathf.Clamp01(m_scale_time / m_scale_duration));
         }
     }
 
@@ -121,7 +121,7 @@ public class UITaskDrag : MonoBehaviour
     public void ScaleMap(float scale, float time)
     {
         m_from_scale = CurScale;
-        m_to_scale = Mathf.Max(scale, MinScale);
+        m_to_scale = scale < MinScale ? MinScale : scale;
         m_scale_time = 0;
         m_scale_duration = time;
         if (time <= 0)
