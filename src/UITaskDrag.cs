@@ -59,7 +59,9 @@ public class UITaskDrag : MonoBehaviour
         m_top = PicSizeHalf.y;
         m_bottom = -PicSizeHalf.y;
 
-        ApplyScale(StartZoom);
+        // Only scaled here; the position is kept inside the borders from the first move on.
+        CurScale = StartZoom;
+        SetParentScale();
     }
 
     void Update()
@@ -153,11 +155,16 @@ public class UITaskDrag : MonoBehaviour
     private void ApplyScale(float scale)
     {
         CurScale = scale;
+        SetParentScale();
+        cachedTransform.localPosition = ClampPos(cachedTransform.localPosition);
+    }
+
+    private void SetParentScale()
+    {
         if (cachedTransform.parent != null)
         {
-            cachedTransform.parent.localScale = new Vector3(scale, scale, 1f);
+            cachedTransform.parent.localScale = new Vector3(CurScale, CurScale, 1f);
         }
-        cachedTransform.localPosition = ClampPos(cachedTransform.localPosition);
     }
 
     /// <summary>
