@@ -59,7 +59,9 @@ public class UITaskDrag : MonoBehaviour
         m_top = PicSizeHalf.y;
         m_bottom = -PicSizeHalf.y;
 
-        ApplyScale(StartZoom);
+        // Only scaled here; the position is kept inside the borders from the first move on.
+        CurScale = StartZoom;
+        SetParentScale();
     }
 
     void Update()
@@ -67,7 +69,7 @@ public class UITaskDrag : MonoBehaviour
         if (m_scale_time < m_scale_duration)
         {
             m_scale_time += Time.deltaTime;
-            ApplyScale(Mathf.Lerp(m_from_scale, m_to_scale, m_scale_time / m_scale_duration));
+            ApplyScale(m_from_scale + (m_to_scale - m_from_scale) * Mathf.Clamp01(m_scale_time / m_scale_duration));
         }
     }
 
@@ -121,7 +123,7 @@ public class UITaskDrag : MonoBehaviour
     public void ScaleMap(float scale, float time)
     {
         m_from_scale = CurScale;
-        m_to_scale = Mathf.Max(scale, MinScale);
+        m_to_scale = scale < MinScale ? MinScale : scale;
         m_scale_time = 0;
         m_scale_duration = time;
         if (time <= 0)
@@ -153,11 +155,16 @@ public class UITaskDrag : MonoBehaviour
     private void ApplyScale(float scale)
     {
         CurScale = scale;
+        SetParentScale();
+        cachedTransform.localPosition = ClampPos(cachedTransform.localPosition);
+    }
+
+    private void SetParentScale()
+    {
         if (cachedTransform.parent != null)
         {
-            cachedTransform.parent.localScale = new Vector3(scale, scale, 1f);
+            cachedTransform.parent.localScale = new Vector3(CurScale, CurScale, 1f);
         }
-        cachedTransform.localPosition = ClampPos(cachedTransform.localPosition);
     }
 
     /// <summary>
