@@ -105,6 +105,18 @@ namespace GameServer
 
         static void Version(Req r) { r.A.I(CurVersion, MinVersion, CurVersion); }
 
+        /// <summary>
+        /// A port or sea route the tribe has opened gets its task instance, the way an empty task
+        /// gets one: a finish without stars.
+        /// </summary>
+        static void OpenTask(TribeInst t, int task_id)
+        {
+            if (t.FindTaskInstByProtoID(task_id) == null && TaskInfo.Instance.ValidTask(t.ID, task_id))
+            {
+                TaskInfo.Instance.FinishTask(t.ID, task_id, 0, 0);
+            }
+        }
+
         static void GiftCard(Req r)
         {
             TribeInst t = r.Tribe();
@@ -376,8 +388,8 @@ namespace GameServer
             [EVENT_MGS_RESET_TASKINST_BOATCOUNT] = r => r.A.B(r.Tsk().ResetBoatCount(r.B())),
             [EVENT_MGS_START_TASKINST_BOATMODE] = r => r.A.B(r.Tsk().StartBoatMode()),
             [EVENT_MGS_GO_TASKINST_FOWARDBOAT] = r => r.A.Write(r.Tsk().GoForwardBoat()),
-            [EVENT_MGS_DO_TASKINST_VALIDBOATROOT] = r => r.A.B(TaskInfo.Instance.ValidBoatRoot(r.I(), r.I())),
-            [EVENT_MGS_DO_TASKINST_VALIDBOATPORT] = r => r.A.B(TaskInfo.Instance.ValidTask(r.I(), r.I())),
+            [EVENT_MGS_DO_TASKINST_VALIDBOATROOT] = r => { TribeInst t = r.Tribe(); int id = r.I(); OpenTask(t, id); r.A.B(TaskInfo.Instance.ValidBoatRoot(t.ID, id)); },
+            [EVENT_MGS_DO_TASKINST_VALIDBOATPORT] = r => { TribeInst t = r.Tribe(); int id = r.I(); OpenTask(t, id); r.A.B(TaskInfo.Instance.ValidTask(t.ID, id)); },
             [EVENT_MGS_GET_ISLANDINST_BY_INSTID] = r => r.Isl(),
             [EVENT_MGS_SUBMIT_ISLANDINST_PRODUCTS] = r => r.Isl().SubmitProducts(r.B()),
             [EVENT_MGS_GET_ISLANDINST_REWARDS] = r => r.A.Pairs(r.Isl().GetRewards()),
