@@ -43,6 +43,12 @@ public class WalkState : State
             avatar.UpdateWalkActionState(delta_time);
         }
     }
+
+    // Leaving the walk ends the segment under way, so the next walk starts from where the avatar stands.
+    public override void Exit(Avatar avatar)
+    {
+        avatar.CurIsWalking = false;
+    }
 }
 
 /// <summary>

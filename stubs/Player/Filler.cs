@@ -119,6 +119,8 @@ UIRootBoxItem: UISpriteBG=UISprite+TweenAlpha
 UITaskBoard: UIBtnBoat=UIButton+TweenRotation
 UITechnology: WarriorListRoot=UIGrid");
 
+        static readonly Dictionary<Type, Vector3> bodies = new Dictionary<Type, Vector3> { [typeof(Building)] = new Vector3(300, 300, 0), [typeof(Avatar)] = new Vector3(80, 160, 0) };
+
         // Objects the code finds by a name other than their field's.
         static readonly Dictionary<string, string> names = Table("UITribeInfo: UIBtnHeroHome=BtnHero");
 
@@ -133,8 +135,9 @@ UIHome: PrefabFuncContentList=4
 UIHomeEquip: PrefabFuncContentList=2
 UIHouse: PrefabFuncContentList=3");
 
-        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
+        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item without
+        // an icon shows the avatar's model (the dialogs, the recruit and hero panels play its animations).
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=");
 
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
@@ -297,7 +300,12 @@ UIHomeFuncSkillItem: UIBtnClick=");
                     for (int i = 0; table == "Task" && i <= steps && steps > 0; i++) paths.AddRange(new[] { "Root/PrefabUIBoat" + id + "_" + i, "Root/PrefabUIIsland" + id + "_" + i });
                 }
             foreach (string path in paths.Distinct())
-                if (Resources.Load("Bundles/" + path) is GameObject p) FillPrefab(p);
+                if (Resources.Load("Bundles/" + path) is GameObject p)
+                {
+                    FillPrefab(p);
+                    // The body of a building's or avatar's art, which its prefab's collider spans (GameBehaviour's BodyRect).
+                    foreach (var b in bodies) if (p.GetComponents<Component>().Any(b.Key.IsInstanceOfType)) ((BoxCollider)Add(p, typeof(BoxCollider))).size = b.Value;
+                }
         }
     }
 }

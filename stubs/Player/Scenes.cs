@@ -31,7 +31,10 @@ namespace GameStart
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Root/PrefabUIIsland", typeof(UIIslandItem));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Skill/", typeof(FightSkill));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Helper/", typeof(UIMask));
+            UnityEngine.Player.RegisterPrefabComponent("Bundles/Avatar/", typeof(Avatar));
             Filler.FillResources();
+            // The hero's prefab carries the hero's AI, which keeps it behind the warriors.
+            ((GameObject)Resources.Load("Bundles/Avatar/Hero")).GetComponent<Avatar>().PrefabAIFighter = UnityEngine.Player.CreatePrefab("AIHero", typeof(AvatarAIHero)).GetComponent<AvatarAIHero>();
             UnityEngine.Player.LoadScene(scene);
         }
 
