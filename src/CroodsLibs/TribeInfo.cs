@@ -131,6 +131,8 @@ namespace CroodsLibs
             inst.LastLoginTimeOA = now_oa;
             inst.LastGatherTimeOA = now_oa;
             inst.LastUpdatePowerTimeOA = now_oa;
+            // Only the server keeps what it makes; a tribe made on the client (a battle's stand-ins) is not sent.
+            inst.Permanent = CommonManager.Instance.IsServer;
             // Known from here on, but joins its parent only once it is complete (below).
             TribeInsts[inst.ID] = inst;
 

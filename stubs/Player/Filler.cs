@@ -121,6 +121,9 @@ UITechnology: WarriorListRoot=UIGrid");
 
         static readonly Dictionary<Type, Vector3> bodies = new Dictionary<Type, Vector3> { [typeof(Building)] = new Vector3(300, 300, 0), [typeof(Avatar)] = new Vector3(80, 160, 0) };
 
+        // An effect that plays once lasts a second, as its art does; these loop until they are removed.
+        static readonly Regex looping = new Regex("Idle|InBuild|Working|Full|Point|Nu$|Range|Dragging|Waiting|OnBuilding|Collction|Sky|Buff|Bullet|Indicator|Probe");
+
         // Objects the code finds by a name other than their field's.
         static readonly Dictionary<string, string> names = Table("UITribeInfo: UIBtnHeroHome=BtnHero");
 
@@ -261,6 +264,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
             if (prefabs.TryGetValue(key, out GameObject p) && p) return p;
             p = UnityEngine.Player.CreatePrefab(name.StartsWith("Prefab") && name.Length > 6 ? name.Substring(6) : name);
             foreach (Type t in Carried(c, decl, name, type)) Add(p, t);
+            foreach (EffectBase e in p.GetComponents<EffectBase>()) if (!looping.IsMatch(name)) e.Duration = 1f;
             prefabs[key] = p;
             return FillPrefab(p);
         }
