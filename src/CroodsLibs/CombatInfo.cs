@@ -56,6 +56,7 @@ namespace CroodsLibs
             if (inst.TargetTribeInst != null && !inst.TargetTribeInst.DefenseCombatInstList.Exists(c => c.ID == inst.ID))
             {
                 inst.TargetTribeInst.DefenseCombatInstList.Add(inst);
+                inst.TargetTribeInst.CheckDataIntegrity(true);
             }
         }
     }

@@ -47,6 +47,7 @@ namespace CroodsLibs
                 {
                     tribe.BattleMissionInstList.Add(inst);
                 }
+                tribe.CheckDataIntegrity(true);
             }
         }
     }

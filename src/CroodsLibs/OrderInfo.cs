@@ -105,6 +105,7 @@ namespace CroodsLibs
             if (inst.MyTribeInst != null && !inst.MyTribeInst.OrderInstList.Contains(inst))
             {
                 inst.MyTribeInst.OrderInstList.Add(inst);
+                inst.MyTribeInst.CheckDataIntegrity(true);
             }
         }
 

@@ -29,6 +29,7 @@ namespace CroodsLibs
             if (inst.MyTribeInst != null && !inst.MyTribeInst.TaskInstList.Contains(inst))
             {
                 inst.MyTribeInst.TaskInstList.Add(inst);
+                inst.MyTribeInst.CheckDataIntegrity(true);
             }
             for (int i = 0; i < inst.BoxInstList.Count; i++)
             {

@@ -37,10 +37,12 @@ namespace GameStart
 
         /// <summary>
         /// Forgets the run, as a fresh process would: the engine's objects, the prefabs, the game's data and account state,
-        /// and every static field or event handler of the game still pointing at a destroyed object.
+        /// its server connections, and every static field or event handler of the game still pointing at a destroyed object.
         /// </summary>
         public static void Reset()
         {
+            // its connections end with it, while the dispatcher that hears them close is still there
+            if (NetworkDispatcher.Instance != null) { NetworkDispatcher.Instance.DisconnectLoginServer(); NetworkDispatcher.Instance.DisconnectGameServer(); }
             UnityEngine.Player.Reset();
             Filler.Reset();
             roots.Clear();
