@@ -47,6 +47,7 @@ namespace GameStart
             Filler.Reset();
             roots.Clear();
             CommonManager.Instance.ClearAllInsts();
+            LocalDataManager.Instance = new LocalDataManager();
             BattleInfo.Instance = new BattleInfo();
             AccountInfo.WorkingOnNetwork = false;
             AccountInfo.AccountID = 0;
