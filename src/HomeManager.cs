@@ -932,7 +932,7 @@ public class HomeManager : MonoBehaviour {
             BuildingData bd = LocalDataManager.Instance.DataBank.BuildingDB[building_id];
             // Non-defense buildings go at the end of the row. Targeted defense buildings go just
             // after the last defense building, or onto its slot if that one blocks the road.
-            int in_place = WorldManager.Instance.MaxBuildingPosition;
+            int in_place = WorldManager.Instance.MaxBuildingPosition + 1;
             if (bd.MyType == BuildingType.Defense && bd.MyBuildingTarget != BuildingTargetType.None) {
                 in_place = 0;
                 for (int i = 0; i < WorldManager.Instance.BuildingList.size; i++) {

@@ -1113,7 +1113,7 @@ public class WorldManager : MonoBehaviour
 			for(int i=0; i<BuildingList.size; i++)
 			{
 				Building cur_build = BuildingList[i];
-                if(cur_build.MyInst != null)
+                if(cur_build.MyInst != null && cur_build.MyInst.Position >= 0)
                 {
     				if(last_pos > -1 && cur_build.MyInst.Position > last_pos + 1)
     				{
