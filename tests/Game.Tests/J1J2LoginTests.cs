@@ -105,7 +105,7 @@ public class J1J2LoginTests : IDisposable
         Assert.Equal("alice" + Localization.Get("HomeOf"), tribe.Name);
         Assert.False(tribe.IsLocal);
         Assert.Equal(tribe.ID, WorldManager.Instance.MyTribeInstID);
-        // the tasks, missions and orders the record listed came after it, and completed it
+        // the tasks and missions the record listed came after it, and completed it
         Assert.True(tribe.IsIntegrity);
         Assert.Equal(tribe.TaskInstIDList.Count, tribe.TaskInstList.Count);
         Assert.Equal(tribe.MissionInstIDList.Count, tribe.MissionInstList.Count);
