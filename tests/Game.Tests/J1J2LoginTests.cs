@@ -53,14 +53,13 @@ public class J1J2LoginTests : IDisposable
         Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the server stand-in did not start");
     }
 
-    // Runs frames until the condition holds, at most the given game time; the replies come on the network's threads.
-    void Until(Func<bool> done, float seconds = 30)
+    // Runs frames until the condition holds, for at most a minute on the clock: the replies come on the network's threads.
+    void Until(Func<bool> done)
     {
-        for (float t = 0; !done(); t += 0.1f)
+        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
         {
-            Assert.True(t < seconds, "timed out");
+            Assert.True(clock.Elapsed < TimeSpan.FromMinutes(1), "timed out");
             commands.Execute("wait 0.1", TextWriter.Null);
-            Thread.Sleep(10);
         }
     }
 
