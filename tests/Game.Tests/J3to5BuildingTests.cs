@@ -151,22 +151,17 @@ public class J3to5BuildingTests : IDisposable
         Assert.Single(tribe.FindBuildingInstsByProtoID(Bakery));
         Run("click BtnReturn OnClickReturn", "wait 1");
 
-        // Every building of the tables needs home grade 1: the sawmill needs grade 2 for this run (the loaded tables are shared).
-        ProductData pdata = LocalDataManager.Instance.DataBank.ProductDB[Sawmill];
-        pdata.BuildingGrade = 2;
-        try
-        {
-            Buy(Sawmill);
-            UIStoreItem sawmill = Shown<UIStoreItem>().Single(i => i.MyData.TheID == Sawmill);
-            Assert.False(sawmill.Enable);
-            Assert.Equal("NeedBuildinGradeStore", sawmill.LockRoot.GetComponentInChildren<UILockItem>().GetComponentInChildren<UILabel>().text);
-            Assert.Single(tribe.FindBuildingInstsByProtoID(Sawmill));
+        // Every building of the tables needs home grade 1: the sawmill needs grade 2 for this run.
+        LocalDataManager.Instance.DataBank.ProductDB[Sawmill].BuildingGrade = 2;
+        Buy(Sawmill);
+        UIStoreItem sawmill = Shown<UIStoreItem>().Single(i => i.MyData.TheID == Sawmill);
+        Assert.False(sawmill.Enable);
+        Assert.Equal("NeedBuildinGradeStore", sawmill.LockRoot.GetComponentInChildren<UILockItem>().GetComponentInChildren<UILabel>().text);
+        Assert.Single(tribe.FindBuildingInstsByProtoID(Sawmill));
 
-            WorldManager.Instance.MyHome.MyInst.Upgrade(true);
-            Run("wait 1");
-            Assert.True(sawmill.Enable);
-        }
-        finally { pdata.BuildingGrade = 1; }
+        WorldManager.Instance.MyHome.MyInst.Upgrade(true);
+        Run("wait 1");
+        Assert.True(sawmill.Enable);
         Assert.True(bakery.Enable);
         Assert.Equal("[00ff00]1[-]/2", bakery.LableLimitFrequency.text);
         Assert.Null(bakery.LockRoot.GetComponentInChildren<UILockItem>());
@@ -208,7 +203,7 @@ public class J3to5BuildingTests : IDisposable
         string shown = Buy(Sawmill);
         Assert.Contains("UIDiamondInstead(Clone) [UIDiamondInstead]", shown);
         Assert.Contains("UILabelNums: 50", shown);
-        shown = Run("click BtnClick OnClickConfirm", "wait 1", "show");
+        shown = Run("click UIDiamondInstead(Clone)/BtnClick OnClickConfirm", "wait 1", "show");
         Assert.Contains("LableTitle: NotEnoughDiamond", shown);
         Assert.Single(tribe.FindBuildingInstsByProtoID(Sawmill));
         Assert.Equal(50, tribe.Money);
@@ -217,7 +212,7 @@ public class J3to5BuildingTests : IDisposable
         Run("click BtnClose OnClickClose", "wait 1");
         shown = Buy(Sawmill);
         Assert.Contains("UILabelBtn: 1", shown);
-        Run("click BtnClick OnClickConfirm", "wait 1");
+        Run("click UIDiamondInstead(Clone)/BtnClick OnClickConfirm", "wait 1");
         Assert.Equal(BuildingInstState.PreBuild, Newest(Sawmill).MyState);
         Assert.Equal(0, tribe.Money);
         Assert.Equal(diamonds - 1, tribe.Diamond);
@@ -227,7 +222,7 @@ public class J3to5BuildingTests : IDisposable
         shown = Run("click BuildingHome(Clone) OnClick", "wait 1", "click BtnUpgrade OnClickUpgrade", "wait 1", "click BtnUpgrade OnClickDoUpgrade", "wait 1", "show");
         Assert.Contains("UIDiamondInstead(Clone) [UIDiamondInstead]", shown);
         diamonds = tribe.Diamond;
-        Run("click BtnClick OnClickConfirm", "wait 1");
+        Run("click UIDiamondInstead(Clone)/BtnClick OnClickConfirm", "wait 1");
         Assert.Equal(BuildingInstState.Upgrade, WorldManager.Instance.MyHome.MyInst.MyState);
         Assert.Equal(diamonds - 1, tribe.Diamond);
     }
