@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Linq;
+using CroodsLibs;
+using GameStart;
+using UnityEngine;
+using Xunit;
+using static CroodsLibs.LocalData;
+
+// Job J15 (fight a battle), offline: from the map's task, from a defence record's revenge and replay, through the
+// Player's scenes and typed commands; the fight is the game's own, frame by frame.
+[Collection("Player")]
+public class J15BattleTests : IDisposable
+{
+    readonly string data = Path.Combine(Path.GetTempPath(), "J15BattleTests-" + Guid.NewGuid().ToString("N"));
+    readonly Commands commands = new Commands(false);
+
+    public J15BattleTests()
+    {
+        Scenes.Reset();
+        UnityEngine.Random.seed = 15;
+        Scenes.Start("home", data);
+        Run("wait 3");
+    }
+
+    public void Dispose()
+    {
+        Scenes.Reset();
+        Directory.Delete(data, true);
+    }
+
+    static TribeInst Tribe { get { return AccountInfo.MyTribe; } }
+    static BattleManager Battle { get { return BattleManager.Instance; } }
+
+    string Run(params string[] lines)
+    {
+        var screen = new StringWriter();
+        foreach (string line in lines) commands.Execute(line, screen);
+        return screen.ToString();
+    }
+
+    static Avatar[] Fighters(int team) { return WorldManager.Instance.TotalAvatarList.ToArray().Where(a => a.Team == team && a != Battle.MyHero).ToArray(); }
+
+    // Task 1 from the map: its icon, the opening dialog, the battle button.
+    void StartTaskOne()
+    {
+        Run("click BtnMap OnClickMap", "wait 3", "click UITaskItem(Clone)/ChildTribeIcon(Clone)/UIBoxTitle(Clone)/BtnIcon OnClickTask", "wait 1");
+        ClickDialogs();
+        Run("click TaskInfo(Clone) OnClickBattleTribe", "wait 2");
+        Assert.Equal("battle", Application.loadedLevelName);
+    }
+
+    void ClickDialogs()
+    {
+        for (int i = 0; i < 5 && GameObject.Find("UIGodDialog(Clone)") != null; i++) Run("click UIGodDialog(Clone) OnClick", "wait 1");
+    }
+
+    // Played as a player would: a warrior whenever the food allows, the hero's first skill whenever it is ready.
+    void Fight()
+    {
+        for (int t = 0; Battle.CurBattleStage != BattleManager.BattleStage.Over; t++)
+        {
+            Assert.True(t < 130, "the battle did not end");
+            Run("click BtnFighter(Clone) OnClickAction", "click BtnSkill(Clone) OnClickAction", "wait 1");
+        }
+    }
+
+    // A defence as another village's attack leaves it (the server sends such records): the Wolf Clan sent three
+    // spearmen for 30 s and the village held, which is worth the defence diamonds.
+    static CombatInst Defence()
+    {
+        TribeInst wolf = TribeInfo.Instance.GenerateTribeInst(0, 3, string.Empty, 0, 0, false);
+        AvatarInst spearman = wolf.MasterAvatarInst;
+        CombatInst c = CombatInfo.Instance.GenerateCombatInst(CombatType.PK, wolf.ID, Tribe.ID, CommonManager.Instance.CurDateTimeOA, 0);
+        c.UpdateAvatarInsts(new[] { spearman.ProtoID }, new[] { 3 }, new[] { spearman.Grade });
+        for (int i = 0; i < 3; i++)
+            c.UpdateActionInst(new ActionInst { ActionTime = 1 + 2 * i, PlayerActionType = ActionType.CreateAvatar, TargetID = spearman.ID, TargetObjcetID = i + 1 });
+        c.FinishCombat(30, false, 0);
+        return c;
+    }
+
+    void OpenMessages()
+    {
+        Run("click BtnMap OnClickMap", "wait 3", "click UIMap(Clone) OnClickMessage", "wait 1");
+    }
+
+    [Fact]
+    public void TaskBattleFromTheMapIsWonAndItsRewardsStored()
+    {
+        int money = Tribe.Money, woods = Tribe.Woods;
+        StartTaskOne();
+        Assert.Equal(CombatType.Task, BattleInfo.Instance.CurCombatType);
+        Fight();
+
+        // the enemy home fell: three stars; the win dialog and the conquered tribe's recruit come before the result
+        Assert.Equal(3, BattleInfo.Instance.FinishStars);
+        Assert.All(WorldManager.Instance.BuildingList.ToArray(), b => Assert.True(b.CurStateMachine.CurState is BuildingDestroyState));
+        Assert.Contains(Tribe.FindTaskInstByProtoID(1).BindTribeInst.MasterAvatarInst.MyData.Name, Run("show"));
+        ClickDialogs();
+        Run("click UIAvatarRecruit(Clone) OnClickConfirm", "wait 3");
+        CombatInst combat = Tribe.CombatInstList.Last();
+        Assert.True(combat.AttackWin);
+        Assert.Equal(3, combat.FinishStars);
+        string result = Run("show");
+        foreach (StorageInst s in combat.GetAttackRewards().Where(s => s.ProductID != (int)ProductType.HeroExp))
+            Assert.Contains("UILabelNums: " + s.Count + Environment.NewLine + "      UILabelName: " + LocalDataManager.Instance.DataBank.ProductDB[s.ProductID].Name, result);
+
+        Run("click GameResult(Clone) OnClickContinue", "wait 4");
+        Assert.Equal("home", Application.loadedLevelName);
+        TaskData task = LocalDataManager.Instance.DataBank.TaskDB[1];
+        Assert.Equal(money + task.ResourceNum1, Tribe.Money);
+        Assert.Equal(woods + task.ResourceNum2, Tribe.Woods);
+        Assert.Equal(3, Tribe.FindTaskInstByProtoID(1).FinishStars);
+        // the map reopens on the next task, with its dialog
+        string home = Run("show");
+        Assert.Contains("UILabelTitle: " + LocalDataManager.Instance.DataBank.TaskDB[2].Name, home);
+        Assert.Contains("UILabelWords: " + LocalDataManager.Instance.DataBank.DialogDB[3][0].Words, home);
+    }
+
+    [Fact]
+    public void ReplayOfADefencePlaysTheRecordAfterItsDiamondsAreTaken()
+    {
+        CombatInst defence = Defence();
+        int diamonds = Tribe.Diamond, combats = Tribe.CombatInstList.Count;
+        OpenMessages();
+        Run("click CombatItem(Clone) OnClick", "wait 1");
+        Run("click PopCombatFull(Clone) OnClickGetReward", "wait 1");
+        Assert.Equal(diamonds + 2, Tribe.Diamond);
+        Assert.Equal(0, defence.DefenceDiamonds);
+
+        Run("click CombatItem(Clone) OnClickReplay", "wait 8");
+        Assert.Equal(BattlePlayMode.Replay, Battle.MyPlayMode);
+        Assert.Equal(defence.TargetTribeInstID, Battle.TargetTribe.ID);
+        // the recorded spearmen come at their times, under their recorded numbers, and fight the village
+        Assert.Equal(new[] { 1, 2, 3 }, Fighters(0).Select(a => a.SequenceID).OrderBy(s => s));
+        Run("wait 23");
+        Assert.Equal(BattleManager.BattleStage.Over, Battle.CurBattleStage);
+        Assert.Equal(0, BattleInfo.Instance.FinishStars);
+        Assert.Contains("UILabelTips: NotGetAnyReward", Run("wait 2", "show"));
+
+        // a replay waits for the player, records nothing and stores nothing
+        Run("wait 12");
+        Assert.Equal("battle", Application.loadedLevelName);
+        Run("click GameResult(Clone) OnClickContinue", "wait 4");
+        Assert.Equal("home", Application.loadedLevelName);
+        Assert.Equal(combats, Tribe.CombatInstList.Count);
+        Assert.Equal(diamonds + 2, Tribe.Diamond);
+    }
+
+    [Fact]
+    public void TribeBattleOfRevengeOnTheAttackerWinsItsStars()
+    {
+        CombatInst defence = Defence();
+        int stars = Tribe.Star;
+        OpenMessages();
+        Run("click CombatItem(Clone) OnClickRevenge", "wait 2");
+        Assert.Equal(CombatType.PK, BattleInfo.Instance.CurCombatType);
+        Assert.Equal(defence.TribeInstID, Battle.TargetTribe.ID);
+        Fight();
+
+        Assert.Equal(3, BattleInfo.Instance.FinishStars);
+        CombatInst combat = Tribe.CombatInstList.Last();
+        Assert.Equal(CombatType.PK, combat.MyType);
+        Assert.True(combat.AttackWin);
+        Assert.Contains(combat, defence.MyTribeInst.DefenseCombatInstList);
+        Assert.Contains("UILabelNums: " + CommonManager.Instance.PKAttackWin + Environment.NewLine + "      UILabelName: Star", Run("wait 3", "show"));
+        Run("click GameResult(Clone) OnClickContinue", "wait 4");
+        Assert.Equal("home", Application.loadedLevelName);
+        Assert.Equal(stars + CommonManager.Instance.PKAttackWin, Tribe.Star);
+    }
+
+    [Fact]
+    public void AWarriorCostsFoodByTheTribesPowerComesOnTheNextTickAndIsRecorded()
+    {
+        StartTaskOne();
+        BtnCreateFighterByFood button = GameObject.Find("BtnFighter(Clone)").GetComponent<BtnCreateFighterByFood>();
+        int cost = button.MyInst.GetActualCost(button.MyInst.MyTribeInst.Power);
+        Assert.Equal(cost.ToString(), button.UILabelCost.text);
+
+        // short of food the click does nothing
+        Assert.True(Battle.CurFood < cost);
+        float food = Battle.CurFood;
+        Run("click BtnFighter(Clone) OnClickAction", "wait 0.2");
+        Assert.Empty(Fighters(0));
+        // food comes back at FoodRecoverSpeed hundredths a second, up to MaxFood
+        Run("wait 10");
+        Assert.InRange(Battle.CurFood - food, Battle.FoodRecoverSpeed / 100 * 9.5f, Battle.FoodRecoverSpeed / 100 * 10.5f);
+
+        food = Battle.CurFood;
+        Run("click BtnFighter(Clone) OnClickAction", "wait 0.2");
+        Assert.InRange(food - cost - Battle.CurFood, -1f, 0f);
+        Avatar warrior = Assert.Single(Fighters(0));
+        Assert.Equal(button.MyInst.ID, warrior.InstID);
+        // the tribe's power fell, so the next one costs more
+        Assert.True(button.MyInst.GetActualCost(button.MyInst.MyTribeInst.Power) > cost);
+        Assert.Equal(button.MyInst.GetActualCost(button.MyInst.MyTribeInst.Power).ToString(), button.UILabelCost.text);
+        ActionInst action = BattleInfo.Instance.CurCombatInst.ActionInstList.Single(a => a.PlayerActionType == ActionType.CreateAvatar);
+        Assert.Equal(warrior.SequenceID, action.TargetObjcetID);
+    }
+
+    [Fact]
+    public void ABattleIsLostOnTheTimerOrOnQuittingAndPausingFreezesIt()
+    {
+        StartTaskOne();
+        Run("wait 5", "click BtnPause OnClickPause", "wait 1");
+        float time = Battle.CurBattleTime;
+        Vector3[] at = WorldManager.Instance.TotalAvatarList.ToArray().Select(a => a.CurPos).ToArray();
+        Run("wait 3");
+        Assert.Equal(time, Battle.CurBattleTime);
+        Assert.Equal(at, WorldManager.Instance.TotalAvatarList.ToArray().Select(a => a.CurPos).ToArray());
+        Run("click UIPause(Clone) OnClickQuit", "wait 2");
+        Assert.Equal(BattleManager.BattleStage.Over, Battle.CurBattleStage);
+        Assert.False(Tribe.CombatInstList.Last().AttackWin);
+        Assert.Contains("UILabelTips: NotGetAnyReward", Run("show"));
+        // it goes home by itself
+        Run("wait 12");
+        Assert.Equal("home", Application.loadedLevelName);
+
+        StartTaskOne();
+        Run("wait " + (Battle.SuperTime + 1));
+        Assert.Equal(BattleManager.BattleStage.Over, Battle.CurBattleStage);
+        CombatInst combat = Tribe.CombatInstList.Last();
+        Assert.Equal(0, combat.FinishStars);
+        // the countdown is checked once a second and ends with less than a second left
+        Assert.InRange(combat.TotalTime, Battle.SuperTime - 1, Battle.SuperTime);
+        Assert.Null(Tribe.FindTaskInstByProtoID(1));
+    }
+}
