@@ -1,19 +1,25 @@
 using System;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using CroodsLibs;
 using GameStart;
 using UnityEngine;
 using Xunit;
 using static CroodsLibs.LocalData;
 
-// Job J15 (fight a battle), offline: from the map's task, from a defence record's revenge and replay, through the
-// Player's scenes and typed commands; the fight is the game's own, frame by frame.
+// Job J15 (fight a battle): from the map's task (offline and against the server stand-in), from a defence record's revenge
+// and replay, through the Player's scenes and typed commands; the fight is the game's own, frame by frame.
 [Collection("Player")]
 public class J15BattleTests : IDisposable
 {
     readonly string data = Path.Combine(Path.GetTempPath(), "J15BattleTests-" + Guid.NewGuid().ToString("N"));
     readonly Commands commands = new Commands(false);
+    Process server;
 
     public J15BattleTests()
     {
@@ -26,6 +32,8 @@ public class J15BattleTests : IDisposable
     public void Dispose()
     {
         Scenes.Reset();
+        server?.Kill(true);
+        server?.Dispose();
         Directory.Delete(data, true);
     }
 
@@ -35,8 +43,29 @@ public class J15BattleTests : IDisposable
     string Run(params string[] lines)
     {
         var screen = new StringWriter();
-        foreach (string line in lines) commands.Execute(line, screen);
+        foreach (string line in lines)
+            if (server != null && line.StartsWith("wait "))
+                // on the clock, a tenth at a time, so the server's replies come in between
+                for (float t = float.Parse(line.Substring(5), CultureInfo.InvariantCulture); t > 0; t -= 0.1f) { commands.Execute("wait 0.1", screen); Thread.Sleep(10); }
+            else commands.Execute(line, screen);
         return screen.ToString();
+    }
+
+    void Until(Func<bool> done)
+    {
+        for (var clock = Stopwatch.StartNew(); !done(); Run("wait 0.1")) Assert.True(clock.Elapsed < TimeSpan.FromMinutes(1), "timed out");
+    }
+
+    // The client reads the game port as a signed 16-bit value, so the ports are taken below 32768.
+    static int FreePort()
+    {
+        for (var random = new System.Random(); ; )
+        {
+            var probe = new TcpListener(IPAddress.Loopback, random.Next(20000, 32768));
+            try { probe.Start(); return ((IPEndPoint)probe.LocalEndpoint).Port; }
+            catch (SocketException) { }
+            finally { probe.Stop(); }
+        }
     }
 
     static Avatar[] Fighters(int team) { return WorldManager.Instance.TotalAvatarList.ToArray().Where(a => a.Team == team && a != Battle.MyHero).ToArray(); }
@@ -224,5 +253,39 @@ public class J15BattleTests : IDisposable
         // the countdown is checked once a second and ends with less than a second left
         Assert.InRange(combat.TotalTime, Battle.SuperTime - 1, Battle.SuperTime);
         Assert.Null(Tribe.FindTaskInstByProtoID(1));
+    }
+
+    [Fact]
+    public void OnlineTaskBattleIsFinishedByTheServerAndItsRewardsReachTheTribe()
+    {
+        Scenes.Reset();
+        int port = FreePort();
+        var listening = new ManualResetEventSlim();
+        server = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --login-port {port} --game-port {FreePort()}")
+            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false } };
+        server.OutputDataReceived += (o, e) => { if (e.Data != null && e.Data.StartsWith("listening")) listening.Set(); };
+        server.Start();
+        server.BeginOutputReadLine();
+        Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the server stand-in did not start");
+        Scenes.Start("login", data);
+        NetworkDispatcher.Instance.DebugServerPort = port.ToString();
+        Until(() => CommonNetwork.Instance.CurConnectState == CommonNetwork.ConnectState.ConnectToLogin);
+        Run("click BtnSDK OnClickSDK", "input UIInputUsername carol", "input UIInputPassword secret", "click BtnNew OnClickRegister");
+        Until(() => Application.loadedLevelName == "home" && WorldManager.Instance != null && WorldManager.Instance.MyTribeInstID != 0);
+        Run("wait 3");
+        int money = Tribe.Money;
+
+        StartTaskOne();
+        // the server opened the combat record
+        Until(() => BattleInfo.Instance.CurCombatInst != null);
+        Assert.False(BattleInfo.Instance.CurCombatInst.IsLocal);
+        Fight();
+        ClickDialogs();
+        Run("click UIAvatarRecruit(Clone) OnClickConfirm", "wait 3");
+        // the rewards shown are the server's reply to the finish request
+        Assert.Contains("UILabelNums: " + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1 + Environment.NewLine + "      UILabelName: Money", Run("show"));
+        Run("click GameResult(Clone) OnClickContinue");
+        Until(() => Application.loadedLevelName == "home" && Tribe.Money == money + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1);
+        Until(() => Tribe.FindTaskInstByProtoID(1) != null && Tribe.FindTaskInstByProtoID(1).FinishStars == 3);
     }
 }
