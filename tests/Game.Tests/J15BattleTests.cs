@@ -256,6 +256,23 @@ public class J15BattleTests : IDisposable
     }
 
     [Fact]
+    public void AutoPilotWinsThreeStarsAfterTwoSecondsAndLeavesTheResultByItself()
+    {
+        int money = Tribe.Money;
+        // the tutorial's way in: BattleInfo with the auto-pilot option, from home
+        BattleInfo.Instance.BeginTask(1, true);
+        Run("wait 1");
+        Assert.Equal(BattlePlayMode.AutoPilot, Battle.MyPlayMode);
+        Run("wait 2");
+        Assert.Equal(BattleManager.BattleStage.Over, Battle.CurBattleStage);
+        Assert.Equal(3, BattleInfo.Instance.FinishStars);
+        ClickDialogs();
+        Run("click UIAvatarRecruit(Clone) OnClickConfirm", "wait 5");
+        Assert.Equal("home", Application.loadedLevelName);
+        Assert.Equal(money + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1, Tribe.Money);
+    }
+
+    [Fact]
     public void OnlineTaskBattleIsFinishedByTheServerAndItsRewardsReachTheTribe()
     {
         Scenes.Reset();
