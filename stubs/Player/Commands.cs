@@ -41,6 +41,7 @@ namespace GameStart
                 if (field == null) output.WriteLine("no active input named " + w[1]);
                 else field.value = w.Length == 3 ? w[2] : "";
             }
+            else if (w[0] == "drag" && w.Length >= 2) Drag(g, w[1], w.Length == 3 ? GameObject.Find(w[2]) : null, output);
             else if (w[0] == "wait" && w.Length == 2 && float.TryParse(w[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s))
                 for (int i = (int)Math.Ceiling(s / UnityEngine.Player.FrameStep - 1e-4); i > 0 && !Quit; i--) Frame();
             else if (w[0] == "show" && w.Length == 1)
@@ -77,6 +78,18 @@ namespace GameStart
                         return;
                     }
             output.WriteLine("no handler " + handler + " on " + name + " or its parents");
+        }
+
+        // A drag of the object (drag <object> [<target>]): the press, one drag step, the trigger of the target's collider
+        // when it is named and both colliders are on (the physics' part), and the release.
+        static void Drag(GameObject g, string name, GameObject target, TextWriter output)
+        {
+            if (g == null) { output.WriteLine("no active object named " + name); return; }
+            UnityEngine.Player.Send(g, "OnPress", true);
+            UnityEngine.Player.Send(g, "OnDrag", Vector2.zero);
+            if (target != null && target.GetComponent<Collider>() is Collider c && c.enabled && (g.GetComponent<Collider>() == null || g.GetComponent<Collider>().enabled))
+                UnityEngine.Player.Send(g, "OnTriggerEnter", c);
+            UnityEngine.Player.Send(g, "OnPress", false);
         }
 
         // The renderer's part: one line per active object carrying a label or input with text or one of the game's components.

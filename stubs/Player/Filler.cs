@@ -41,6 +41,7 @@ FarmBlock: PrefabUIFarm=UIFarmBlockMenu PrefabUIFarmInGrowth=UIFarmBlockInGrowth
 GameBehaviour: PrefabHPBar=UIHpBar
 HelperBase: PrefabUIDialog=UIGodDialog
 Login: PrefabBoardcastItem=UIBoardcastMsg
+Floats: PrefabMesh=Animation
 Makeup: PrefabUIOperation=UITotemInfo
 PoolBlock: PrefabFloat=Floats PrefabPoolComfirm=PoolComformDlg PrefabSelectFloatsMenu=PoolSelectFloats PrefabUIFloatPull=UIFloatPullUp
 Product: PrefabWorkTool=Equip PrefabCarryItem=Equip
@@ -57,7 +58,7 @@ UICombatList: PrefabCombatItem=UIMessageCombatItem
 UICombatTips: PrefabResourceItem=UIPriceItem
 UIFactory: PrefabEmptySlot=UISlotNums PrefabProductItem=UIFactoryIcon PrefabWorkingItem=UIFactoryWorkItem
 UIFactoryInfoBase: PrefabProductItem=UIPriceItem
-UIFarmBlockInGrowth: PrefabUIFarmGatherItem=UIFarmItem
+UIFarmBlockMenu: PrefabUIFarmGatherItem=UIFarmItem
 UIFriendshipBoard: PrefabTribeFriendshipItem=UIFriendshipItem PrefabTribeItem=UIChildTribeItem
 UIGetReward: PriceItem=UIPriceItem+TweenScale
 UIHome: PrefabFuncContentList0=UIHomeFuncProperty PrefabFuncContentList1=UIHomeFuncSkillList PrefabFuncContentList2=UIHomeEquipList PrefabFuncContentList3=UIHomeMounts
@@ -151,7 +152,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
 
         // The components a class takes from its own object, which its object therefore carries.
         static readonly Dictionary<string, string> own = Table(@"
-: AvatarTalk=UIFlip BGMusic=AudioSource CameraShake=TweenPosition GameBehaviour=BoxCollider PoolBlock=BoxCollider SliderColorGradient=UISlider UIBoat=TweenPosition
+: AvatarTalk=UIFlip BGMusic=AudioSource CameraShake=TweenPosition GameBehaviour=BoxCollider PoolBlock=BoxCollider PoolFish=Animation SliderColorGradient=UISlider UIBoat=TweenPosition
 : UIBuildingDragItem=BoxCollider UIBuildingItem=UIButton UIButtonBase=TweenScale+UIButtonMessage+UISprite UIChildTribeIcon=BoxCollider UIFarmItem=BoxCollider
 : UIFogBlock=TweenAlpha UIHouse=TweenPosition UITabFuncIcon=UISprite UITaskDrag=SpringPosition UIButton=BoxCollider+UISprite");
 
@@ -180,11 +181,17 @@ UIHomeFuncSkillItem: UIBtnClick=");
         {
             if (type.IsAbstract) type = types.Values.Where(type.IsAssignableFrom).OrderBy(t => t.Name).First();
             var c = (Component)addComponent.MakeGenericMethod(type).Invoke(g, null);
+            Own(g, type);
+            return c;
+        }
+
+        // Adds the components this type takes from its own object, unless the object has them.
+        static void Own(GameObject g, Type type)
+        {
             for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 if (own.TryGetValue(t.Name, out string s))
                     foreach (Type o in s.Split('+').Select(x => types[x]))
                         if (!g.GetComponents<Component>().Any(o.IsInstanceOfType)) Add(g, o);
-            return c;
         }
 
         /// <summary>A child of the parent named after the field, carrying these components.</summary>
@@ -297,7 +304,11 @@ UIHomeFuncSkillItem: UIBtnClick=");
                     for (int i = 0; table == "Task" && i <= steps && steps > 0; i++) paths.AddRange(new[] { "Root/PrefabUIBoat" + id + "_" + i, "Root/PrefabUIIsland" + id + "_" + i });
                 }
             foreach (string path in paths.Distinct())
-                if (Resources.Load("Bundles/" + path) is GameObject p) FillPrefab(p);
+                if (Resources.Load("Bundles/" + path) is GameObject p)
+                {
+                    foreach (MonoBehaviour k in p.GetComponents<MonoBehaviour>()) Own(p, k.GetType());
+                    FillPrefab(p);
+                }
         }
     }
 }
