@@ -131,13 +131,7 @@ public class BattleInfo
     public bool HasEnoughWarriors()
     {
         TribeInst my_tribe = AccountInfo.MyTribe;
-        if (my_tribe != null && (my_tribe.WarriorInstList.Count > 0 || my_tribe.GetPoweredAvatarInst() != null))
-        {
-            return true;
-        }
-
-        CommonNetwork.Instance.BeginWarning(Localization.Get("NotEnoughWarriors"));
-        return false;
+        return my_tribe != null && (my_tribe.WarriorInstList.Count > 0 || my_tribe.GetPoweredAvatarInst() != null);
     }
 
     /// <summary>
