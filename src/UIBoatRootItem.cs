@@ -27,5 +27,8 @@ public class UIBoatRootItem : MonoBehaviour
 
 	public void SetVisible(bool visible)
 	{
+		if (UISpriteIcon != null) {
+			UISpriteIcon.gameObject.SetActive(visible);
+		}
 	}
 }

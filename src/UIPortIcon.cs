@@ -121,7 +121,8 @@ public class UIPortIcon : MonoBehaviour
 
     public void UpdateStatus()
     {
-        
+        m_is_enable = m_task_item.IsEnable;
+        UpdatePortState();
     }
 
     /// <summary>

@@ -1541,6 +1541,11 @@ public class UITaskBoard : UIGameBehavier
                             NetworkDispatcher.Instance.SubmitTaskInstValidBoatRoot(MyTribe.ID, task_data.ID);
                         }
                     }
+                    else if (task_data.MyTaskType == TaskType.Port || task_data.MyTaskType == TaskType.Island)
+                    {
+                        // Offline the port or sea route gets here the instance the server gives it on validation.
+                        TaskInfo.Instance.FinishTask(MyTribe.ID, task_data.ID, 0, 0);
+                    }
                 }
 
                 if (task_inst != null)

@@ -76,8 +76,7 @@ public class UITribePowerInfo : MonoBehaviour
 
     void UpdatePower()
     {
-        // m_need_product_count is reset to zero here and never raised in this class, so
-        // OnClickFullPower does nothing while it stays zero.
+        // m_need_product_count stays zero at full power, so OnClickFullPower then does nothing.
         m_need_product_count = 0;
         m_last_power = m_tribe_inst.Power;
 
@@ -105,7 +104,7 @@ public class UITribePowerInfo : MonoBehaviour
 
         if (UIBtnFullPower != null)
         {
-            UIBtnFullPower.gameObject.SetActive(false);
+            UIBtnFullPower.gameObject.SetActive(need_update);
         }
 
         if (UILabelCountdown != null)
@@ -119,6 +118,14 @@ public class UITribePowerInfo : MonoBehaviour
             if (UIPriceProduct != null && restore_res != null)
             {
                 UIPriceProduct.Create(CroodsLibs.LocalData.ProductType.Product, restore_res.ProductID, restore_res.Count, -1, true);
+            }
+            if (restore_res != null)
+            {
+                m_need_product_count = restore_res.Count;
+                if (UIPriceDimonds != null)
+                {
+                    UIPriceDimonds.Create(CroodsLibs.LocalData.ProductType.Diamond, 0, CroodsLibs.CommonManager.Instance.ConvertMoneyToDiamond(restore_res.MyData.Money * restore_res.Count));
+                }
             }
         }
 

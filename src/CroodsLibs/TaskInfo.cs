@@ -74,7 +74,8 @@ namespace CroodsLibs
 
         /// <summary>
         /// Finished means won at least once: stars now, or a finish count kept after a reset to
-        /// replay. An Empty task counts once its instance exists, since it is finished with 0 stars.
+        /// replay. An Empty task or a port counts once its instance exists: the one is finished with
+        /// 0 stars, the other opened, and its sea routes sail before it has stars.
         /// </summary>
         private bool IsFinished(TribeInst tribe, int task_id)
         {
@@ -83,7 +84,7 @@ namespace CroodsLibs
                 return true;
             }
             TaskInst inst = tribe.FindTaskInstByProtoID(task_id);
-            return inst != null && (inst.FinishStars > 0 || inst.TotalFinishCount > 0 || inst.MyData.MyTaskType == LocalData.TaskType.Empty);
+            return inst != null && (inst.FinishStars > 0 || inst.TotalFinishCount > 0 || inst.MyData.MyTaskType == LocalData.TaskType.Empty || inst.MyData.MyTaskType == LocalData.TaskType.Port);
         }
 
         public bool ValidTaskByHomeGrade(int tribe_inst_id, int task_id)

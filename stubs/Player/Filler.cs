@@ -136,6 +136,9 @@ UIHouse: PrefabFuncContentList=3");
         // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
         static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
 
+        // Widgets the instances of a prefab field do without: the god dialog's speaker and the recruit are models, not icons.
+        static readonly Dictionary<string, string> bare = Table("UIGodDialog: PrefabHero=UISpriteIcon\nUIAvatarRecruit: PrefabAvatar=UISpriteIcon");
+
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
         static readonly Dictionary<string, string> self = Table(@"
@@ -259,7 +262,11 @@ UIHomeFuncSkillItem: UIBtnClick=");
             p = UnityEngine.Player.CreatePrefab(name.StartsWith("Prefab") && name.Length > 6 ? name.Substring(6) : name);
             foreach (Type t in Carried(c, decl, name, type)) Add(p, t);
             prefabs[key] = p;
-            return FillPrefab(p);
+            FillPrefab(p);
+            if (Lookup(bare, c, decl, name, out string w))
+                foreach (Component k in p.GetComponents<Component>())
+                    if (k.GetType().GetField(w)?.GetValue(k) is Component x) { UnityEngine.Object.DestroyImmediate(x.gameObject); k.GetType().GetField(w).SetValue(k, null); }
+            return p;
         }
 
         static bool IsPrefab(string name) { return name.StartsWith("Prefab") || name.StartsWith("prefab") || name == "PriceItem"; }
