@@ -120,6 +120,11 @@ UIRootBoxItem: UISpriteBG=UISprite+TweenAlpha
 UITaskBoard: UIBtnBoat=UIButton+TweenRotation
 UITechnology: WarriorListRoot=UIGrid");
 
+        static readonly Dictionary<Type, Vector3> bodies = new Dictionary<Type, Vector3> { [typeof(Building)] = new Vector3(300, 300, 0), [typeof(Avatar)] = new Vector3(80, 160, 0) };
+
+        // An effect that plays once lasts a second, as its art does; these loop until they are removed.
+        static readonly Regex looping = new Regex("Idle|InBuild|Working|Full|Point|Nu$|Range|Dragging|Waiting|OnBuilding|Collction|Sky|Buff|Bullet|Indicator|Probe");
+
         // Objects the code finds by a name other than their field's.
         static readonly Dictionary<string, string> names = Table("UITribeInfo: UIBtnHeroHome=BtnHero");
 
@@ -134,8 +139,9 @@ UIHome: PrefabFuncContentList=4
 UIHomeEquip: PrefabFuncContentList=2
 UIHouse: PrefabFuncContentList=3");
 
-        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
+        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item without
+        // an icon shows the avatar's model (the dialogs, the recruit and hero panels play its animations).
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=");
 
         // Widgets the instances of a prefab field do without: the god dialog's speaker and the recruit are models, not icons.
         static readonly Dictionary<string, string> bare = Table("UIGodDialog: PrefabHero=UISpriteIcon\nUIAvatarRecruit: PrefabAvatar=UISpriteIcon");
@@ -268,6 +274,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
             if (prefabs.TryGetValue(key, out GameObject p) && p) return p;
             p = UnityEngine.Player.CreatePrefab(name.StartsWith("Prefab") && name.Length > 6 ? name.Substring(6) : name);
             foreach (Type t in Carried(c, decl, name, type)) Add(p, t);
+            foreach (EffectBase e in p.GetComponents<EffectBase>()) if (!looping.IsMatch(name)) e.Duration = 1f;
             prefabs[key] = p;
             FillPrefab(p);
             if (Lookup(bare, c, decl, name, out string w))
@@ -315,6 +322,8 @@ UIHomeFuncSkillItem: UIBtnClick=");
                 {
                     foreach (MonoBehaviour k in p.GetComponents<MonoBehaviour>()) Own(p, k.GetType());
                     FillPrefab(p);
+                    // The body of a building's or avatar's art, which its prefab's collider spans (GameBehaviour's BodyRect).
+                    foreach (var b in bodies) if (p.GetComponents<Component>().Any(b.Key.IsInstanceOfType)) (p.GetComponent<BoxCollider>() ?? (BoxCollider)Add(p, typeof(BoxCollider))).size = b.Value;
                 }
         }
     }
