@@ -192,6 +192,19 @@ public class OrderManager : MonoBehaviour
         if (!m_cur_order_list.Contains(order_inst))
         {
             m_cur_order_list.Add(order_inst);
+            // The ordering tribe's master brings the order to the gate, or the one still waiting there takes it.
+            if (order_inst.OrderTribeInst != null && order_inst.MyStatus != OrderState.Rejected)
+            {
+                Avatar avatar = FindAvatarByTribeInstID(order_inst.OrderTribeInstID);
+                if (avatar == null)
+                {
+                    CreateOrderAvatar(order_inst.OrderTribeInst.MasterInstID, order_inst, is_new);
+                }
+                else
+                {
+                    avatar.CurOrderID = order_inst.ID;
+                }
+            }
             CheckOrderIsAchieved(order_inst, 0);
             if (order_inst.OrderTribeInst != null)
             {

@@ -133,8 +133,9 @@ UIHome: PrefabFuncContentList=4
 UIHomeEquip: PrefabFuncContentList=2
 UIHouse: PrefabFuncContentList=3");
 
-        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
+        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item
+        // without an icon shows the avatar's model (the dialog, mounts and recruit screens play its animations).
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=");
 
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
