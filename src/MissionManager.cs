@@ -366,6 +366,10 @@ public class MissionManager : MonoBehaviour
 
     void OnUIBehavierClosed(UIGameBehavier ui_obj)
     {
+        if (!m_is_refreshing_tips)
+        {
+            StartCoroutine(WaitToRefreshTips());
+        }
     }
 
     IEnumerator WaitToRefreshTips()

@@ -2906,6 +2906,7 @@ namespace CroodsLibs
                     MissionData m_data = LocalDataManager.Instance.DataBank.MissionList[idx];
                     MissionInst m_inst = MissionInfo.Instance.GenerateMissionInst(this.TribeInstID, m_data.ID);
                     result.Add(m_inst);
+                    LastMissionProtoID = idx + 1;
 
                     //-----------
                     if (m_data.MyType == MissionType.Main)
