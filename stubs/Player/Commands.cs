@@ -9,7 +9,7 @@ using UnityEngine;
 namespace GameStart
 {
     /// <summary>
-    /// click &lt;object&gt; &lt;handler&gt; | input &lt;object&gt; &lt;text&gt; | wait &lt;seconds&gt; | show | quit; an object is a name, a path or name#n.
+    /// click &lt;object&gt; &lt;handler&gt; (object: name, path or name#n) | input &lt;object&gt; &lt;text&gt; | wait &lt;seconds&gt; | show | quit.
     /// </summary>
     public class Commands
     {
@@ -49,12 +49,12 @@ namespace GameStart
             else output.WriteLine("unknown command: " + line.Trim());
         }
 
-        // An active object by name or path; "name#n" is the n-th active object of that name, in creation order (list items).
+        // An object by name or path; name#n picks the n-th active object of that name, in creation order (store items, catalogs ...).
         static GameObject Find(string name)
         {
-            int k = name.LastIndexOf('#');
-            if (k < 0 || !int.TryParse(name.Substring(k + 1), out int n)) return GameObject.Find(name);
-            return UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy && o.name == name.Substring(0, k)).Skip(n - 1).FirstOrDefault();
+            int i = name.LastIndexOf('#');
+            if (i < 0 || !int.TryParse(name.Substring(i + 1), out int n)) return GameObject.Find(name);
+            return UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy && o.name == name.Substring(0, i)).Skip(n - 1).FirstOrDefault();
         }
 
         // The click of a button wired to this handler: the first component of the object or its parents that has it runs it,
