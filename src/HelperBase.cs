@@ -121,9 +121,14 @@ public abstract class HelperBase : MonoBehaviour
         m_has_initialized = true;
     }
 
+    /// <summary>
+    /// Queues the step's lines and shows the first; clicks or the autopilot show the rest.
+    /// </summary>
     protected virtual void ShowDialog()
     {
-
+        CurHelperData.MyStage = HelperStage.InDialog;
+        m_dialog_queue = new Queue<DialogData>(CroodsLibs.LocalDataManager.Instance.DataBank.DialogDB[CurHelperData.DialogID]);
+        ShowNextDialog(false);
     }
 
     protected virtual void ShowNextDialog(bool close_prev)

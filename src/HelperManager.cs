@@ -87,8 +87,28 @@ public class HelperManager : HelperBase
         }
     }
 
+    /// <summary>
+    /// The current step is the first in the table, by ID, that has not started yet; a step with no
+    /// trigger event starts at once.
+    /// </summary>
     protected override void LoadCurHelper()
     {
+        CurHelperData = null;
+        foreach (LocalData.HelperData data in LocalDataManager.Instance.DataBank.HelperDB.Values)
+        {
+            if (data.MyStage == LocalData.HelperStage.None && (CurHelperData == null || data.ID < CurHelperData.ID))
+            {
+                CurHelperData = data;
+            }
+        }
+        if (CurHelperData != null)
+        {
+            PreInitialHelper();
+            if (CurHelperData.MyTriggerType == LocalData.HelperTriggerType.None)
+            {
+                StartHelper();
+            }
+        }
     }
 
     /// <summary>
@@ -461,7 +481,6 @@ public class HelperManager : HelperBase
                 }
             }
             ClearResources();
-            // Does nothing in this class, so no next step is loaded here.
             LoadCurHelper();
         }
     }

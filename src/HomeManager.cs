@@ -345,6 +345,9 @@ public class HomeManager : MonoBehaviour {
         if (PrefabMissionManager != null && m_missionmanager_obj == null) {
             m_missionmanager_obj = Common.CreateObject(PrefabMissionManager, this.gameObject);
         }        
+        if (RemindManager.Instance != null) {
+            RemindManager.Instance.Initialize(UIRemaindRoot);
+        }
         Common.DebugLog(LogLevel.Log, "Finish Initial Managers. ");
 
         // Fills the power wait list with the child tribes, then the player's own tribe, but only

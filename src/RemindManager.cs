@@ -84,6 +84,15 @@ public class RemindManager : MonoBehaviour
     /// <param name="revent">提醒事件</param>
     public void AddReminder(GameBehaviour target, RemindEvent revent)
     {
+        // A reminder already listed for this target and event only flashes again.
+        RemindItem item = FindReminder(target, revent);
+        if (item == null)
+        {
+            item = Common.CreateObject(PrefabRemindItem, ItemRoot).GetComponent<RemindItem>();
+            item.Create(target, revent);
+            InsertReminderItem(item);
+        }
+        item.StartFlash();
     }
 
     private void InsertReminderItem(RemindItem item)

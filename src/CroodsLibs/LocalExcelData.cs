@@ -1073,6 +1073,7 @@ public void Load(bool generate_bin, int platform)
     RoleGradeGrowthDB = ParseXmlObject<RoleGradeGrowthData>("GradeGrowthID");
     RoleEvolutionDB = ParseXmlObject<RoleEvolutionData>("ID");
     DialogDB = ParseXmlListObject<DialogData>("DialogID");
+    HelperDB = ParseXmlObject<HelperData>("ID");
     EquipGradeExpDB = ParseXmlListObject<EquipGradeExpData>("GradeExpID");
     EquipGradeGrowthDB = ParseXmlObject<EquipGradeGrowthData>("GradeGrowthID");
     EquipEvolutionDB = ParseXmlObject<EquipEvolutionData>("ID");
