@@ -200,7 +200,14 @@ namespace GameServer
                 Account a;
                 if (!Tokens.TryGetValue(r.S(), out a)) { r.A.Write(-1); return; }
                 r.Acc = a;
-                r.My?.GetOnline();
+                TribeInst t = r.My;
+                if (t != null)
+                {
+                    t.GetOnline();
+                    // the rank the tribe logs in with stands for yesterday's closing rank (the rank reward's)
+                    TribeInfo.Instance.GetTribeInstIDListByRank(1, int.MaxValue);
+                    t.LastRank = t.GetCurRankByStar();
+                }
                 r.A.Write(a.TribeID);
             },
             [EVENT_MGS_OFFLINE_CLIENTSEND_TO_GAMESERVEROFFLINE] = r => r.My?.GoOffline(),
