@@ -57,12 +57,14 @@ namespace GameStart
             return UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy && o.name == name.Substring(0, i)).Skip(n - 1).FirstOrDefault();
         }
 
-        // The click of a button wired to this handler: the first component of the object or its parents that has it runs it,
-        // with UIButton.current naming the clicked button meanwhile.
+        // The click of a button wired to this handler: the components of the object, or else of its nearest parent, that have
+        // it run it (as a message reaches every component of its object), with UIButton.current naming the clicked button meanwhile.
         static void Click(GameObject g, string name, string handler, TextWriter output)
         {
             if (g == null) { output.WriteLine("no active object named " + name); return; }
             for (Transform t = g.transform; t != null; t = t.parent)
+            {
+                bool ran = false;
                 foreach (MonoBehaviour b in t.gameObject.GetComponents<MonoBehaviour>())
                     for (Type type = b.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
                     {
@@ -74,8 +76,11 @@ namespace GameStart
                         try { m.Invoke(b, m.GetParameters().Length == 0 ? null : new object[] { g }); }
                         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
                         finally { UIButton.current = previous; }
-                        return;
+                        ran = true;
+                        break;
                     }
+                if (ran) return;
+            }
             output.WriteLine("no handler " + handler + " on " + name + " or its parents");
         }
 

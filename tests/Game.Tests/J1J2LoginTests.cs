@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using CroodsLibs;
 using GameStart;
 using UnityEngine;
@@ -14,8 +10,7 @@ using Xunit;
 public class J1J2LoginTests : IDisposable
 {
     readonly string data = Path.Combine(Path.GetTempPath(), "J1J2LoginTests-" + Guid.NewGuid().ToString("N"));
-    Process server;
-    int loginPort;
+    ServerStandIn server;
     Commands commands;
 
     public J1J2LoginTests() { Scenes.Reset(); }
@@ -23,46 +18,13 @@ public class J1J2LoginTests : IDisposable
     public void Dispose()
     {
         Scenes.Reset();
-        server?.Kill(true);
         server?.Dispose();
         if (Directory.Exists(data)) Directory.Delete(data, true);
     }
 
-    // The client reads the game port as a signed 16-bit value, so the ports are taken below 32768.
-    static int FreePort()
-    {
-        for (var random = new System.Random(); ; )
-        {
-            var probe = new TcpListener(IPAddress.Loopback, random.Next(20000, 32768));
-            try { probe.Start(); return ((IPEndPoint)probe.LocalEndpoint).Port; }
-            catch (SocketException) { }
-            finally { probe.Stop(); }
-        }
-    }
+    void StartServer(string options = "") { server = new ServerStandIn(options); }
 
-    void StartServer(string options = "")
-    {
-        loginPort = FreePort();
-        var info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --login-port {loginPort} --game-port {FreePort()} {options}")
-            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-        var listening = new ManualResetEventSlim();
-        server = new Process { StartInfo = info };
-        server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("listening")) listening.Set(); };
-        server.Start();
-        server.BeginOutputReadLine();
-        Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the server stand-in did not start");
-    }
-
-    // Runs frames until the condition holds, at most the given game time; the replies come on the network's threads.
-    void Until(Func<bool> done, float seconds = 30)
-    {
-        for (float t = 0; !done(); t += 0.1f)
-        {
-            Assert.True(t < seconds, "timed out");
-            commands.Execute("wait 0.1", TextWriter.Null);
-            Thread.Sleep(10);
-        }
-    }
+    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
 
     string Shown()
     {
@@ -71,30 +33,13 @@ public class J1J2LoginTests : IDisposable
         return screen.ToString();
     }
 
-    // Starts at login pointed at the stand-in and waits for the login server's connection.
-    void OpenLogin()
-    {
-        Scenes.Start("login", data);
-        NetworkDispatcher.Instance.DebugServerPort = loginPort.ToString();
-        commands = new Commands(false);
-        Until(() => CommonNetwork.Instance.CurConnectState == CommonNetwork.ConnectState.ConnectToLogin);
-    }
+    void OpenLogin() { commands = server.OpenLogin(data); }
 
-    void Type(string name, string password, string click)
-    {
-        foreach (string line in new[] { "click BtnSDK OnClickSDK", "input UIInputUsername " + name, "input UIInputPassword " + password, click })
-            commands.Execute(line, TextWriter.Null);
-    }
+    void Type(string name, string password, string click) { ServerStandIn.Type(commands, name, password, click); }
 
-    // Home has set up its world with the player's tribe.
-    static bool AtHome() { return Application.loadedLevelName == "home" && WorldManager.Instance != null && WorldManager.Instance.MyTribeInstID != 0; }
+    void RegisterAndReachHome(string name, string password) { commands = server.ReachHome(data, name, password, "click BtnNew OnClickRegister"); }
 
-    void RegisterAndReachHome(string name, string password)
-    {
-        OpenLogin();
-        Type(name, password, "click BtnNew OnClickRegister");
-        Until(AtHome);
-    }
+    static bool AtHome() { return ServerStandIn.AtHome(); }
 
     [Fact]
     public void RegisterThenLogInReachesHomeWithTheTribeFromTheReply()
