@@ -259,4 +259,46 @@ public class J20to24RankGiftOptionsTests : IDisposable
         Assert.Null(Shown<RemindItem>());
         Assert.Contains(UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy).Select(o => o.GetComponent<UIHelpIndicator>()), i => i != null && i.MyTarget == home);
     }
+
+    [Fact]
+    public void J24OptionsToggleSoundAndMusicThenReturnToLogin()
+    {
+        server = new ServerStandIn();
+        Home();
+        NetworkDispatcher.Instance.DebugServerPort = server.LoginPort.ToString();
+        AudioSource bgm = BGMusic.Instance.GetComponent<AudioSource>();
+        string shown = Run("click UITribeInfo OnClickOption", "wait 0.5", "show");
+        Assert.Contains("UILabelSound: DisableSound", shown);
+        Assert.Contains("UIMaskDark(Clone) [UIBaseMask]", shown);
+        Assert.True(bgm.isPlaying);
+        Assert.Contains("UILabelSound: EnableSound", Run("click UIOption(Clone) OnClickSound", "click UIOption(Clone) OnClickMusic", "wait 0.1", "show"));
+        Assert.False(bgm.isPlaying);
+        Assert.Equal(0f, NGUITools.soundVolume);
+        Assert.Equal(0, PlayerPrefs.GetInt("EnableSound", 1));
+        Assert.Equal(0, PlayerPrefs.GetInt("EnableMusic", 1));
+        Assert.Contains("LableWarningText: NotOpened", Run("click UIOption(Clone) OnClickPoint", "wait 0.1", "show"));
+        Run("click UIOption(Clone) OnClickSound");
+        Assert.True(bgm.isPlaying);
+
+        Run("click UIOption(Clone) OnClickReturnLogin");
+        Until(() => Application.loadedLevelName == "login" && CommonNetwork.Instance.CurConnectState == CommonNetwork.ConnectState.ConnectToLogin);
+    }
+
+    [Fact]
+    public void OptionsCloseByTheirMaskEscapeTogglesThemAtHomeAndExitQuits()
+    {
+        Home();
+        Run("click UITribeInfo OnClickOption", "wait 0.5", "click UIMaskDark(Clone) OnClick", "wait 0.1");
+        Assert.Null(Shown<UIBattlePause>());
+        Assert.Contains("UILabelTribeName: ", Run("show"));
+        UnityEngine.Player.PressKey(KeyCode.Escape);
+        Run("wait 0.1");
+        Assert.NotNull(Shown<UIBattlePause>());
+        UnityEngine.Player.PressKey(KeyCode.Escape);
+        Run("wait 0.1");
+        Assert.Null(Shown<UIBattlePause>());
+        Assert.Null(Common.Instance.CurMaskObj);
+        Run("click UITribeInfo OnClickOption", "wait 0.5", "click UIOption(Clone) OnClickExit");
+        Assert.True(commands.Quit);
+    }
 }
