@@ -73,7 +73,7 @@ public class J15BattleTests : IDisposable
     // Task 1 from the map: its icon, the opening dialog, the battle button.
     void StartTaskOne()
     {
-        Run("click BtnMap OnClickMap", "wait 3", "click UITaskItem(Clone)/ChildTribeIcon(Clone)/UIBoxTitle(Clone)/BtnIcon OnClickTask", "wait 1");
+        Run("click BtnMap OnClickMap", "wait 3", "click PrefabTask1(Clone)/ChildTribeIcon(Clone)/UIBoxTitle(Clone)/BtnIcon OnClickTask", "wait 1");
         ClickDialogs();
         Run("click TaskInfo(Clone) OnClickBattleTribe", "wait 2");
         Assert.Equal("battle", Application.loadedLevelName);
