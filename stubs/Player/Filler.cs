@@ -41,6 +41,7 @@ FarmBlock: PrefabUIFarm=UIFarmBlockMenu PrefabUIFarmInGrowth=UIFarmBlockInGrowth
 GameBehaviour: PrefabHPBar=UIHpBar
 HelperBase: PrefabUIDialog=UIGodDialog
 Login: PrefabBoardcastItem=UIBoardcastMsg
+Floats: PrefabMesh=Animation
 Makeup: PrefabUIOperation=UITotemInfo
 PoolBlock: PrefabFloat=Floats PrefabPoolComfirm=PoolComformDlg PrefabSelectFloatsMenu=PoolSelectFloats PrefabUIFloatPull=UIFloatPullUp
 Product: PrefabWorkTool=Equip PrefabCarryItem=Equip
@@ -57,7 +58,7 @@ UICombatList: PrefabCombatItem=UIMessageCombatItem
 UICombatTips: PrefabResourceItem=UIPriceItem
 UIFactory: PrefabEmptySlot=UISlotNums PrefabProductItem=UIFactoryIcon PrefabWorkingItem=UIFactoryWorkItem
 UIFactoryInfoBase: PrefabProductItem=UIPriceItem
-UIFarmBlockInGrowth: PrefabUIFarmGatherItem=UIFarmItem
+UIFarmBlockMenu: PrefabUIFarmGatherItem=UIFarmItem
 UIFriendshipBoard: PrefabTribeFriendshipItem=UIFriendshipItem PrefabTribeItem=UIChildTribeItem
 UIGetReward: PriceItem=UIPriceItem+TweenScale
 UIHome: PrefabFuncContentList0=UIHomeFuncProperty PrefabFuncContentList1=UIHomeFuncSkillList PrefabFuncContentList2=UIHomeEquipList PrefabFuncContentList3=UIHomeMounts
@@ -142,6 +143,9 @@ UIHouse: PrefabFuncContentList=3");
         // an icon shows the avatar's model (the dialogs, the recruit and hero panels play its animations).
         static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=");
 
+        // Widgets the instances of a prefab field do without: the god dialog's speaker and the recruit are models, not icons.
+        static readonly Dictionary<string, string> bare = Table("UIGodDialog: PrefabHero=UISpriteIcon\nUIAvatarRecruit: PrefabAvatar=UISpriteIcon");
+
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
         static readonly Dictionary<string, string> self = Table(@"
@@ -157,7 +161,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
 
         // The components a class takes from its own object, which its object therefore carries.
         static readonly Dictionary<string, string> own = Table(@"
-: AvatarTalk=UIFlip BGMusic=AudioSource CameraShake=TweenPosition GameBehaviour=BoxCollider PoolBlock=BoxCollider SliderColorGradient=UISlider UIBoat=TweenPosition
+: AvatarTalk=UIFlip BGMusic=AudioSource CameraShake=TweenPosition GameBehaviour=BoxCollider PoolBlock=BoxCollider PoolFish=Animation SliderColorGradient=UISlider UIBoat=TweenPosition
 : UIBuildingDragItem=BoxCollider UIBuildingItem=UIButton UIButtonBase=TweenScale+UIButtonMessage+UISprite UIChildTribeIcon=BoxCollider UIFarmItem=BoxCollider
 : UIFogBlock=TweenAlpha UIHouse=TweenPosition UITabFuncIcon=UISprite UITaskDrag=SpringPosition UIButton=BoxCollider+UISprite");
 
@@ -186,11 +190,17 @@ UIHomeFuncSkillItem: UIBtnClick=");
         {
             if (type.IsAbstract) type = types.Values.Where(type.IsAssignableFrom).OrderBy(t => t.Name).First();
             var c = (Component)addComponent.MakeGenericMethod(type).Invoke(g, null);
+            Own(g, type);
+            return c;
+        }
+
+        // Adds the components this type takes from its own object, unless the object has them.
+        static void Own(GameObject g, Type type)
+        {
             for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 if (own.TryGetValue(t.Name, out string s))
                     foreach (Type o in s.Split('+').Select(x => types[x]))
                         if (!g.GetComponents<Component>().Any(o.IsInstanceOfType)) Add(g, o);
-            return c;
         }
 
         /// <summary>A child of the parent named after the field, carrying these components.</summary>
@@ -266,7 +276,11 @@ UIHomeFuncSkillItem: UIBtnClick=");
             foreach (Type t in Carried(c, decl, name, type)) Add(p, t);
             foreach (EffectBase e in p.GetComponents<EffectBase>()) if (!looping.IsMatch(name)) e.Duration = 1f;
             prefabs[key] = p;
-            return FillPrefab(p);
+            FillPrefab(p);
+            if (Lookup(bare, c, decl, name, out string w))
+                foreach (Component k in p.GetComponents<Component>())
+                    if (k.GetType().GetField(w)?.GetValue(k) is Component x) { UnityEngine.Object.DestroyImmediate(x.gameObject); k.GetType().GetField(w).SetValue(k, null); }
+            return p;
         }
 
         static bool IsPrefab(string name) { return name.StartsWith("Prefab") || name.StartsWith("prefab") || name == "PriceItem"; }
@@ -306,9 +320,10 @@ UIHomeFuncSkillItem: UIBtnClick=");
             foreach (string path in paths.Distinct())
                 if (Resources.Load("Bundles/" + path) is GameObject p)
                 {
+                    foreach (MonoBehaviour k in p.GetComponents<MonoBehaviour>()) Own(p, k.GetType());
                     FillPrefab(p);
                     // The body of a building's or avatar's art, which its prefab's collider spans (GameBehaviour's BodyRect).
-                    foreach (var b in bodies) if (p.GetComponents<Component>().Any(b.Key.IsInstanceOfType)) ((BoxCollider)Add(p, typeof(BoxCollider))).size = b.Value;
+                    foreach (var b in bodies) if (p.GetComponents<Component>().Any(b.Key.IsInstanceOfType)) (p.GetComponent<BoxCollider>() ?? (BoxCollider)Add(p, typeof(BoxCollider))).size = b.Value;
                 }
         }
     }
