@@ -1,10 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using CroodsLibs;
 using GameStart;
@@ -18,8 +15,8 @@ using static CroodsLibs.LocalData;
 public class J15BattleTests : IDisposable
 {
     readonly string data = Path.Combine(Path.GetTempPath(), "J15BattleTests-" + Guid.NewGuid().ToString("N"));
-    readonly Commands commands = new Commands(false);
-    Process server;
+    Commands commands = new Commands(false);
+    ServerStandIn server;
 
     public J15BattleTests()
     {
@@ -32,7 +29,6 @@ public class J15BattleTests : IDisposable
     public void Dispose()
     {
         Scenes.Reset();
-        server?.Kill(true);
         server?.Dispose();
         Directory.Delete(data, true);
     }
@@ -49,23 +45,6 @@ public class J15BattleTests : IDisposable
                 for (float t = float.Parse(line.Substring(5), CultureInfo.InvariantCulture); t > 0; t -= 0.1f) { commands.Execute("wait 0.1", screen); Thread.Sleep(10); }
             else commands.Execute(line, screen);
         return screen.ToString();
-    }
-
-    void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Run("wait 0.1")) Assert.True(clock.Elapsed < TimeSpan.FromMinutes(1), "timed out");
-    }
-
-    // The client reads the game port as a signed 16-bit value, so the ports are taken below 32768.
-    static int FreePort()
-    {
-        for (var random = new System.Random(); ; )
-        {
-            var probe = new TcpListener(IPAddress.Loopback, random.Next(20000, 32768));
-            try { probe.Start(); return ((IPEndPoint)probe.LocalEndpoint).Port; }
-            catch (SocketException) { }
-            finally { probe.Stop(); }
-        }
     }
 
     static Avatar[] Fighters(int team) { return WorldManager.Instance.TotalAvatarList.ToArray().Where(a => a.Team == team && a != Battle.MyHero).ToArray(); }
@@ -276,25 +255,14 @@ public class J15BattleTests : IDisposable
     public void OnlineTaskBattleIsFinishedByTheServerAndItsRewardsReachTheTribe()
     {
         Scenes.Reset();
-        int port = FreePort();
-        var listening = new ManualResetEventSlim();
-        server = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --login-port {port} --game-port {FreePort()}")
-            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false } };
-        server.OutputDataReceived += (o, e) => { if (e.Data != null && e.Data.StartsWith("listening")) listening.Set(); };
-        server.Start();
-        server.BeginOutputReadLine();
-        Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the server stand-in did not start");
-        Scenes.Start("login", data);
-        NetworkDispatcher.Instance.DebugServerPort = port.ToString();
-        Until(() => CommonNetwork.Instance.CurConnectState == CommonNetwork.ConnectState.ConnectToLogin);
-        Run("click BtnSDK OnClickSDK", "input UIInputUsername carol", "input UIInputPassword secret", "click BtnNew OnClickRegister");
-        Until(() => Application.loadedLevelName == "home" && WorldManager.Instance != null && WorldManager.Instance.MyTribeInstID != 0);
+        server = new ServerStandIn();
+        commands = server.ReachHome(data, "carol", "secret", "click BtnNew OnClickRegister");
         Run("wait 3");
         int money = Tribe.Money;
 
         StartTaskOne();
         // the server opened the combat record
-        Until(() => BattleInfo.Instance.CurCombatInst != null);
+        ServerStandIn.Until(commands, () => BattleInfo.Instance.CurCombatInst != null);
         Assert.False(BattleInfo.Instance.CurCombatInst.IsLocal);
         Fight();
         ClickDialogs();
@@ -302,7 +270,7 @@ public class J15BattleTests : IDisposable
         // the rewards shown are the server's reply to the finish request
         Assert.Contains("UILabelNums: " + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1 + Environment.NewLine + "      UILabelName: Money", Run("show"));
         Run("click GameResult(Clone) OnClickContinue");
-        Until(() => Application.loadedLevelName == "home" && Tribe.Money == money + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1);
-        Until(() => Tribe.FindTaskInstByProtoID(1) != null && Tribe.FindTaskInstByProtoID(1).FinishStars == 3);
+        ServerStandIn.Until(commands, () => Application.loadedLevelName == "home" && Tribe.Money == money + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1);
+        ServerStandIn.Until(commands, () => Tribe.FindTaskInstByProtoID(1) != null && Tribe.FindTaskInstByProtoID(1).FinishStars == 3);
     }
 }
