@@ -14,7 +14,7 @@ public class J6to9ProductionTests : IDisposable
 {
     const int Money = 4, Woods = 5, MoneyMine = 131, Bakery = 141, Bread = 1401, Wheat = 2101, Carrot = 2102, Carp = 2201;
     readonly string data = Path.Combine(Path.GetTempPath(), "J6to9ProductionTests-" + Guid.NewGuid().ToString("N"));
-    readonly Commands commands = new Commands(false);
+    Commands commands = new Commands(false);
     readonly TribeInst tribe;
 
     public J6to9ProductionTests()
@@ -49,7 +49,7 @@ public class J6to9ProductionTests : IDisposable
 
     BuildingInst Mine { get { return tribe.FindBuildingInstsByProtoID(MoneyMine)[0]; } }
 
-    int Stored(int product) { return tribe.FindBuildingInstsByProtoID(CommonManager.Instance.StoreProtoID).Sum(b => b.GetStorageByProductID(product)); }
+    static int Stored(int product) { return AccountInfo.MyTribe.FindBuildingInstsByProtoID(CommonManager.Instance.StoreProtoID).Sum(b => b.GetStorageByProductID(product)); }
 
     // Fills the general store up to its capacity.
     void FillStore() { tribe.AddStorage(Bread, tribe.MaxStorage - tribe.CurStorage); }
@@ -295,5 +295,31 @@ public class J6to9ProductionTests : IDisposable
         Assert.Contains("LableTips: TimeOut", shown);
         Assert.Equal(3, HomeManager.Instance.MyPool.FishNum);
         Assert.Equal(0, Stored(Carp));
+    }
+
+    [Fact]
+    public void OnlineTheFirstWeedingMakesThePlotOnTheServerWhichKeepsItsHarvest()
+    {
+        Scenes.Reset();
+        using (var server = new ServerStandIn())
+        {
+            commands = server.ReachHome(data, "dora", "secret", "click BtnNew OnClickRegister");
+            Run("wait 3");
+            Assert.True(Plot.MyInst.IsLocal);
+            Run("click FarmBlock(Clone) OnClick", "wait 1", "click UIFarmWeeds(Clone) OnClickWeeds");
+            ServerStandIn.Until(commands, () => !Plot.MyInst.IsLocal);
+            Run("wait 1", "click FarmBlock(Clone) OnClick", "wait 1", "drag Product_2101 FarmBlock(Clone)", "wait 1",
+                "click FarmBlock(Clone) OnClick", "wait 1", "click BtnFinish OnClickFinish", "wait 1",
+                "click FarmBlock(Clone) OnClick", "wait 1", "drag UIFarmGatherItem(Clone) FarmBlock(Clone)", "wait 1");
+            int plot = Plot.InstID, money = AccountInfo.MyTribe.Money, diamonds = AccountInfo.MyTribe.Diamond;
+            Assert.Equal(5, Stored(Wheat));
+
+            Scenes.Reset();
+            commands = server.ReachHome(Path.Combine(data, "again"), "dora", "secret", "click BtnStart OnClickLogin");
+            Assert.Equal(FarmBlockState.Waiting, FarmInfo.Instance.GetFarmInst(plot).MyState);
+            Assert.Equal(5, Stored(Wheat));
+            Assert.Equal(money, AccountInfo.MyTribe.Money);
+            Assert.Equal(diamonds, AccountInfo.MyTribe.Diamond);
+        }
     }
 }
