@@ -222,7 +222,7 @@ public class UIHomeFuncSkillList : UITabContentBase
 			for (int i = 0; i < m_cur_avatar_inst.MyData.SkillIDs.Length; ++i)
 			{
 				// Only skill trees that actually reset locally are sent to the server.
-				if(m_cur_avatar_inst.ResetSkillTree(m_cur_avatar_inst.MyData.SkillIDs[i]))
+				if(m_cur_avatar_inst.ResetSkillTree(m_cur_avatar_inst.MyData.SkillIDs[i]) && AccountInfo.WorkingOnNetwork)
 				{ 
 					NetworkDispatcher.Instance.SubmitAvatarResetSkillTree(m_cur_avatar_inst.ID, m_cur_avatar_inst.MyData.SkillIDs[i]);
 				}

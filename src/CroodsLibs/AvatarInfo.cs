@@ -46,7 +46,7 @@ namespace CroodsLibs
 
         /// <summary>
         /// A new avatar of the LocalAvatarData proto at the given grade (the proto's grade when 0),
-        /// wearing the proto's equipment. A permanent member joins its tribe's lists; any other is
+        /// wearing the proto's equipment and riding its horse. A permanent member joins its tribe's lists; any other is
         /// a passing instance (previews, battle guards, replays) known only here. Warriors and
         /// bosses bring the proto's skills in their slots; a hero studies his.
         /// </summary>
@@ -71,6 +71,7 @@ namespace CroodsLibs
             inst.CreateTimeOA = CommonManager.Instance.CurDateTimeOA;
             inst.StartWorkTimeOA = inst.CreateTimeOA;
             inst.MySkillIDs = new int[0];
+            inst.HorseInstID = a_data.HorseID;
             if (inst.MyType != LocalData.AvatarType.Hero)
             {
                 inst.SkillID1 = a_data.SkillID1;

@@ -1069,6 +1069,7 @@ public void Load(bool generate_bin, int platform)
     BuffDB = ParseXmlObject<BuffData>("ID");
     MissionList = ParseListObject<MissionData>("ID");
     RoleAttribExchangeDB = ParseXmlDictObject<RoleAttribExchangeData>("AvatarType", "AttribType");
+    RoleAttribPointDB = ParseXmlDictObject<RoleAttribPointData>("AttribType", "Grade");
     RoleGradeExpDB = ParseXmlListObject<RoleGradeExpData>("GradeExpID");
     RoleGradeGrowthDB = ParseXmlObject<RoleGradeGrowthData>("GradeGrowthID");
     RoleEvolutionDB = ParseXmlObject<RoleEvolutionData>("ID");
@@ -2580,7 +2581,7 @@ public class RoleAttribPointData
     public int Grade;
     public int NeedPoint;
 }
-// <GradeExpID, <NextGrade, Data>>
+// <AttribType, <Grade, Data>>
 public Dictionary<int, Dictionary<int, RoleAttribPointData>> RoleAttribPointDB = new Dictionary<int, Dictionary<int, RoleAttribPointData>>();
 #endregion
 #region EquipLv

@@ -97,7 +97,7 @@ namespace CroodsLibs
 
         /// <summary>
         /// Builds a tribe of the LocalTribeData proto: its default buildings with their guards, its
-        /// master, its starting money and woods. A player's own tribe (an account, not a child) also
+        /// master (whose horse the tribe owns), its starting money and woods. A player's own tribe (an account, not a child) also
         /// gets the starting diamonds, the default child tribes and its first missions.
         /// </summary>
         public TribeInst GenerateTribeInst(int account_id, int proto_id, string name, int parent_id, int master_id, bool is_child)
@@ -162,6 +162,10 @@ namespace CroodsLibs
                 if (m_inst != null)
                 {
                     inst.MasterInstID = m_inst.ID;
+                    if (m_inst.HorseInstID > 0)
+                    {
+                        inst.AddHorse(m_inst.HorseInstID);
+                    }
                 }
             }
 

@@ -9,7 +9,7 @@ using UnityEngine;
 namespace GameStart
 {
     /// <summary>
-    /// click &lt;object&gt; &lt;handler&gt; | input &lt;object&gt; &lt;text&gt; | wait &lt;seconds&gt; | show | quit.
+    /// click &lt;object&gt; &lt;handler&gt; (object: name, path or name#n) | input &lt;object&gt; &lt;text&gt; | wait &lt;seconds&gt; | show | quit.
     /// </summary>
     public class Commands
     {
@@ -33,7 +33,7 @@ namespace GameStart
         {
             string[] w = line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0) return;
-            GameObject g = w.Length > 1 ? GameObject.Find(w[1]) : null;
+            GameObject g = w.Length > 1 ? Find(w[1]) : null;
             if (w[0] == "click" && w.Length == 3) Click(g, w[1], w[2], output);
             else if (w[0] == "input" && w.Length >= 2)
             {
@@ -47,6 +47,14 @@ namespace GameStart
                 foreach (GameObject r in UnityEngine.Player.SceneObjects().Where(o => o.transform.parent == null)) Show(r.transform, 0, output);
             else if (w[0] == "quit" && w.Length == 1) Stop();
             else output.WriteLine("unknown command: " + line.Trim());
+        }
+
+        // An object by name or path; name#n picks the n-th active object of that name, in creation order (store items, catalogs ...).
+        static GameObject Find(string name)
+        {
+            int i = name.LastIndexOf('#');
+            if (i < 0 || !int.TryParse(name.Substring(i + 1), out int n)) return GameObject.Find(name);
+            return UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy && o.name == name.Substring(0, i)).Skip(n - 1).FirstOrDefault();
         }
 
         // The click of a button wired to this handler: the first component of the object or its parents that has it runs it,

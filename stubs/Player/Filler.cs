@@ -35,6 +35,7 @@ BattleManager: PrefabBtnFighter=BtnCreateFighterByFood PrefabBtnSkill=BtnCreateS
 BuildingBattle: PrefabMeshWeapon=Animation
 BuildingFactory: PrefabEmptyItem=UIButton PrefabProductItem=BuildingProductItem
 BuildingProduction: PrefabProductMakeup=UISprite
+Horse: PrefabMeshList0=MeshRenderer
 Common: PrefabCanUpgradeIcon=UIButton PrefabUIFloatDownText=UIFloatUpText PrefabUIFloatUpTextBig=UIFloatUpText PrefabUIMaskDark=UIBaseMask PrefabUIMaskDialog=UIBaseMask PrefabUIMaskTransparent=UIBaseMask PrefabUIPointer=UIHelpIndicator PrefabUIPopTribeTips=UITribeTips
 CommonNetwork: PrefabUIConnecting=ConnectingDlg
 FarmBlock: PrefabUIFarm=UIFarmBlockMenu PrefabUIFarmInGrowth=UIFarmBlockInGrowth PrefabUIFarmWeeds=UIFarmBlockWeeds
@@ -126,6 +127,7 @@ UITechnology: WarriorListRoot=UIGrid");
         static readonly Dictionary<string, string> counts = Table(@"
 : StarList=3 StarRoot=3 Stars=3 UISpriteStarList=3 ListIconPrice0=3 ListLablePrice0=3
 BattleManager: SkillBtnRoot=5
+Horse: PrefabMeshList=1
 UITribeInfo: Money2IconList=4 Money2ValueList=4
 UIHomeFuncProperty: ProgressList=4 SignMinusList=4 SignPlusList=4 NeedPointList=4
 UIHouseFuncWarrior: ProgressList=4
@@ -133,8 +135,22 @@ UIHome: PrefabFuncContentList=4
 UIHomeEquip: PrefabFuncContentList=2
 UIHouse: PrefabFuncContentList=3");
 
-        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
+        // Text fields the prefabs set: the localization key of each building's operation button (Building.OperationName), the
+        // part of a horse's mesh the rider sits on.
+        static readonly Dictionary<string, string> texts = Table(@"
+BuildingBattle: OperationName=Makeup
+BuildingBoss: OperationName=RecruitBoss
+BuildingFactory: OperationName=Make
+BuildingHome: OperationName=Home
+BuildingSpawn: OperationName=Makeup
+BuildingTechnology: OperationName=Evolution
+BuildingWarehouse: OperationName=Storage
+BuildingWarrior: OperationName=RecruitWarrior
+Horse: RidePointName=MeshList0(Clone)");
+
+        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item
+        // without an icon shows the avatar's model (the dialog, mounts and recruit screens play its animations).
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=");
 
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
@@ -180,6 +196,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
         {
             if (type.IsAbstract) type = types.Values.Where(type.IsAssignableFrom).OrderBy(t => t.Name).First();
             var c = (Component)addComponent.MakeGenericMethod(type).Invoke(g, null);
+            if (c is Renderer r) r.sharedMaterial = UnityEngine.Player.CreateAsset<Material>(g.name); // a model's parts come with their material
             for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 if (own.TryGetValue(t.Name, out string s))
                     foreach (Type o in s.Split('+').Select(x => types[x]))
@@ -227,6 +244,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
                 }
                 return list;
             }
+            if (type == typeof(string)) return Lookup(texts, c, decl, name, out string text) ? text : null;
             if (Lookup(self, c, decl, name, out _))
                 return c.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType) ?? Add(c.gameObject, type);
             if (IsPrefab(name) || type == typeof(EffectBase))
