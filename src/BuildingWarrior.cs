@@ -35,8 +35,10 @@ public class BuildingWarrior : BuildingFactory
 
 	private void UpdateWarriorList()
 	{
-		// The list is cleared and sorted but never filled here, so it stays empty after this call.
 		MyAvatarInstList.Clear();
+		for ( int i = 0; i < AccountInfo.MyTribe.WarriorInstList.Count; i++ ) {
+			AddAvatarInstToList( AccountInfo.MyTribe.WarriorInstList[i] );
+		}
 		MyAvatarInstList.Sort( CompareAvatarByID );
 	}
 
@@ -130,6 +132,11 @@ public class BuildingWarrior : BuildingFactory
 				NetworkDispatcher.Instance.SubmitBuildingAddWarriorSlot( MyInst.ID, avatar_inst.ID, 1, use_resource );
 			}
 			PlayAnimation( "Click" );
+			if ( ProductID == 0 ) {
+				GenNewProduction( false );
+			} else if ( OnProduceQueueUpdate != null ) {
+				OnProduceQueueUpdate( this );
+			}
 			// The tribe's remind count drops only on an avatar's first production.
 			if(avatar_inst.ProducedCount == 0)
 			{

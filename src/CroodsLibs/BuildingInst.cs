@@ -275,6 +275,11 @@ namespace CroodsLibs
                         AvatarInst avt = AvatarInfo.Instance.GetAvatarInst(ProductID);
                         m_cur_produce_time = avt.TotalUpgradeTime;
                     }
+                    // A warrior building's ProductID is the avatar instance in training: its proto's time.
+                    else if (ProtoID == CommonManager.Instance.WarriorProtoID && AvatarInfo.Instance.GetAvatarInst(ProductID) != null)
+                    {
+                        m_cur_produce_time = LocalDataManager.Instance.DataBank.ProductDB[AvatarInfo.Instance.GetAvatarInst(ProductID).ProtoID].ProduceTime * (1 - CurProduceSpeedUp);
+                    }
                     else if (LocalDataManager.Instance.DataBank.ProductDB.ContainsKey(ProductID))
                     {
                         LocalData.ProductData pdata = LocalDataManager.Instance.DataBank.ProductDB[ProductID];
@@ -724,6 +729,11 @@ namespace CroodsLibs
             AvatarInst inst = null;
             if (CanRecruitBoss(proto_id, use_res))
             {
+                if (use_res)
+                {
+                    LocalData.RoleGradeExpData gd = LocalDataManager.Instance.DataBank.GetRoleGradeExp(LocalDataManager.Instance.DataBank.AvatarDB[proto_id].GradeExpID, 1);
+                    MyTribeInst.UseStorage(gd.ResourceID1, gd.ResourceNum1);
+                }
                 // An avatar the tribe already has of this prototype is reused before a new one is
                 // generated.
                 inst = MyTribeInst.FindAvatarInstByProtoID(proto_id);

@@ -105,6 +105,7 @@ UIBuildingMakeups: ItemRoot=UIGrid
 UIBuildingMove: UIBtnMoveLeft=UIButton+UIHeroTouchCtl UIBtnMoveRight=UIButton+UIHeroTouchCtl
 UIEquipsChange: EquipRoot=UIGrid
 UIFactory: ProductInfoRoot=UIFactoryInfoBase ProductListRoot=UIGrid
+UIWarrior: PrefabProductItem=UIWarriorIcon ProductInfoRoot=UIWarriorInfoBase+UIButtonMessage
 UIFriendshipBoard: ContentRoot=UICenterOnChild
 UIGetReward: UISpriteItemBG=UISprite+TweenScale
 UIHomeEquipFunc: NextEquipRoot=UIGrid
@@ -148,9 +149,13 @@ BuildingWarehouse: OperationName=Storage
 BuildingWarrior: OperationName=RecruitWarrior
 Horse: RidePointName=MeshList0(Clone)");
 
+        // Flags a prefab's inspector sets on the component its instances carry: the boss screen lists bosses.
+        static readonly Dictionary<string, string> flags = Table("UIManager: PrefabUIBossUpMain=IsBoss");
+
         // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item
-        // without an icon shows the avatar's model (the dialog, mounts and recruit screens play its animations).
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=");
+        // without an icon shows the avatar's model (the dialog, mounts and recruit screens play its animations); trained
+        // warriors are not gathered from their building.
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=\nBuildingWarrior: PrefabProductItem=");
 
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
@@ -277,6 +282,8 @@ UIHomeFuncSkillItem: UIBtnClick=");
             p = UnityEngine.Player.CreatePrefab(name.StartsWith("Prefab") && name.Length > 6 ? name.Substring(6) : name);
             foreach (Type t in Carried(c, decl, name, type)) Add(p, t);
             prefabs[key] = p;
+            if (Lookup(flags, c, decl, name, out string flag))
+                foreach (Component k in p.GetComponents<Component>()) k.GetType().GetField(flag)?.SetValue(k, true);
             return FillPrefab(p);
         }
 

@@ -116,7 +116,8 @@ namespace GameStart
             wm.WorldLayerSky = Filler.Child(wm.WorldBGRoot, "WorldLayerSky");
             wm.FarmRoot = Filler.Child(wm.WorldBGRoot, "FarmRoot");
             wm.BlockRoot = Filler.Child(wm.WorldBGRoot, "BlockRoot");
-            wm.AvatarRoot = Filler.Child(wm.WorldBGRoot, "AvatarRoot");
+            // the map hides the world background but not the avatars (its dialogs show them)
+            wm.AvatarRoot = Filler.Child(ui, "AvatarRoot");
             return wm.WorldBGRoot;
         }
 
