@@ -345,6 +345,9 @@ public class HomeManager : MonoBehaviour {
         if (PrefabMissionManager != null && m_missionmanager_obj == null) {
             m_missionmanager_obj = Common.CreateObject(PrefabMissionManager, this.gameObject);
         }        
+        if (RemindManager.Instance != null) {
+            RemindManager.Instance.Initialize(UIRemaindRoot);
+        }
         Common.DebugLog(LogLevel.Log, "Finish Initial Managers. ");
 
         // Fills the power wait list with the child tribes, then the player's own tribe, but only
@@ -932,7 +935,7 @@ public class HomeManager : MonoBehaviour {
             BuildingData bd = LocalDataManager.Instance.DataBank.BuildingDB[building_id];
             // Non-defense buildings go at the end of the row. Targeted defense buildings go just
             // after the last defense building, or onto its slot if that one blocks the road.
-            int in_place = WorldManager.Instance.MaxBuildingPosition;
+            int in_place = WorldManager.Instance.MaxBuildingPosition + 1;
             if (bd.MyType == BuildingType.Defense && bd.MyBuildingTarget != BuildingTargetType.None) {
                 in_place = 0;
                 for (int i = 0; i < WorldManager.Instance.BuildingList.size; i++) {

@@ -41,6 +41,7 @@ namespace GameStart
                 if (field == null) output.WriteLine("no active input named " + w[1]);
                 else field.value = w.Length == 3 ? w[2] : "";
             }
+            else if (w[0] == "drag" && w.Length >= 2) Drag(g, w[1], w.Length == 3 ? GameObject.Find(w[2]) : null, output);
             else if (w[0] == "wait" && w.Length == 2 && float.TryParse(w[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s))
                 for (int i = (int)Math.Ceiling(s / UnityEngine.Player.FrameStep - 1e-4); i > 0 && !Quit; i--) Frame();
             else if (w[0] == "show" && w.Length == 1)
@@ -57,12 +58,14 @@ namespace GameStart
             return UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy && o.name == name.Substring(0, i)).Skip(n - 1).FirstOrDefault();
         }
 
-        // The click of a button wired to this handler: the first component of the object or its parents that has it runs it,
-        // with UIButton.current naming the clicked button meanwhile.
+        // The click of a button wired to this handler: the components of the object, or else of its nearest parent, that have
+        // it run it (as a message reaches every component of its object), with UIButton.current naming the clicked button meanwhile.
         static void Click(GameObject g, string name, string handler, TextWriter output)
         {
             if (g == null) { output.WriteLine("no active object named " + name); return; }
             for (Transform t = g.transform; t != null; t = t.parent)
+            {
+                bool ran = false;
                 foreach (MonoBehaviour b in t.gameObject.GetComponents<MonoBehaviour>())
                     for (Type type = b.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
                     {
@@ -74,9 +77,24 @@ namespace GameStart
                         try { m.Invoke(b, m.GetParameters().Length == 0 ? null : new object[] { g }); }
                         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
                         finally { UIButton.current = previous; }
-                        return;
+                        ran = true;
+                        break;
                     }
+                if (ran) return;
+            }
             output.WriteLine("no handler " + handler + " on " + name + " or its parents");
+        }
+
+        // A drag of the object (drag <object> [<target>]): the press, one drag step, the trigger of the target's collider
+        // when it is named and both colliders are on (the physics' part), and the release.
+        static void Drag(GameObject g, string name, GameObject target, TextWriter output)
+        {
+            if (g == null) { output.WriteLine("no active object named " + name); return; }
+            UnityEngine.Player.Send(g, "OnPress", true);
+            UnityEngine.Player.Send(g, "OnDrag", Vector2.zero);
+            if (target != null && target.GetComponent<Collider>() is Collider c && c.enabled && (g.GetComponent<Collider>() == null || g.GetComponent<Collider>().enabled))
+                UnityEngine.Player.Send(g, "OnTriggerEnter", c);
+            UnityEngine.Player.Send(g, "OnPress", false);
         }
 
         // The renderer's part: one line per active object carrying a label or input with text or one of the game's components.

@@ -31,20 +31,26 @@ namespace GameStart
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Root/PrefabUIIsland", typeof(UIIslandItem));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Skill/", typeof(FightSkill));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Helper/", typeof(UIMask));
+            UnityEngine.Player.RegisterPrefabComponent("Bundles/Avatar/", typeof(Avatar));
             Filler.FillResources();
+            // The hero's prefab carries the hero's AI, which keeps it behind the warriors.
+            ((GameObject)Resources.Load("Bundles/Avatar/Hero")).GetComponent<Avatar>().PrefabAIFighter = UnityEngine.Player.CreatePrefab("AIHero", typeof(AvatarAIHero)).GetComponent<AvatarAIHero>();
             UnityEngine.Player.LoadScene(scene);
         }
 
         /// <summary>
         /// Forgets the run, as a fresh process would: the engine's objects, the prefabs, the game's data and account state,
-        /// and every static field or event handler of the game still pointing at a destroyed object.
+        /// its server connections, and every static field or event handler of the game still pointing at a destroyed object.
         /// </summary>
         public static void Reset()
         {
+            // its connections end with it, while the dispatcher that hears them close is still there
+            if (NetworkDispatcher.Instance != null) { NetworkDispatcher.Instance.DisconnectLoginServer(); NetworkDispatcher.Instance.DisconnectGameServer(); }
             UnityEngine.Player.Reset();
             Filler.Reset();
             roots.Clear();
             CommonManager.Instance.ClearAllInsts();
+            LocalDataManager.Instance = new LocalDataManager();
             BattleInfo.Instance = new BattleInfo();
             AccountInfo.WorkingOnNetwork = false;
             AccountInfo.AccountID = 0;

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using CroodsLibs;
+using GameStart;
+using UnityEngine;
+using Xunit;
+
+// Jobs J1 (log in) and J2 (register) from the login scene, against the server stand-in run as its own process.
+[Collection("Player")]
+public class J1J2LoginTests : IDisposable
+{
+    readonly string data = Path.Combine(Path.GetTempPath(), "J1J2LoginTests-" + Guid.NewGuid().ToString("N"));
+    ServerStandIn server;
+    Commands commands;
+
+    public J1J2LoginTests() { Scenes.Reset(); }
+
+    public void Dispose()
+    {
+        Scenes.Reset();
+        server?.Dispose();
+        if (Directory.Exists(data)) Directory.Delete(data, true);
+    }
+
+    void StartServer(string options = "") { server = new ServerStandIn(options); }
+
+    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
+
+    string Shown()
+    {
+        var screen = new StringWriter();
+        commands.Execute("show", screen);
+        return screen.ToString();
+    }
+
+    void OpenLogin() { commands = server.OpenLogin(data); }
+
+    void Type(string name, string password, string click) { ServerStandIn.Type(commands, name, password, click); }
+
+    void RegisterAndReachHome(string name, string password) { commands = server.ReachHome(data, name, password, "click BtnNew OnClickRegister"); }
+
+    static bool AtHome() { return ServerStandIn.AtHome(); }
+
+    [Fact]
+    public void RegisterThenLogInReachesHomeWithTheTribeFromTheReply()
+    {
+        StartServer();
+        RegisterAndReachHome("alice", "secret");
+        TribeInst tribe = AccountInfo.MyTribe;
+        Assert.Equal("alice" + Localization.Get("HomeOf"), tribe.Name);
+        Assert.False(tribe.IsLocal);
+        Assert.Equal(tribe.ID, WorldManager.Instance.MyTribeInstID);
+        // the tasks and missions the record listed came after it, and completed it
+        Assert.True(tribe.IsIntegrity);
+        Assert.Equal(tribe.TaskInstIDList.Count, tribe.TaskInstList.Count);
+        Assert.Equal(tribe.MissionInstIDList.Count, tribe.MissionInstList.Count);
+        Assert.Contains("UILabelTribeName: " + tribe.Name, Shown());
+
+        Scenes.Reset();
+        OpenLogin();
+        Type("alice", "secret", "click BtnStart OnClickLogin");
+        Until(AtHome);
+        Assert.Equal(tribe.ID, AccountInfo.TribeInstID);
+        Assert.Equal(tribe.Name, AccountInfo.MyTribe.Name);
+        Assert.Contains("UILabelTribeName: " + tribe.Name, Shown());
+    }
+
+    [Fact]
+    public void WrongPasswordShowsTheServersErrorTextAndAnEmptyFieldIsRefusedAtLogin()
+    {
+        StartServer();
+        RegisterAndReachHome("bob", "secret");
+        Scenes.Reset();
+        OpenLogin();
+        Type("bob", "wrong", "click BtnStart OnClickLogin");
+        // 0x65000002: the login server's "wrong password" code, shown with the client's text for it
+        Until(() => Shown().Contains("LableWarningText: " + NetworkDefine.ErrorStrings[0x65000002]));
+        commands.Execute("wait 3", TextWriter.Null);
+        Assert.Equal("login", Application.loadedLevelName);
+        Assert.Equal(CommonNetwork.ConnectState.ConnectToLogin, CommonNetwork.Instance.CurConnectState);
+
+        commands.Execute("input UIInputPassword", TextWriter.Null);
+        commands.Execute("click BtnStart OnClickLogin", TextWriter.Null);
+        commands.Execute("input UIInputUsername", TextWriter.Null);
+        commands.Execute("input UIInputPassword secret", TextWriter.Null);
+        commands.Execute("click BtnNew OnClickRegister", TextWriter.Null);
+        Assert.Equal(2, Shown().Split("LableWarningText: PleaseInputUserAndPsw").Length - 1);
+    }
+
+    [Fact]
+    public void VersionBelowTheServersMinimumShowsTheUpdateDialog()
+    {
+        StartServer("--min-version " + (int.Parse(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "version.txt")).Trim()) + 1));
+        OpenLogin();
+        Until(() => Shown().Contains("LableTitle: VersionTooLow"));
+        Assert.Contains("LableTips: PleaseGoToUpdate", Shown());
+    }
+}
