@@ -33,6 +33,18 @@ public class J10to13WarriorHeroTests : IDisposable
 
     void StartHome() { Scenes.Start("home", data); Run("wait 3"); }
 
+    static T[] Shown<T>() where T : UnityEngine.Component
+    {
+        return UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy).Select(o => o.GetComponent<T>()).Where(c => c != null).ToArray();
+    }
+
+    // The object as typed: name#n among the active objects of its name.
+    static string Typed(UnityEngine.Component c)
+    {
+        var same = UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy && o.name == c.gameObject.name).ToList();
+        return c.gameObject.name + "#" + (same.IndexOf(c.gameObject) + 1);
+    }
+
     // What winning task 1 does (J15, TaskInst.FinishTask): the River Clan becomes a child tribe and its master a warrior.
     static AvatarInst Conquer()
     {
@@ -53,8 +65,8 @@ public class J10to13WarriorHeroTests : IDisposable
         Assert.Equal(money - LocalDataManager.Instance.DataBank.ProductDB[301].Money, Tribe.Money);
         Assert.Equal(1, spearman.ProducedCount);
         Assert.Equal(spearman.ID, house.ProductID);
-        // the training takes the proto's produce time on the clock (3 s), then the warrior waits in the building
-        new Commands(true).Execute("wait 3", TextWriter.Null);
+        // the training takes the proto's produce time on the clock, then the warrior waits in the building
+        house.StartWorkTimeOA -= LocalDataManager.Instance.DataBank.ProductDB[301].ProduceTime / 86400.0;
         shown = Run("wait 1", "show");
         Assert.Equal(0, house.ProductID);
         Assert.Equal(1, Tribe.GetTotalWarriorCount());
@@ -115,7 +127,13 @@ public class J10to13WarriorHeroTests : IDisposable
     public void J10_RecruitAWarriorThroughTheCampMakeups()
     {
         StartHome();
+        // the war camp is bought in the store's defence tab, placed and built
+        Run("click BtnStore OnClickStore", "wait 1");
+        Run("click " + Typed(Shown<UIStoreCatelog>().First(c => c.MyArg == 1000)) + " OnClickCatelog", "wait 1");
+        Run("click " + Typed(Shown<UIStoreItem>().First(i => i.MyData.TheID == 171)) + " OnClickBuy", "wait 1", "click BtnMoveOK OnClickMoveOK", "wait 1");
         Building camp = WorldManager.Instance.FindBuildingsByID(171)[0];
+        camp.MyInst.CreateTimeOA -= 10 / 86400.0;
+        Run("wait 1");
         int money = Tribe.Money;
         string shown = Run("click BuildingSpawn(Clone) OnClick", "wait 1", "click BtnOperation OnClickOperation", "wait 1", "click MakeupIcon(Clone) OnClick", "wait 1", "show");
         Assert.Contains("UILabelBtnBuy: UnLockBoss", shown);
