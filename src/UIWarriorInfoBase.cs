@@ -482,6 +482,7 @@ public class UIWarriorInfoBase : UIBuilding
     {
         if (MyInst != null && MyInst.ID == inst.ID)
         {
+            MyData = LocalDataManager.Instance.DataBank.AvatarDB[next_proto_id];
             UpdateInfo();
             UpdateInst();
             UpdateInstUpgrade();

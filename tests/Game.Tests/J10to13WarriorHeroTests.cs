@@ -45,6 +45,18 @@ public class J10to13WarriorHeroTests : IDisposable
         return c.gameObject.name + "#" + (same.IndexOf(c.gameObject) + 1);
     }
 
+    // The war camp (J3): bought in the store's defence tab, placed, and built on the clock.
+    Building BuildCamp()
+    {
+        Run("click BtnStore OnClickStore", "wait 1");
+        Run("click " + Typed(Shown<UIStoreCatelog>().First(c => c.MyArg == 1000)) + " OnClickCatelog", "wait 1");
+        Run("click " + Typed(Shown<UIStoreItem>().First(i => i.MyData.TheID == 171)) + " OnClickBuy", "wait 1", "click BtnMoveOK OnClickMoveOK", "wait 1");
+        Building camp = WorldManager.Instance.FindBuildingsByID(171)[0];
+        camp.MyInst.CreateTimeOA -= LocalDataManager.Instance.DataBank.ProductDB[171].ProduceTime / 86400.0;
+        Run("wait 1");
+        return camp;
+    }
+
     // What winning task 1 does (J15, TaskInst.FinishTask): the River Clan becomes a child tribe and its master a warrior.
     static AvatarInst Conquer()
     {
@@ -127,13 +139,7 @@ public class J10to13WarriorHeroTests : IDisposable
     public void J10_RecruitAWarriorThroughTheCampMakeups()
     {
         StartHome();
-        // the war camp is bought in the store's defence tab, placed and built
-        Run("click BtnStore OnClickStore", "wait 1");
-        Run("click " + Typed(Shown<UIStoreCatelog>().First(c => c.MyArg == 1000)) + " OnClickCatelog", "wait 1");
-        Run("click " + Typed(Shown<UIStoreItem>().First(i => i.MyData.TheID == 171)) + " OnClickBuy", "wait 1", "click BtnMoveOK OnClickMoveOK", "wait 1");
-        Building camp = WorldManager.Instance.FindBuildingsByID(171)[0];
-        camp.MyInst.CreateTimeOA -= 10 / 86400.0;
-        Run("wait 1");
+        Building camp = BuildCamp();
         int money = Tribe.Money;
         string shown = Run("click BuildingSpawn(Clone) OnClick", "wait 1", "click BtnOperation OnClickOperation", "wait 1", "click MakeupIcon(Clone) OnClick", "wait 1", "show");
         Assert.Contains("UILabelBtnBuy: UnLockBoss", shown);
@@ -159,5 +165,76 @@ public class J10to13WarriorHeroTests : IDisposable
         Assert.Equal(Tribe.FindAvatarInstByProtoID(401).ID, Building<BuildingBoss>().MyInst.BindFighterInstID);
         Assert.Equal(0, Tribe.GetRemainProductStorage(1301));
         Assert.Equal(diamonds, Tribe.Diamond);
+    }
+
+    [Fact]
+    public void J11_UpgradeAConqueredWarriorInTheAcademyByTime()
+    {
+        StartHome();
+        AvatarInst spearman = Conquer();
+        int money = Tribe.Money;
+        LocalData.RoleGradeExpData grade2 = LocalDataManager.Instance.DataBank.GetRoleGradeExp(spearman.MyData.GradeExpID, 2);
+        string shown = Run("click BtnWarrior OnClickWarrior", "wait 1", "click AvatarItem(Clone) OnClickAvatarItem", "wait 1", "show");
+        Assert.Contains("UILabelMoney: " + grade2.ResourceNum1, shown);
+        // the upgrade holds the academy's queue for its time, paid by the tribe the conquered clan serves
+        Run("click BtnAvatarUpgrade OnClick", "wait 1");
+        BuildingTechnology academy = Building<BuildingTechnology>();
+        Assert.Equal(spearman.ID, academy.ProductID);
+        Assert.Equal(money - grade2.ResourceNum1, Tribe.Money);
+        Assert.Contains("UIInWork(Clone) [UIBuildingInWork]", Run("show"));
+        spearman.StartUpgradeTimeOA -= grade2.NeedTime / 86400.0;
+        Assert.Contains("LableWarningText: " + spearman.Name + "AvatarUpgrade", Run("wait 1", "show"));
+        Assert.Equal(2, spearman.Grade);
+        Assert.Equal(0, academy.ProductID);
+    }
+
+    [Fact]
+    public void J11_EvolveTheCampWarriorAndFinishItWithDiamonds()
+    {
+        StartHome();
+        Building camp = BuildCamp();
+        Run("click BuildingSpawn(Clone) OnClick", "wait 1", "click BtnOperation OnClickOperation", "wait 1", "click MakeupIcon(Clone) OnClick", "wait 1",
+            "click UIMakeInfo/BtnBuy OnClick", "wait 1", "click UIDiamondInstead(Clone) OnClickConfirm", "wait 1", "click MakeupIcon(Clone) OnClick", "wait 1");
+        AvatarInst spearman = Tribe.FindAvatarInstByProtoID(301);
+        int money = Tribe.Money, diamonds = Tribe.Diamond;
+        // the camp's queue holds the evolution, paid by the warrior's own tribe
+        Run("click UIWarriorInfo OnClickEvoluteAvatar", "wait 1");
+        Assert.True(spearman.IsEvoluting);
+        Assert.Equal(spearman.ID, camp.ProductID);
+        Assert.Equal(money - LocalDataManager.Instance.DataBank.RoleEvolutionDB[301].ResourceNum1, Tribe.Money);
+        string shown = Run("click UIWarriorInfo OnClickEvolutionSkip", "wait 1", "show");
+        Assert.Equal(302, spearman.ProtoID);
+        Assert.True(Tribe.Diamond < diamonds);
+        Assert.Equal(0, camp.ProductID);
+        Assert.Contains("UILabelName: Veteran", shown.Split("UIWarriorInfo [UIWarriorInfoBase]")[1]);
+    }
+
+    [Fact]
+    public void J11_ABusyQueueRefusesAndShortMoneyOrASkipPayDiamonds()
+    {
+        StartHome();
+        AvatarInst spearman = Conquer();
+        // the warrior house trains a warrior: its info panel refuses to upgrade meanwhile
+        Run("click BuildingWarrior(Clone) OnClick", "wait 1", "click BtnOperation OnClickOperation", "wait 1", "click Warrior_301 OnClickWarriorProduce", "wait 1",
+            "click Warrior_301/BtnInfo OnClickWarriorInfo", "wait 1");
+        Assert.Contains("LableWarningText: NoFreeQueue", Run("click ProductInfoRoot OnClickUpgradeAvatar", "wait 1", "show"));
+        Assert.False(spearman.IsUpgrading);
+        Run("click UIWarrior(Clone) OnClickBtnClose", "wait 1");
+        // at the academy, 100 money wanted and 50 held: the rest in diamonds, and the upgrade starts
+        Tribe.UseMoney(Tribe.Money - 50);
+        int diamonds = Tribe.Diamond;
+        Run("click BtnWarrior OnClickWarrior", "wait 1", "click AvatarItem(Clone) OnClickAvatarItem", "wait 1", "click BtnAvatarUpgrade OnClick", "wait 1");
+        Run("click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
+        Assert.True(spearman.IsUpgrading);
+        Assert.Equal(0, Tribe.Money);
+        Assert.True(Tribe.Diamond < diamonds);
+        // skipping the rest of the time: without diamonds the shop is offered, with them the grade comes at once
+        Tribe.UseDiamond(Tribe.Diamond);
+        Assert.Contains("LableTitle: NotEnoughDiamond", Run("click BuildingTechnology(Clone)/UIInWork(Clone) OnClickFinishImmediately", "wait 1", "show"));
+        Assert.Equal(1, spearman.Grade);
+        Tribe.AddDiamond(10);
+        Run("click ConfirmDlg(Clone) OnClickNo", "wait 1", "click BuildingTechnology(Clone)/UIInWork(Clone) OnClickFinishImmediately", "wait 1");
+        Assert.Equal(2, spearman.Grade);
+        Assert.True(Tribe.Diamond < 10);
     }
 }
