@@ -389,7 +389,15 @@ namespace GameServer
             [EVENT_MGS_START_TASKINST_BOATMODE] = r => r.A.B(r.Tsk().StartBoatMode()),
             [EVENT_MGS_GO_TASKINST_FOWARDBOAT] = r => r.A.Write(r.Tsk().GoForwardBoat()),
             [EVENT_MGS_DO_TASKINST_VALIDBOATROOT] = r => { TribeInst t = r.Tribe(); int id = r.I(); OpenTask(t, id); r.A.B(TaskInfo.Instance.ValidBoatRoot(t.ID, id)); },
-            [EVENT_MGS_DO_TASKINST_VALIDBOATPORT] = r => { TribeInst t = r.Tribe(); int id = r.I(); OpenTask(t, id); r.A.B(TaskInfo.Instance.ValidTask(t.ID, id)); },
+            [EVENT_MGS_DO_TASKINST_VALIDBOATPORT] = r =>
+            {
+                TribeInst t = r.Tribe();
+                int id = r.I();
+                // the port opens with its sea routes, which the client fetches after this reply
+                OpenTask(t, id);
+                foreach (TaskData d in LocalDataManager.Instance.DataBank.GetTasksByParent(id)) OpenTask(t, d.ID);
+                r.A.B(TaskInfo.Instance.ValidTask(t.ID, id));
+            },
             [EVENT_MGS_GET_ISLANDINST_BY_INSTID] = r => r.Isl(),
             [EVENT_MGS_SUBMIT_ISLANDINST_PRODUCTS] = r => r.Isl().SubmitProducts(r.B()),
             [EVENT_MGS_GET_ISLANDINST_REWARDS] = r => r.A.Pairs(r.Isl().GetRewards()),
