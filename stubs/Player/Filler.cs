@@ -139,9 +139,8 @@ UIHome: PrefabFuncContentList=4
 UIHomeEquip: PrefabFuncContentList=2
 UIHouse: PrefabFuncContentList=3");
 
-        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item without
-        // an icon shows the avatar's model (the dialogs, the recruit and hero panels play its animations).
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=");
+        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
 
         // Widgets the instances of a prefab field do without: the god dialog's speaker and the recruit are models, not icons.
         static readonly Dictionary<string, string> bare = Table("UIGodDialog: PrefabHero=UISpriteIcon\nUIAvatarRecruit: PrefabAvatar=UISpriteIcon");
