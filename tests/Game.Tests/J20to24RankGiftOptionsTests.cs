@@ -69,16 +69,15 @@ public class J20to24RankGiftOptionsTests : IDisposable
     {
         TribeInst bob = Online("alice", "bob");
         int diamonds = bob.Diamond;
-        string shown = Run("click UITribeInfo OnClickRank", "wait 1");
+        Run("click UITribeInfo OnClickRank", "wait 1");
         Until(() => Run("show").Contains("UILabelName: aliceHomeOf"));
-        shown = Run("show");
+        string shown = Run("show");
         Assert.Contains("UILabelRank: 1", shown);
         Assert.Contains("UILabelName: bobHomeOf", shown);
         Assert.Contains("UILabelRank: 2", shown);
         Assert.Contains("UILabelYestedayRank: 2", shown);
-        var rewards = Bank.GetRewardsByRank(2);
         Run("click RewardItem(Clone)/BtnGet OnClick", "wait 1");
-        Assert.Equal(diamonds + rewards.First(r => r.ProductID == 1).Count, bob.Diamond);
+        Assert.Equal(diamonds + Bank.GetRewardsByRank(2)[0].Count, bob.Diamond);
         Assert.Contains("UILabelRewardTips: RankRewardGeted", Run("show"));
         Assert.NotNull(Shown<UIGetReward>());
 
@@ -95,14 +94,14 @@ public class J20to24RankGiftOptionsTests : IDisposable
         Assert.Empty(tribe.GetRankReward(0));
 
         tribe.LastRank = 1;
-        int diamonds = tribe.Diamond;
+        int diamonds = tribe.Diamond + Bank.GetRewardsByRank(1)[0].Count;
         Run("click BtnClose OnClickBtnClose", "wait 0.1", "click UITribeInfo OnClickRank", "wait 1");
         Assert.Equal(Bank.GetRewardsByRank(1).Count, UnityEngine.Player.SceneObjects().Count(o => o.activeInHierarchy && o.name == "RewardItem(Clone)"));
         Run("click RewardItem(Clone)/BtnGet OnClick", "wait 1");
-        Assert.Equal(diamonds + 50, tribe.Diamond);
+        Assert.Equal(diamonds, tribe.Diamond);
         Assert.False(tribe.CanGetRankReward());
         Assert.Empty(tribe.GetRankReward(1));
-        Assert.Equal(diamonds + 50, tribe.Diamond);
+        Assert.Equal(diamonds, tribe.Diamond);
     }
 
     // The vassal a won first task gives (the battle result's TaskInfo.FinishTask), with the friendship of one finished order.
