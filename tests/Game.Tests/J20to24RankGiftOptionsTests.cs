@@ -243,6 +243,25 @@ public class J20to24RankGiftOptionsTests : IDisposable
     }
 
     [Fact]
+    public void MissionGodDialogSpeaksItsLinesBehindTheDialogMaskAndATapClosesIt()
+    {
+        Home();
+        Run("click UITribeInfo OnClickMission", "wait 1");
+        DialogData line = Bank.DialogDB[Shown<UIMissionItem>().MyMission.MyData.DialogID][0];
+        Run("click MissinItem(Clone) OnClickGo", "wait 2");
+        UIGodDialog dialog = Shown<UIGodDialog>();
+        string shown = Run("show");
+        Assert.Contains("UILabelWords: " + line.Words, shown);
+        Assert.Equal(line.RoleID, dialog.GetComponentInChildren<UIAvatarItem>().MyAvatar.ProtoID);
+        Assert.NotNull(Common.Instance.CurMaskDialogObj);
+        Assert.DoesNotContain("UILabelTribeName", shown);
+        shown = Run("click UIGodDialog(Clone) OnClick", "wait 0.5", "show");
+        Assert.Null(Shown<UIGodDialog>());
+        Assert.Null(Common.Instance.CurMaskDialogObj);
+        Assert.Contains("UILabelTribeName", shown);
+    }
+
+    [Fact]
     public void FinishedUpgradeListsAReminderWhoseTapPointsAtTheBuilding()
     {
         Home();
