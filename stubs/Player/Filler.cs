@@ -35,6 +35,7 @@ BattleManager: PrefabBtnFighter=BtnCreateFighterByFood PrefabBtnSkill=BtnCreateS
 BuildingBattle: PrefabMeshWeapon=Animation
 BuildingFactory: PrefabEmptyItem=UIButton PrefabProductItem=BuildingProductItem
 BuildingProduction: PrefabProductMakeup=UISprite
+Horse: PrefabMeshList0=MeshRenderer
 Common: PrefabCanUpgradeIcon=UIButton PrefabUIFloatDownText=UIFloatUpText PrefabUIFloatUpTextBig=UIFloatUpText PrefabUIMaskDark=UIBaseMask PrefabUIMaskDialog=UIBaseMask PrefabUIMaskTransparent=UIBaseMask PrefabUIPointer=UIHelpIndicator PrefabUIPopTribeTips=UITribeTips
 CommonNetwork: PrefabUIConnecting=ConnectingDlg
 FarmBlock: PrefabUIFarm=UIFarmBlockMenu PrefabUIFarmInGrowth=UIFarmBlockInGrowth PrefabUIFarmWeeds=UIFarmBlockWeeds
@@ -105,6 +106,7 @@ UIBuildingMakeups: ItemRoot=UIGrid
 UIBuildingMove: UIBtnMoveLeft=UIButton+UIHeroTouchCtl UIBtnMoveRight=UIButton+UIHeroTouchCtl
 UIEquipsChange: EquipRoot=UIGrid
 UIFactory: ProductInfoRoot=UIFactoryInfoBase ProductListRoot=UIGrid
+UIWarrior: PrefabProductItem=UIWarriorIcon ProductInfoRoot=UIWarriorInfoBase+UIButtonMessage
 UIFriendshipBoard: ContentRoot=UICenterOnChild
 UIGetReward: UISpriteItemBG=UISprite+TweenScale
 UIHomeEquipFunc: NextEquipRoot=UIGrid
@@ -132,6 +134,7 @@ UITechnology: WarriorListRoot=UIGrid");
         static readonly Dictionary<string, string> counts = Table(@"
 : StarList=3 StarRoot=3 Stars=3 UISpriteStarList=3 ListIconPrice0=3 ListLablePrice0=3
 BattleManager: SkillBtnRoot=5
+Horse: PrefabMeshList=1
 UITribeInfo: Money2IconList=4 Money2ValueList=4
 UIHomeFuncProperty: ProgressList=4 SignMinusList=4 SignPlusList=4 NeedPointList=4
 UIHouseFuncWarrior: ProgressList=4
@@ -139,8 +142,26 @@ UIHome: PrefabFuncContentList=4
 UIHomeEquip: PrefabFuncContentList=2
 UIHouse: PrefabFuncContentList=3");
 
-        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
+        // Text fields the prefabs set: the localization key of each building's operation button (Building.OperationName), the
+        // part of a horse's mesh the rider sits on.
+        static readonly Dictionary<string, string> texts = Table(@"
+BuildingBattle: OperationName=Makeup
+BuildingBoss: OperationName=RecruitBoss
+BuildingFactory: OperationName=Make
+BuildingHome: OperationName=Home
+BuildingSpawn: OperationName=Makeup
+BuildingTechnology: OperationName=Evolution
+BuildingWarehouse: OperationName=Storage
+BuildingWarrior: OperationName=RecruitWarrior
+Horse: RidePointName=MeshList0(Clone)");
+
+        // Flags a prefab's inspector sets on the component its instances carry: the boss screen lists bosses.
+        static readonly Dictionary<string, string> flags = Table("UIManager: PrefabUIBossUpMain=IsBoss");
+
+        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item without
+        // an icon shows the avatar's model (the dialogs, the recruit and hero panels play its animations); trained warriors are
+        // not gathered from their building.
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=\nBuildingWarrior: PrefabProductItem=");
 
         // Widgets the instances of a prefab field do without: the god dialog's speaker and the recruit are models, not icons.
         static readonly Dictionary<string, string> bare = Table("UIGodDialog: PrefabHero=UISpriteIcon\nUIAvatarRecruit: PrefabAvatar=UISpriteIcon");
@@ -189,6 +210,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
         {
             if (type.IsAbstract) type = types.Values.Where(type.IsAssignableFrom).OrderBy(t => t.Name).First();
             var c = (Component)addComponent.MakeGenericMethod(type).Invoke(g, null);
+            if (c is Renderer r) r.sharedMaterial = UnityEngine.Player.CreateAsset<Material>(g.name); // a model's parts come with their material
             Own(g, type);
             return c;
         }
@@ -242,6 +264,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
                 }
                 return list;
             }
+            if (type == typeof(string)) return Lookup(texts, c, decl, name, out string text) ? text : null;
             if (Lookup(self, c, decl, name, out _))
                 return c.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType) ?? Add(c.gameObject, type);
             if (IsPrefab(name) || type == typeof(EffectBase))
@@ -275,6 +298,8 @@ UIHomeFuncSkillItem: UIBtnClick=");
             foreach (Type t in Carried(c, decl, name, type)) Add(p, t);
             foreach (EffectBase e in p.GetComponents<EffectBase>()) if (!looping.IsMatch(name)) e.Duration = 1f;
             prefabs[key] = p;
+            if (Lookup(flags, c, decl, name, out string flag))
+                foreach (Component k in p.GetComponents<Component>()) k.GetType().GetField(flag)?.SetValue(k, true);
             FillPrefab(p);
             if (Lookup(bare, c, decl, name, out string w))
                 foreach (Component k in p.GetComponents<Component>())
