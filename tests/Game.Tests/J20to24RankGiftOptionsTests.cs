@@ -69,16 +69,15 @@ public class J20to24RankGiftOptionsTests : IDisposable
     {
         TribeInst bob = Online("alice", "bob");
         int diamonds = bob.Diamond;
-        string shown = Run("click UITribeInfo OnClickRank", "wait 1");
+        Run("click UITribeInfo OnClickRank", "wait 1");
         Until(() => Run("show").Contains("UILabelName: aliceHomeOf"));
-        shown = Run("show");
+        string shown = Run("show");
         Assert.Contains("UILabelRank: 1", shown);
         Assert.Contains("UILabelName: bobHomeOf", shown);
         Assert.Contains("UILabelRank: 2", shown);
         Assert.Contains("UILabelYestedayRank: 2", shown);
-        var rewards = Bank.GetRewardsByRank(2);
         Run("click RewardItem(Clone)/BtnGet OnClick", "wait 1");
-        Assert.Equal(diamonds + rewards.First(r => r.ProductID == 1).Count, bob.Diamond);
+        Assert.Equal(diamonds + Bank.GetRewardsByRank(2)[0].Count, bob.Diamond);
         Assert.Contains("UILabelRewardTips: RankRewardGeted", Run("show"));
         Assert.NotNull(Shown<UIGetReward>());
 
@@ -95,14 +94,14 @@ public class J20to24RankGiftOptionsTests : IDisposable
         Assert.Empty(tribe.GetRankReward(0));
 
         tribe.LastRank = 1;
-        int diamonds = tribe.Diamond;
+        int diamonds = tribe.Diamond + Bank.GetRewardsByRank(1)[0].Count;
         Run("click BtnClose OnClickBtnClose", "wait 0.1", "click UITribeInfo OnClickRank", "wait 1");
         Assert.Equal(Bank.GetRewardsByRank(1).Count, UnityEngine.Player.SceneObjects().Count(o => o.activeInHierarchy && o.name == "RewardItem(Clone)"));
         Run("click RewardItem(Clone)/BtnGet OnClick", "wait 1");
-        Assert.Equal(diamonds + 50, tribe.Diamond);
+        Assert.Equal(diamonds, tribe.Diamond);
         Assert.False(tribe.CanGetRankReward());
         Assert.Empty(tribe.GetRankReward(1));
-        Assert.Equal(diamonds + 50, tribe.Diamond);
+        Assert.Equal(diamonds, tribe.Diamond);
     }
 
     // The vassal a won first task gives (the battle result's TaskInfo.FinishTask), with the friendship of one finished order.
@@ -241,6 +240,25 @@ public class J20to24RankGiftOptionsTests : IDisposable
         Assert.Equal(HelperStage.PreFinish, Bank.HelperDB[2].MyStage);
         Assert.Null(helper.CurHelperData);
         Assert.IsNotType<OutofControlState>(worker.CurLiveStateMachine.CurState);
+    }
+
+    [Fact]
+    public void MissionGodDialogSpeaksItsLinesBehindTheDialogMaskAndATapClosesIt()
+    {
+        Home();
+        Run("click UITribeInfo OnClickMission", "wait 1");
+        DialogData line = Bank.DialogDB[Shown<UIMissionItem>().MyMission.MyData.DialogID][0];
+        Run("click MissinItem(Clone) OnClickGo", "wait 2");
+        UIGodDialog dialog = Shown<UIGodDialog>();
+        string shown = Run("show");
+        Assert.Contains("UILabelWords: " + line.Words, shown);
+        Assert.Equal(line.RoleID, dialog.GetComponentInChildren<UIAvatarItem>().MyAvatar.ProtoID);
+        Assert.NotNull(Common.Instance.CurMaskDialogObj);
+        Assert.DoesNotContain("UILabelTribeName", shown);
+        shown = Run("click UIGodDialog(Clone) OnClick", "wait 0.5", "show");
+        Assert.Null(Shown<UIGodDialog>());
+        Assert.Null(Common.Instance.CurMaskDialogObj);
+        Assert.Contains("UILabelTribeName", shown);
     }
 
     [Fact]
