@@ -259,7 +259,8 @@ public class J6to9ProductionTests : IDisposable
         Run("click BtnClick OnClickConfirm", "wait 1");
         Assert.Equal(FarmBlockState.Waiting, Plot.MyInst.MyState);
         Assert.Equal(diamonds - CommonManager.Instance.ConvertMoneyToDiamond(100), tribe.Diamond);
-        Assert.Equal(200, FarmInfo.Instance.GenerateFarmInst(tribe.ID, 201, 1).GetWeedsMoney());
+        Assert.Contains("UILabelDiamonds: 200", Run("click FarmBlock(Clone)#2 OnClick", "wait 1", "show"));
+        Run("click WorldLayer1 OnClick", "wait 1");
 
         diamonds = tribe.Diamond;
         string shown = Run("click EmptyItem(Clone) OnClick", "wait 1", "click FactoryItem_1401 OnClickFactoryProduce", "wait 1", "show");
