@@ -46,7 +46,7 @@ Floats: PrefabMesh=Animation
 Makeup: PrefabUIOperation=UITotemInfo
 PoolBlock: PrefabFloat=Floats PrefabPoolComfirm=PoolComformDlg PrefabSelectFloatsMenu=PoolSelectFloats PrefabUIFloatPull=UIFloatPullUp
 Product: PrefabWorkTool=Equip PrefabCarryItem=Equip
-ProgressBarAddPoint: PrefabFg=UISprite
+ProgressBarAddPoint: PrefabFg=UISprite SpriteFgLeft=UISprite SpriteFgRight=UISprite
 ProgressBarAddValue: PrefabFgList=UISprite
 TouchScreen: PrefabTargetMark=TweenPosition
 UIAvatarInfo: PrefabAttribItem=UIAvatarAttribItem

@@ -237,4 +237,120 @@ public class J10to13WarriorHeroTests : IDisposable
         Assert.Equal(2, spearman.Grade);
         Assert.True(Tribe.Diamond < 10);
     }
+
+    [Fact]
+    public void J12_HeroSpendsAttributePointsAndLearnsUpgradesAndEvolvesASkill()
+    {
+        StartHome();
+        AvatarInst hero = Tribe.MasterAvatarInst;
+        LocalData bank = LocalDataManager.Instance.DataBank;
+        // three points into Physx cost the points table's first three grades; one back refunds the third
+        string shown = Run("click BtnHero OnClickHeroHome", "wait 1", "click PropertyBar(Clone)/BtnPlus OnClickPlus", "click PropertyBar(Clone)/BtnPlus OnClickPlus",
+            "click PropertyBar(Clone)/BtnPlus OnClickPlus", "wait 1", "show");
+        int[] need = Enumerable.Range(1, 3).Select(g => bank.RoleAttribPointDB[(int)LocalData.AttribType.Physx][g].NeedPoint).ToArray();
+        Assert.Equal(10 - need.Sum(), hero.Point);
+        Assert.Contains("LableLeftPoint: " + hero.Point, shown);
+        Assert.Contains("UILabelAttribValue: " + (int)hero.GetAttribValueByType(LocalData.AttribType.Physx), shown);
+        Assert.Equal(3, (int)hero.GetPointGrowthValue(LocalData.AttribType.Physx));
+        Run("click PropertyBar(Clone)/BtnMinus OnClickMinus", "wait 1");
+        Assert.Equal(10 - need[0] - need[1], hero.Point);
+
+        // skills: the club is free; stone rain's soul is short, so diamonds pay for it, for its upgrade and for its evolution
+        int diamonds = Tribe.Diamond;
+        Run("click FuncTab_1 OnClickFuncIcon", "wait 1", "click UISkillDetail/BtnStudy OnClickStudy", "wait 1", "click SkillItem(Clone)#2 OnClick", "wait 1");
+        Assert.True(hero.CheckSkillStudied(1001));
+        Assert.Contains("UILabelName: Soul", Run("click UISkillDetail/BtnStudy OnClickStudy", "wait 1", "show").Split("UIDiamondInstead(Clone)")[1]);
+        Run("click UIDiamondInstead(Clone) OnClickConfirm", "wait 1", "click UISkillDetail/BtnUpgrade OnClickUpgrade", "wait 1", "click UIDiamondInstead(Clone) OnClickConfirm", "wait 1",
+            "click UISkillDetail/BtnEvolution OnClickEvolution", "wait 1", "click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
+        Assert.True(hero.CheckSkillInUse(1002));
+        Assert.Equal(2, hero.GetSkillGrade(1002));
+        Assert.Equal(1, hero.GetSkillClasses(1002));
+        Assert.Equal(0, Tribe.Soul);
+        Assert.True(Tribe.Diamond < diamonds);
+        shown = Run("show").Split("UISkillDetail [UIHomeSkillBlock]")[1];
+        Assert.Contains("UILabelGrade: 2", shown);
+        Assert.Contains("UILabelInfo: " + bank.SkillDB[1003].Info, shown);
+    }
+
+    [Fact]
+    public void J12_PointsEndAtTheTableAndTheSkillListResetStaysOffline()
+    {
+        StartHome();
+        AvatarInst hero = Tribe.MasterAvatarInst;
+        Run("click BtnHero OnClickHeroHome", "wait 1");
+        // points buy grades while they last and the table has a next grade
+        for (int i = 0; i < 12; i++) Run("click PropertyBar(Clone)/BtnPlus OnClickPlus");
+        Assert.Equal(5, (int)hero.GetPointGrowthValue(LocalData.AttribType.Physx));
+        Assert.Equal(1, hero.Point);
+        // the tree reset forgets no studied form here and puts the proto's skills back in their slots; offline nothing goes to a server
+        Run("click FuncTab_1 OnClickFuncIcon", "wait 1", "click UISkillDetail/BtnStudy OnClickStudy", "wait 1");
+        string shown = Run("click FuncContentList1(Clone) OnClickReset", "wait 1", "show");
+        Assert.Contains("LableTitle: ResetSkillTree", shown);
+        shown = Run("click ConfirmDlg(Clone) OnClickYes", "wait 3", "show");
+        Assert.Equal(new[] { 1001, 1002, 0, 0, 0 }, hero.SkillIDs);
+        Assert.True(hero.CheckSkillStudied(1001));
+        Assert.False(CommonNetwork.Instance.IsReconnectingGame);
+        Assert.DoesNotContain("UIConnecting(Clone)", shown);
+    }
+
+    [Fact]
+    public void J13_StrengthenAndMakeTheHerosAxeThenBuyAndRideAPony()
+    {
+        StartHome();
+        AvatarInst hero = Tribe.MasterAvatarInst;
+        hero.AddExp(10); // task 1's hero exp (J15): grade 2, which the axe may reach
+        EquipInst axe = hero.EquipInstList.Single();
+        LocalData bank = LocalDataManager.Instance.DataBank;
+        int money = Tribe.Money;
+        string shown = Run("click BtnHero OnClickHeroHome", "wait 1", "click FuncTab_2 OnClickFuncIcon", "wait 1", "click EquipItem(Clone) OnClickEquipItem", "wait 1", "show");
+        Assert.Contains("UILabelNameNext: " + bank.EquipDB[7002].Name, shown);
+        Run("click Strengthen(Clone) OnClickEquipStrengthen", "wait 1");
+        Assert.Equal(2, axe.Grade);
+        int strengthen = bank.EquipGradeExpDB[axe.MyData.GradeExpID].Single(e => e.NextGrade == 2).Money;
+        Assert.Equal(money - strengthen, Tribe.Money);
+        shown = Run("click Strengthen(Clone) OnClickEquipMake", "wait 1", "show");
+        Assert.Equal(7002, axe.ProtoID);
+        Assert.Equal(money - strengthen - bank.EquipEvolutionDB[7001].ResourceNum1, Tribe.Money);
+        Assert.Contains("UILabelName: " + bank.EquipDB[7002].Name, shown.Split("Strengthen(Clone) [UIHomeEquipStrengthen]")[1]);
+
+        // mounts: the donkey he rides; the pony is bought, ridden at once, and the donkey taken back
+        shown = Run("click FuncTab_3 OnClickFuncIcon", "wait 1", "show");
+        Assert.Contains("LableName: " + bank.HorseDB[3500].Name, shown);
+        money = Tribe.Money;
+        shown = Run("click HorseItem(Clone)#2 OnClickSelect", "wait 1", "click ButtonBuy OnClickBuyHorse", "wait 1", "show");
+        Assert.Equal(money - bank.ProductDB[3501].ResourceNum1, Tribe.Money);
+        Assert.True(Tribe.ExistsHorse(3501));
+        Assert.Equal(3501, hero.HorseInstID);
+        Assert.Contains("LableWarningText: BuyNewHorse", shown);
+        Assert.Contains("LableWarningText: ChangeHorseFinish", shown);
+        Run("click HorseItem(Clone)#1 OnClickSelect", "wait 1", "click ButtonSet OnClickSetHorse", "wait 1");
+        Assert.Equal(3500, hero.HorseInstID);
+    }
+
+    [Fact]
+    public void J13_TheAxeStaysBelowTheHeroAndShortMoneyPaysWithDiamonds()
+    {
+        StartHome();
+        AvatarInst hero = Tribe.MasterAvatarInst;
+        EquipInst axe = hero.EquipInstList.Single();
+        Run("click BtnHero OnClickHeroHome", "wait 1", "click FuncTab_2 OnClickFuncIcon", "wait 1", "click EquipItem(Clone) OnClickEquipItem", "wait 1");
+        // grade 1 hero: the axe may not pass him, and it cannot be made before its grade 2
+        Assert.Contains("LableWarningText: EquipCantGreaterThanHero", Run("click Strengthen(Clone) OnClickEquipStrengthen", "wait 1", "show"));
+        Run("click Strengthen(Clone) OnClickEquipMake", "wait 1");
+        Assert.Equal(1, axe.Grade);
+        Assert.Equal(7001, axe.ProtoID);
+        // without money the strengthen, the make and the pony are paid in diamonds
+        hero.AddExp(10);
+        Tribe.UseMoney(Tribe.Money);
+        int diamonds = Tribe.Diamond;
+        Run("click Strengthen(Clone) OnClickEquipStrengthen", "wait 1", "click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
+        Assert.Equal(2, axe.Grade);
+        Run("click Strengthen(Clone) OnClickEquipMake", "wait 1", "click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
+        Assert.Equal(7002, axe.ProtoID);
+        Run("click FuncTab_3 OnClickFuncIcon", "wait 1", "click HorseItem(Clone)#2 OnClickSelect", "wait 1", "click ButtonBuy OnClickBuyHorse", "wait 1",
+            "click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
+        Assert.Equal(3501, hero.HorseInstID);
+        Assert.Equal(0, Tribe.Money);
+        Assert.True(Tribe.Diamond < diamonds);
+    }
 }
