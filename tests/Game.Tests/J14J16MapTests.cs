@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using CroodsLibs;
 using GameStart;
 using UnityEngine;
@@ -13,12 +17,15 @@ public class J14J16MapTests : IDisposable
 {
     readonly string data = Path.Combine(Path.GetTempPath(), "J14J16MapTests-" + Guid.NewGuid().ToString("N"));
     Commands commands;
+    Process server;
 
     public J14J16MapTests() { Scenes.Reset(); }
 
     public void Dispose()
     {
         Scenes.Reset();
+        server?.Kill(true);
+        server?.Dispose();
         if (Directory.Exists(data)) Directory.Delete(data, true);
     }
 
@@ -323,5 +330,109 @@ public class J14J16MapTests : IDisposable
         Assert.NotEmpty(route.BoxInstList);
         Assert.DoesNotContain(route.BoxInstList, b => b.MyType == BoxType.Treature && b.ProductIDs[0] == (int)LocalData.ProductType.Diamond);
         Assert.Contains("UILabelButton: GoSea", open);
+    }
+
+    // The server stand-in (GameServer.dll, next to the tests) on free ports below 32768 (the client reads the game port as a
+    // signed 16-bit value); its login port.
+    int StartServer()
+    {
+        int[] ports = new int[2];
+        for (int i = 0; i < 2; )
+        {
+            var probe = new TcpListener(IPAddress.Loopback, new System.Random().Next(20000, 32768));
+            try { probe.Start(); ports[i++] = ((IPEndPoint)probe.LocalEndpoint).Port; }
+            catch (SocketException) { }
+            finally { probe.Stop(); }
+        }
+        var listening = new ManualResetEventSlim();
+        server = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --login-port {ports[0]} --game-port {ports[1]}")
+            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false } };
+        server.OutputDataReceived += (o, e) => { if (e.Data != null && e.Data.StartsWith("listening")) listening.Set(); };
+        server.Start();
+        server.BeginOutputReadLine();
+        Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the server stand-in did not start");
+        return ports[0];
+    }
+
+    // Runs frames until the condition holds, for at most a minute on the clock: the replies come on the network's threads.
+    void Until(Func<bool> done)
+    {
+        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
+        {
+            Assert.True(clock.Elapsed < TimeSpan.FromMinutes(1), "timed out");
+            Do("wait 0.1");
+        }
+    }
+
+    // Clicks once the object is there.
+    void Click(string name, string handler)
+    {
+        Until(() => Found(name));
+        Do("click " + name + " " + handler, "wait 0.5");
+    }
+
+    // A task's battle won with the pause menu's test button (J15), back at home with the map open again.
+    void WinBattle(params string[] afterwards)
+    {
+        Click("TaskInfo(Clone)", "OnClickBattleTribe");
+        Until(() => Found("BtnPause"));
+        Do("wait 8", "click BtnPause OnClickPause");
+        Click("UIPause(Clone)", "OnClickTest");
+        foreach (string line in afterwards) Click(line.Split(' ')[0], line.Split(' ')[1]);
+        Click("GameResult(Clone)", "OnClickContinue");
+        Until(() => Application.loadedLevelName == "home" && Found("UIMap(Clone)"));
+    }
+
+    [Fact]
+    public void OnlineTheServerOpensThePortAndAnswersTheVoyageAndTheRivalSearch()
+    {
+        int login = StartServer();
+        Scenes.Start("login", data);
+        NetworkDispatcher.Instance.DebugServerPort = login.ToString();
+        commands = new Commands(false);
+        Until(() => CommonNetwork.Instance.CurConnectState == CommonNetwork.ConnectState.ConnectToLogin);
+        Do("click BtnSDK OnClickSDK", "input UIInputUsername sailor", "input UIInputPassword secret", "click BtnNew OnClickRegister");
+        Until(() => Application.loadedLevelName == "home" && WorldManager.Instance != null && WorldManager.Instance.MyTribeInstID != 0);
+
+        Click("BtnMap", "OnClickMap");
+        Click("PrefabTask1(Clone)/ChildTribeIcon(Clone)", "OnClickTask");
+        Click("UIGodDialog(Clone)", "OnClick");
+        Click("UIGodDialog(Clone)", "OnClick");
+        WinBattle("UIGodDialog(Clone) OnClick", "UIAvatarRecruit(Clone) OnClickConfirm");
+        Click("UIGodDialog(Clone)", "OnClick");
+        Click("PrefabTask2(Clone)/ChildTribeIcon(Clone)", "OnClickTask");
+        WinBattle();
+        Do("click BtnBack OnClickBackToHome", "wait 1");
+        UpgradeHome();
+        Until(() => My.GetHomeGrade() == 2);
+
+        // the port's validation opens it with its sea route on the server, whose instances come back in replies
+        Do("click BtnMap OnClickMap");
+        Until(() => My.FindTaskInstByProtoID(4) != null && My.FindTaskInstByProtoID(5) != null);
+        TaskInst route = My.FindTaskInstByProtoID(5);
+        Assert.False(route.IsLocal);
+        Click("PrefabTask4(Clone)/PortIcon(Clone)", "OnClick");
+        Click("UIGodDialog(Clone)", "OnClick");
+        Until(() => Do("show").Contains("UILabelButton: GoSea"));
+        // boat mode and each step forward are the server's replies
+        Do("click UIPortInfo(Clone) OnClickBoat");
+        Until(() => route.BoxInstList.Count > 0 && UIManager.Instance.CurTaskBoard.CurBoat != null);
+        BoxInst pk = route.BoxInstList.Single(b => b.MyType == BoxType.PKTribe);
+        for (int i = 0; route.CurRootSpot < pk.Position && i < 30; i++)
+        {
+            int spot = route.CurRootSpot;
+            Do("click BtnBoat OnClickBoatForward");
+            Until(() => route.CurRootSpot > spot || Found("UIGodDialog(Clone)") || Found("ConfirmDlg2Btn(Clone)"));
+            Do("wait 3");
+            DealWithTheSea();
+        }
+        // the island the server made at the rival's spot, and a new search the server answers
+        Until(() => Found("PrefabUIIsland5_" + pk.Position + "(Clone)"));
+        IslandInst island = IslandInfo.Instance.GetIslandByTribeAndPosition(My.ID, 5, pk.Position);
+        Assert.False(island.IsLocal);
+        Click("PrefabUIIsland5_" + pk.Position + "(Clone)", "OnClickTribe");
+        int diamonds = My.Diamond;
+        Do("click TribeBattleInfo(Clone) OnClickResetPKTribe");
+        Until(() => Do("show").Contains("UILabelTitle: " + TribeInfo.Instance.GetTribeInst(island.TargetID)?.Name) && My.Diamond < diamonds);
     }
 }
