@@ -330,6 +330,42 @@ public class J14J16MapTests : IDisposable
         Assert.NotEmpty(route.BoxInstList);
         Assert.DoesNotContain(route.BoxInstList, b => b.MyType == BoxType.Treature && b.ProductIDs[0] == (int)LocalData.ProductType.Diamond);
         Assert.Contains("UILabelButton: GoSea", open);
+
+        // a pirate fought: its battle starts (J15)
+        Do("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
+        pirate = route.BoxInstList.Single(b => b.MyType == BoxType.Pirate);
+        SailTo(route, pirate.Position, false);
+        Do("click ConfirmDlg2Btn(Clone) OnClickYes", "wait 8");
+        Assert.Equal("battle", Application.loadedLevelName);
+        Assert.Equal(CombatType.Pirate, BattleInfo.Instance.CurCombatType);
+    }
+
+    [Fact]
+    public void ATradeBoatTakesGoodsForMoneyWithDiamondsForWhatIsMissing()
+    {
+        ReachThePort();
+        // home grade 3 (tribe grade 2 first) brings trade boats on the route
+        My.AddExp(20);
+        Do("click BtnBack OnClickBackToHome", "wait 1");
+        UpgradeHome();
+        Assert.Equal(3, My.GetHomeGrade());
+        TaskInst route = My.FindTaskInstByProtoID(5);
+        Do("click BtnMap OnClickMap", "wait 2", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIGodDialog(Clone) OnClick", "wait 1",
+            "click UIPortInfo(Clone) OnClickBoat", "wait 1");
+        BoxInst trade = route.BoxInstList.Single(b => b.MyType == BoxType.Trade);
+        StorageInst goods = trade.Products.Single();
+        int pay = trade.Rewards.Single(r => r.ProductID == (int)LocalData.ProductType.Money).Count;
+        SailTo(route, trade.Position);
+        string offer = Do("show");
+        Assert.Contains("ConfirmDlgTrade(Clone) [ConfirmDlg]", offer);
+        Assert.Contains("LableTitle: TradeTitle", offer);
+        int money = My.Money, diamonds = My.Diamond, store = My.GetRemainProductStorage(goods.ProductID);
+        Do("click ConfirmDlgTrade(Clone) OnClickYes", "wait 1");
+        DealWithTheSea();
+        Assert.Equal(money + pay, My.Money);
+        if (store >= goods.Count) Assert.Equal(store - goods.Count, My.GetRemainProductStorage(goods.ProductID));
+        else Assert.True(My.Diamond < diamonds);
+        Assert.DoesNotContain(trade, route.BoxInstList);
     }
 
     // The server stand-in (GameServer.dll, next to the tests) on free ports below 32768 (the client reads the game port as a
