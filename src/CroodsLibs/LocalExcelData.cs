@@ -1069,10 +1069,12 @@ public void Load(bool generate_bin, int platform)
     BuffDB = ParseXmlObject<BuffData>("ID");
     MissionList = ParseListObject<MissionData>("ID");
     RoleAttribExchangeDB = ParseXmlDictObject<RoleAttribExchangeData>("AvatarType", "AttribType");
+    RoleAttribPointDB = ParseXmlDictObject<RoleAttribPointData>("AttribType", "Grade");
     RoleGradeExpDB = ParseXmlListObject<RoleGradeExpData>("GradeExpID");
     RoleGradeGrowthDB = ParseXmlObject<RoleGradeGrowthData>("GradeGrowthID");
     RoleEvolutionDB = ParseXmlObject<RoleEvolutionData>("ID");
     DialogDB = ParseXmlListObject<DialogData>("DialogID");
+    HelperDB = ParseXmlObject<HelperData>("ID");
     EquipGradeExpDB = ParseXmlListObject<EquipGradeExpData>("GradeExpID");
     EquipGradeGrowthDB = ParseXmlObject<EquipGradeGrowthData>("GradeGrowthID");
     EquipEvolutionDB = ParseXmlObject<EquipEvolutionData>("ID");
@@ -2580,7 +2582,7 @@ public class RoleAttribPointData
     public int Grade;
     public int NeedPoint;
 }
-// <GradeExpID, <NextGrade, Data>>
+// <AttribType, <Grade, Data>>
 public Dictionary<int, Dictionary<int, RoleAttribPointData>> RoleAttribPointDB = new Dictionary<int, Dictionary<int, RoleAttribPointData>>();
 #endregion
 #region EquipLv

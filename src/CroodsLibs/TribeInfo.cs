@@ -97,7 +97,7 @@ namespace CroodsLibs
 
         /// <summary>
         /// Builds a tribe of the LocalTribeData proto: its default buildings with their guards, its
-        /// master, its starting money and woods. A player's own tribe (an account, not a child) also
+        /// master (whose horse the tribe owns), its starting money and woods. A player's own tribe (an account, not a child) also
         /// gets the starting diamonds, the default child tribes and its first missions.
         /// </summary>
         public TribeInst GenerateTribeInst(int account_id, int proto_id, string name, int parent_id, int master_id, bool is_child)
@@ -131,6 +131,8 @@ namespace CroodsLibs
             inst.LastLoginTimeOA = now_oa;
             inst.LastGatherTimeOA = now_oa;
             inst.LastUpdatePowerTimeOA = now_oa;
+            // Only the server keeps what it makes; a tribe made on the client (a battle's stand-ins) is not sent.
+            inst.Permanent = CommonManager.Instance.IsServer;
             // Known from here on, but joins its parent only once it is complete (below).
             TribeInsts[inst.ID] = inst;
 
@@ -162,6 +164,10 @@ namespace CroodsLibs
                 if (m_inst != null)
                 {
                     inst.MasterInstID = m_inst.ID;
+                    if (m_inst.HorseInstID > 0)
+                    {
+                        inst.AddHorse(m_inst.HorseInstID);
+                    }
                 }
             }
 

@@ -35,12 +35,14 @@ BattleManager: PrefabBtnFighter=BtnCreateFighterByFood PrefabBtnSkill=BtnCreateS
 BuildingBattle: PrefabMeshWeapon=Animation
 BuildingFactory: PrefabEmptyItem=UIButton PrefabProductItem=BuildingProductItem
 BuildingProduction: PrefabProductMakeup=UISprite
+Horse: PrefabMeshList0=MeshRenderer
 Common: PrefabCanUpgradeIcon=UIButton PrefabUIFloatDownText=UIFloatUpText PrefabUIFloatUpTextBig=UIFloatUpText PrefabUIMaskDark=UIBaseMask PrefabUIMaskDialog=UIBaseMask PrefabUIMaskTransparent=UIBaseMask PrefabUIPointer=UIHelpIndicator PrefabUIPopTribeTips=UITribeTips
 CommonNetwork: PrefabUIConnecting=ConnectingDlg
 FarmBlock: PrefabUIFarm=UIFarmBlockMenu PrefabUIFarmInGrowth=UIFarmBlockInGrowth PrefabUIFarmWeeds=UIFarmBlockWeeds
 GameBehaviour: PrefabHPBar=UIHpBar
 HelperBase: PrefabUIDialog=UIGodDialog
 Login: PrefabBoardcastItem=UIBoardcastMsg
+Floats: PrefabMesh=Animation
 Makeup: PrefabUIOperation=UITotemInfo
 PoolBlock: PrefabFloat=Floats PrefabPoolComfirm=PoolComformDlg PrefabSelectFloatsMenu=PoolSelectFloats PrefabUIFloatPull=UIFloatPullUp
 Product: PrefabWorkTool=Equip PrefabCarryItem=Equip
@@ -57,7 +59,7 @@ UICombatList: PrefabCombatItem=UIMessageCombatItem
 UICombatTips: PrefabResourceItem=UIPriceItem
 UIFactory: PrefabEmptySlot=UISlotNums PrefabProductItem=UIFactoryIcon PrefabWorkingItem=UIFactoryWorkItem
 UIFactoryInfoBase: PrefabProductItem=UIPriceItem
-UIFarmBlockInGrowth: PrefabUIFarmGatherItem=UIFarmItem
+UIFarmBlockMenu: PrefabUIFarmGatherItem=UIFarmItem
 UIFriendshipBoard: PrefabTribeFriendshipItem=UIFriendshipItem PrefabTribeItem=UIChildTribeItem
 UIGetReward: PriceItem=UIPriceItem+TweenScale
 UIHome: PrefabFuncContentList0=UIHomeFuncProperty PrefabFuncContentList1=UIHomeFuncSkillList PrefabFuncContentList2=UIHomeEquipList PrefabFuncContentList3=UIHomeMounts
@@ -104,6 +106,7 @@ UIBuildingMakeups: ItemRoot=UIGrid
 UIBuildingMove: UIBtnMoveLeft=UIButton+UIHeroTouchCtl UIBtnMoveRight=UIButton+UIHeroTouchCtl
 UIEquipsChange: EquipRoot=UIGrid
 UIFactory: ProductInfoRoot=UIFactoryInfoBase ProductListRoot=UIGrid
+UIWarrior: PrefabProductItem=UIWarriorIcon ProductInfoRoot=UIWarriorInfoBase+UIButtonMessage
 UIFriendshipBoard: ContentRoot=UICenterOnChild
 UIGetReward: UISpriteItemBG=UISprite+TweenScale
 UIHomeEquipFunc: NextEquipRoot=UIGrid
@@ -119,6 +122,11 @@ UIRootBoxItem: UISpriteBG=UISprite+TweenAlpha
 UITaskBoard: UIBtnBoat=UIButton+TweenRotation
 UITechnology: WarriorListRoot=UIGrid");
 
+        static readonly Dictionary<Type, Vector3> bodies = new Dictionary<Type, Vector3> { [typeof(Building)] = new Vector3(300, 300, 0), [typeof(Avatar)] = new Vector3(80, 160, 0) };
+
+        // An effect that plays once lasts a second, as its art does; these loop until they are removed.
+        static readonly Regex looping = new Regex("Idle|InBuild|Working|Full|Point|Nu$|Range|Dragging|Waiting|OnBuilding|Collction|Sky|Buff|Bullet|Indicator|Probe");
+
         // Objects the code finds by a name other than their field's.
         static readonly Dictionary<string, string> names = Table("UITribeInfo: UIBtnHeroHome=BtnHero");
 
@@ -126,6 +134,7 @@ UITechnology: WarriorListRoot=UIGrid");
         static readonly Dictionary<string, string> counts = Table(@"
 : StarList=3 StarRoot=3 Stars=3 UISpriteStarList=3 ListIconPrice0=3 ListLablePrice0=3
 BattleManager: SkillBtnRoot=5
+Horse: PrefabMeshList=1
 UITribeInfo: Money2IconList=4 Money2ValueList=4
 UIHomeFuncProperty: ProgressList=4 SignMinusList=4 SignPlusList=4 NeedPointList=4
 UIHouseFuncWarrior: ProgressList=4
@@ -133,8 +142,26 @@ UIHome: PrefabFuncContentList=4
 UIHomeEquip: PrefabFuncContentList=2
 UIHouse: PrefabFuncContentList=3");
 
-        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab.
-        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=");
+        // Text fields the prefabs set: the localization key of each building's operation button (Building.OperationName), the
+        // part of a horse's mesh the rider sits on.
+        static readonly Dictionary<string, string> texts = Table(@"
+BuildingBattle: OperationName=Makeup
+BuildingBoss: OperationName=RecruitBoss
+BuildingFactory: OperationName=Make
+BuildingHome: OperationName=Home
+BuildingSpawn: OperationName=Makeup
+BuildingTechnology: OperationName=Evolution
+BuildingWarehouse: OperationName=Storage
+BuildingWarrior: OperationName=RecruitWarrior
+Horse: RidePointName=MeshList0(Clone)");
+
+        // Flags a prefab's inspector sets on the component its instances carry: the boss screen lists bosses.
+        static readonly Dictionary<string, string> flags = Table("UIManager: PrefabUIBossUpMain=IsBoss");
+
+        // Fields the scene leaves empty: with a map camera the map would not be built from its prefab; an avatar item without
+        // an icon shows the avatar's model (the dialogs, the recruit and hero panels play its animations); trained warriors are
+        // not gathered from their building.
+        static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=\nBuildingWarrior: PrefabProductItem=");
 
         // Widgets the instances of a prefab field do without: the god dialog's speaker and the recruit are models, not icons.
         static readonly Dictionary<string, string> bare = Table("UIGodDialog: PrefabHero=UISpriteIcon\nUIAvatarRecruit: PrefabAvatar=UISpriteIcon");
@@ -154,7 +181,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
 
         // The components a class takes from its own object, which its object therefore carries.
         static readonly Dictionary<string, string> own = Table(@"
-: AvatarTalk=UIFlip BGMusic=AudioSource CameraShake=TweenPosition GameBehaviour=BoxCollider PoolBlock=BoxCollider SliderColorGradient=UISlider UIBoat=TweenPosition
+: AvatarTalk=UIFlip BGMusic=AudioSource CameraShake=TweenPosition GameBehaviour=BoxCollider PoolBlock=BoxCollider PoolFish=Animation SliderColorGradient=UISlider UIBoat=TweenPosition
 : UIBuildingDragItem=BoxCollider UIBuildingItem=UIButton UIButtonBase=TweenScale+UIButtonMessage+UISprite UIChildTribeIcon=BoxCollider UIFarmItem=BoxCollider
 : UIFogBlock=TweenAlpha UIHouse=TweenPosition UITabFuncIcon=UISprite UITaskDrag=SpringPosition UIButton=BoxCollider+UISprite");
 
@@ -183,11 +210,18 @@ UIHomeFuncSkillItem: UIBtnClick=");
         {
             if (type.IsAbstract) type = types.Values.Where(type.IsAssignableFrom).OrderBy(t => t.Name).First();
             var c = (Component)addComponent.MakeGenericMethod(type).Invoke(g, null);
+            if (c is Renderer r) r.sharedMaterial = UnityEngine.Player.CreateAsset<Material>(g.name); // a model's parts come with their material
+            Own(g, type);
+            return c;
+        }
+
+        // Adds the components this type takes from its own object, unless the object has them.
+        static void Own(GameObject g, Type type)
+        {
             for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                 if (own.TryGetValue(t.Name, out string s))
                     foreach (Type o in s.Split('+').Select(x => types[x]))
                         if (!g.GetComponents<Component>().Any(o.IsInstanceOfType)) Add(g, o);
-            return c;
         }
 
         /// <summary>A child of the parent named after the field, carrying these components.</summary>
@@ -230,6 +264,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
                 }
                 return list;
             }
+            if (type == typeof(string)) return Lookup(texts, c, decl, name, out string text) ? text : null;
             if (Lookup(self, c, decl, name, out _))
                 return c.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType) ?? Add(c.gameObject, type);
             if (IsPrefab(name) || type == typeof(EffectBase))
@@ -261,7 +296,10 @@ UIHomeFuncSkillItem: UIBtnClick=");
             if (prefabs.TryGetValue(key, out GameObject p) && p) return p;
             p = UnityEngine.Player.CreatePrefab(name.StartsWith("Prefab") && name.Length > 6 ? name.Substring(6) : name);
             foreach (Type t in Carried(c, decl, name, type)) Add(p, t);
+            foreach (EffectBase e in p.GetComponents<EffectBase>()) if (!looping.IsMatch(name)) e.Duration = 1f;
             prefabs[key] = p;
+            if (Lookup(flags, c, decl, name, out string flag))
+                foreach (Component k in p.GetComponents<Component>()) k.GetType().GetField(flag)?.SetValue(k, true);
             FillPrefab(p);
             if (Lookup(bare, c, decl, name, out string w))
                 foreach (Component k in p.GetComponents<Component>())
@@ -304,7 +342,13 @@ UIHomeFuncSkillItem: UIBtnClick=");
                     for (int i = 0; table == "Task" && i <= steps && steps > 0; i++) paths.AddRange(new[] { "Root/PrefabUIBoat" + id + "_" + i, "Root/PrefabUIIsland" + id + "_" + i });
                 }
             foreach (string path in paths.Distinct())
-                if (Resources.Load("Bundles/" + path) is GameObject p) FillPrefab(p);
+                if (Resources.Load("Bundles/" + path) is GameObject p)
+                {
+                    foreach (MonoBehaviour k in p.GetComponents<MonoBehaviour>()) Own(p, k.GetType());
+                    FillPrefab(p);
+                    // The body of a building's or avatar's art, which its prefab's collider spans (GameBehaviour's BodyRect).
+                    foreach (var b in bodies) if (p.GetComponents<Component>().Any(b.Key.IsInstanceOfType)) (p.GetComponent<BoxCollider>() ?? (BoxCollider)Add(p, typeof(BoxCollider))).size = b.Value;
+                }
         }
     }
 }

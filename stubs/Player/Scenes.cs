@@ -31,7 +31,10 @@ namespace GameStart
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Root/PrefabUIIsland", typeof(UIIslandItem));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Skill/", typeof(FightSkill));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Helper/", typeof(UIMask));
+            UnityEngine.Player.RegisterPrefabComponent("Bundles/Avatar/", typeof(Avatar));
             Filler.FillResources();
+            // The hero's prefab carries the hero's AI, which keeps it behind the warriors.
+            ((GameObject)Resources.Load("Bundles/Avatar/Hero")).GetComponent<Avatar>().PrefabAIFighter = UnityEngine.Player.CreatePrefab("AIHero", typeof(AvatarAIHero)).GetComponent<AvatarAIHero>();
             UnityEngine.Player.LoadScene(scene);
         }
 
@@ -119,7 +122,8 @@ namespace GameStart
             wm.WorldLayerSky = Filler.Child(wm.WorldBGRoot, "WorldLayerSky");
             wm.FarmRoot = Filler.Child(wm.WorldBGRoot, "FarmRoot");
             wm.BlockRoot = Filler.Child(wm.WorldBGRoot, "BlockRoot");
-            wm.AvatarRoot = Filler.Child(wm.WorldBGRoot, "AvatarRoot");
+            // the map hides the world background but not the avatars (its dialogs show them)
+            wm.AvatarRoot = Filler.Child(ui, "AvatarRoot");
             return wm.WorldBGRoot;
         }
 
