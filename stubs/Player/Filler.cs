@@ -163,9 +163,6 @@ Horse: RidePointName=MeshList0(Clone)");
         // not gathered from their building.
         static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=\nBuildingWarrior: PrefabProductItem=");
 
-        // Widgets the instances of a prefab field do without: the god dialog's speaker and the recruit are models, not icons.
-        static readonly Dictionary<string, string> bare = Table("UIGodDialog: PrefabHero=UISpriteIcon\nUIAvatarRecruit: PrefabAvatar=UISpriteIcon");
-
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
         static readonly Dictionary<string, string> self = Table(@"
@@ -300,11 +297,7 @@ UIHomeFuncSkillItem: UIBtnClick=");
             prefabs[key] = p;
             if (Lookup(flags, c, decl, name, out string flag))
                 foreach (Component k in p.GetComponents<Component>()) k.GetType().GetField(flag)?.SetValue(k, true);
-            FillPrefab(p);
-            if (Lookup(bare, c, decl, name, out string w))
-                foreach (Component k in p.GetComponents<Component>())
-                    if (k.GetType().GetField(w)?.GetValue(k) is Component x) { UnityEngine.Object.DestroyImmediate(x.gameObject); k.GetType().GetField(w).SetValue(k, null); }
-            return p;
+            return FillPrefab(p);
         }
 
         static bool IsPrefab(string name) { return name.StartsWith("Prefab") || name.StartsWith("prefab") || name == "PriceItem"; }

@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using CroodsLibs;
 using GameStart;
 using UnityEngine;
@@ -17,14 +13,13 @@ public class J14J16MapTests : IDisposable
 {
     readonly string data = Path.Combine(Path.GetTempPath(), "J14J16MapTests-" + Guid.NewGuid().ToString("N"));
     Commands commands;
-    Process server;
+    ServerStandIn server;
 
     public J14J16MapTests() { Scenes.Reset(); }
 
     public void Dispose()
     {
         Scenes.Reset();
-        server?.Kill(true);
         server?.Dispose();
         if (Directory.Exists(data)) Directory.Delete(data, true);
     }
@@ -368,37 +363,7 @@ public class J14J16MapTests : IDisposable
         Assert.DoesNotContain(trade, route.BoxInstList);
     }
 
-    // The server stand-in (GameServer.dll, next to the tests) on free ports below 32768 (the client reads the game port as a
-    // signed 16-bit value); its login port.
-    int StartServer()
-    {
-        int[] ports = new int[2];
-        for (int i = 0; i < 2; )
-        {
-            var probe = new TcpListener(IPAddress.Loopback, new System.Random().Next(20000, 32768));
-            try { probe.Start(); ports[i++] = ((IPEndPoint)probe.LocalEndpoint).Port; }
-            catch (SocketException) { }
-            finally { probe.Stop(); }
-        }
-        var listening = new ManualResetEventSlim();
-        server = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "GameServer.dll")}\" --login-port {ports[0]} --game-port {ports[1]}")
-            { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false } };
-        server.OutputDataReceived += (o, e) => { if (e.Data != null && e.Data.StartsWith("listening")) listening.Set(); };
-        server.Start();
-        server.BeginOutputReadLine();
-        Assert.True(listening.Wait(TimeSpan.FromSeconds(60)), "the server stand-in did not start");
-        return ports[0];
-    }
-
-    // Runs frames until the condition holds, for at most a minute on the clock: the replies come on the network's threads.
-    void Until(Func<bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
-        {
-            Assert.True(clock.Elapsed < TimeSpan.FromMinutes(1), "timed out");
-            Do("wait 0.1");
-        }
-    }
+    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
 
     // Clicks once the object is there.
     void Click(string name, string handler)
@@ -422,14 +387,8 @@ public class J14J16MapTests : IDisposable
     [Fact]
     public void OnlineTheServerOpensThePortAndAnswersTheVoyageAndTheRivalSearch()
     {
-        int login = StartServer();
-        Scenes.Start("login", data);
-        NetworkDispatcher.Instance.DebugServerPort = login.ToString();
-        commands = new Commands(false);
-        Until(() => CommonNetwork.Instance.CurConnectState == CommonNetwork.ConnectState.ConnectToLogin);
-        Do("click BtnSDK OnClickSDK", "input UIInputUsername sailor", "input UIInputPassword secret", "click BtnNew OnClickRegister");
-        Until(() => Application.loadedLevelName == "home" && WorldManager.Instance != null && WorldManager.Instance.MyTribeInstID != 0);
-
+        server = new ServerStandIn();
+        commands = server.ReachHome(data, "sailor", "secret", "click BtnNew OnClickRegister");
         Click("BtnMap", "OnClickMap");
         Click("PrefabTask1(Clone)/ChildTribeIcon(Clone)", "OnClickTask");
         Click("UIGodDialog(Clone)", "OnClick");
