@@ -163,6 +163,9 @@ Horse: RidePointName=MeshList0(Clone)");
         // not gathered from their building.
         static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=\nBuildingWarrior: PrefabProductItem=");
 
+        // Parts one prefab of a class goes without: the own tribe's info shows no favourite product.
+        static readonly Dictionary<string, string> bare = Table("UITaskBoard: PrefabTribeHomeInfo=ProductRoot");
+
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
         static readonly Dictionary<string, string> self = Table(@"
@@ -297,7 +300,11 @@ UIHomeFuncSkillItem: UIBtnClick=");
             prefabs[key] = p;
             if (Lookup(flags, c, decl, name, out string flag))
                 foreach (Component k in p.GetComponents<Component>()) k.GetType().GetField(flag)?.SetValue(k, true);
-            return FillPrefab(p);
+            FillPrefab(p);
+            if (Lookup(bare, c, decl, name, out string part))
+                foreach (Component k in p.GetComponents<Component>())
+                    if (k.GetType().GetField(part)?.GetValue(k) is GameObject x) { UnityEngine.Object.DestroyImmediate(x); k.GetType().GetField(part).SetValue(k, null); }
+            return p;
         }
 
         static bool IsPrefab(string name) { return name.StartsWith("Prefab") || name.StartsWith("prefab") || name == "PriceItem"; }

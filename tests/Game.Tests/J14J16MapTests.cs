@@ -120,6 +120,7 @@ public class J14J16MapTests : IDisposable
         string home = Do("click TaskRoot/ChildTribeIcon(Clone) OnClickTribe", "wait 1", "show");
         Assert.Contains("TribeHomeInfo(Clone) [UITaskTribeInfo]", home);
         Assert.Contains("UILabelName: " + My.Name, home);
+        Assert.Contains("UILabelInfo: ChanceToHave", home);
     }
 
     [Fact]
