@@ -63,7 +63,9 @@ namespace GameStart
                 {
                     if (f.IsLiteral || f.IsInitOnly) continue;
                     object v = f.GetValue(null);
-                    if (v is UnityEngine.Object o && !o) f.SetValue(null, null);
+                    // The dispatcher stays: late callbacks of the ended run's sockets still queue their events on it (the next
+                    // NetworkDispatcher.Awake sees it destroyed and takes its place).
+                    if (v is UnityEngine.Object o && !o && !(o is NetworkDispatcher)) f.SetValue(null, null);
                     else if (v is Delegate d)
                         f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object x) || x).ToArray()));
                 }
