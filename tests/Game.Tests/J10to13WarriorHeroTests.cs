@@ -7,25 +7,9 @@ using Xunit;
 
 // Jobs J10 to J13 at home (offline): warriors and bosses, the hero's points and skills, equipment and mounts.
 [Collection("Player")]
-public class J10to13WarriorHeroTests : IDisposable
+public class J10to13WarriorHeroTests : PlayerTest
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "J10to13-" + Guid.NewGuid().ToString("N"));
-    readonly Commands commands = new Commands(false);
 
-    public J10to13WarriorHeroTests() { Scenes.Reset(); }
-
-    public void Dispose()
-    {
-        Scenes.Reset();
-        Directory.Delete(data, true);
-    }
-
-    string Run(params string[] lines)
-    {
-        var screen = new StringWriter();
-        foreach (string line in lines) commands.Execute(line, screen);
-        return screen.ToString();
-    }
 
     static TribeInst Tribe { get { return AccountInfo.MyTribe; } }
 

@@ -9,20 +9,8 @@ using Xunit;
 // Jobs J14 (the world map: tasks and their locks, task and tribe info, visits, tribe power) and J16 (the port, the boat
 // voyage, sea boxes, islands), from the home scene as `-- home` starts it.
 [Collection("Player")]
-public class J14J16MapTests : IDisposable
+public class J14J16MapTests : PlayerTest
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "J14J16MapTests-" + Guid.NewGuid().ToString("N"));
-    Commands commands;
-    ServerStandIn server;
-
-    public J14J16MapTests() { Scenes.Reset(); }
-
-    public void Dispose()
-    {
-        Scenes.Reset();
-        server?.Dispose();
-        if (Directory.Exists(data)) Directory.Delete(data, true);
-    }
 
     static TribeInst My { get { return AccountInfo.MyTribe; } }
     static bool Found(string name) { return GameObject.Find(name) != null; }

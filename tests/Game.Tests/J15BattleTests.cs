@@ -12,31 +12,20 @@ using static CroodsLibs.LocalData;
 // Job J15 (fight a battle): from the map's task (offline and against the server stand-in), from a defence record's revenge
 // and replay, through the Player's scenes and typed commands; the fight is the game's own, frame by frame.
 [Collection("Player")]
-public class J15BattleTests : IDisposable
+public class J15BattleTests : PlayerTest
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "J15BattleTests-" + Guid.NewGuid().ToString("N"));
-    Commands commands = new Commands(false);
-    ServerStandIn server;
 
     public J15BattleTests()
     {
-        Scenes.Reset();
         UnityEngine.Random.seed = 15;
         Scenes.Start("home", data);
         Run("wait 3");
     }
 
-    public void Dispose()
-    {
-        Scenes.Reset();
-        server?.Dispose();
-        Directory.Delete(data, true);
-    }
-
     static TribeInst Tribe { get { return AccountInfo.MyTribe; } }
     static BattleManager Battle { get { return BattleManager.Instance; } }
 
-    string Run(params string[] lines)
+    new string Run(params string[] lines)
     {
         var screen = new StringWriter();
         foreach (string line in lines)

@@ -13,18 +13,13 @@ using Xunit;
 // Jobs J17 (missions), J18 (orders from vassal tribes) and J19 (store, paying with diamonds), played offline from the
 // home scene with the Player's typed commands.
 [Collection("Player")]
-public class J17to19MissionOrderStoreTests : IDisposable
+public class J17to19MissionOrderStoreTests : PlayerTest
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "J17to19Tests-" + Guid.NewGuid().ToString("N"));
-    Commands commands;
 
-    public J17to19MissionOrderStoreTests() { Scenes.Reset(); }
-
-    public void Dispose()
+    public override void Dispose()
     {
         AnySDKIAP.TestPaysAsPaid = false;
-        Scenes.Reset();
-        if (Directory.Exists(data)) Directory.Delete(data, true);
+        base.Dispose();
     }
 
     static TribeInst Tribe { get { return AccountInfo.MyTribe; } }
@@ -38,7 +33,7 @@ public class J17to19MissionOrderStoreTests : IDisposable
     }
 
     // Types the commands; every object they name must be there. Returns what was printed (the screen for show).
-    string Run(params string[] lines)
+    new string Run(params string[] lines)
     {
         var screen = new StringWriter();
         foreach (string line in lines) commands.Execute(line, screen);

@@ -7,20 +7,8 @@ using Xunit;
 
 // Jobs J1 (log in) and J2 (register) from the login scene, against the server stand-in run as its own process.
 [Collection("Player")]
-public class J1J2LoginTests : IDisposable
+public class J1J2LoginTests : PlayerTest
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "J1J2LoginTests-" + Guid.NewGuid().ToString("N"));
-    ServerStandIn server;
-    Commands commands;
-
-    public J1J2LoginTests() { Scenes.Reset(); }
-
-    public void Dispose()
-    {
-        Scenes.Reset();
-        server?.Dispose();
-        if (Directory.Exists(data)) Directory.Delete(data, true);
-    }
 
     void StartServer(string options = "") { server = new ServerStandIn(options); }
 

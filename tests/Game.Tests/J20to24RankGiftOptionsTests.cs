@@ -11,30 +11,12 @@ using static CroodsLibs.LocalData;
 // Jobs J20 (rank board), J21 (friendship board), J22 (gift card, rename), J23 (tutorial helper, god dialogs, reminders)
 // and J24 (options) through the Player's scenes and typed commands; the online parts against the server stand-in.
 [Collection("Player")]
-public class J20to24RankGiftOptionsTests : IDisposable
+public class J20to24RankGiftOptionsTests : PlayerTest
 {
     const int MoneyMine = 131, RiverClan = 2;
-    readonly string data = Path.Combine(Path.GetTempPath(), "J20to24Tests-" + Guid.NewGuid().ToString("N"));
-    Commands commands = new Commands(false);
-    ServerStandIn server;
-
-    public J20to24RankGiftOptionsTests() { Scenes.Reset(); }
-
-    public void Dispose()
-    {
-        Scenes.Reset();
-        server?.Dispose();
-        if (Directory.Exists(data)) Directory.Delete(data, true);
-    }
 
     static LocalData Bank { get { return LocalDataManager.Instance.DataBank; } }
 
-    string Run(params string[] lines)
-    {
-        var screen = new StringWriter();
-        foreach (string line in lines) commands.Execute(line, screen);
-        return screen.ToString();
-    }
 
     TribeInst Home()
     {

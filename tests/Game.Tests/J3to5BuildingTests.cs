@@ -9,33 +9,18 @@ using static CroodsLibs.LocalData;
 
 // Jobs J3 (build), J4 (upgrade), J5 (move, demolish) at home, offline, through the Player's scene and typed commands.
 [Collection("Player")]
-public class J3to5BuildingTests : IDisposable
+public class J3to5BuildingTests : PlayerTest
 {
     const int MoneyMine = 131, Sawmill = 132, Bakery = 141, Warrior = 121;
-    readonly string data = Path.Combine(Path.GetTempPath(), "J3to5BuildingTests-" + Guid.NewGuid().ToString("N"));
-    readonly Commands commands = new Commands(false);
     readonly TribeInst tribe;
 
     public J3to5BuildingTests()
     {
-        Scenes.Reset();
         Scenes.Start("home", data);
         Run("wait 3");
         tribe = AccountInfo.MyTribe;
     }
 
-    public void Dispose()
-    {
-        Scenes.Reset();
-        Directory.Delete(data, true);
-    }
-
-    string Run(params string[] lines)
-    {
-        var screen = new StringWriter();
-        foreach (string line in lines) commands.Execute(line, screen);
-        return screen.ToString();
-    }
 
     static T[] Shown<T>() where T : Component
     {

@@ -10,33 +10,18 @@ using static CroodsLibs.LocalData;
 // Jobs J6 (gather products and tribute), J7 (factory), J8 (farm), J9 (fishing) at home, offline, through the Player's
 // scene and typed commands. Time the game reads off the clock is passed by moving the instance's start time back.
 [Collection("Player")]
-public class J6to9ProductionTests : IDisposable
+public class J6to9ProductionTests : PlayerTest
 {
     const int Money = 4, Woods = 5, MoneyMine = 131, Bakery = 141, Bread = 1401, Wheat = 2101, Carrot = 2102, Carp = 2201;
-    readonly string data = Path.Combine(Path.GetTempPath(), "J6to9ProductionTests-" + Guid.NewGuid().ToString("N"));
-    Commands commands = new Commands(false);
     readonly TribeInst tribe;
 
     public J6to9ProductionTests()
     {
-        Scenes.Reset();
         Scenes.Start("home", data);
         Run("wait 3");
         tribe = AccountInfo.MyTribe;
     }
 
-    public void Dispose()
-    {
-        Scenes.Reset();
-        Directory.Delete(data, true);
-    }
-
-    string Run(params string[] lines)
-    {
-        var screen = new StringWriter();
-        foreach (string line in lines) commands.Execute(line, screen);
-        return screen.ToString();
-    }
 
     static T Shown<T>() where T : Component
     {

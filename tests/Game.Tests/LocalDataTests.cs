@@ -10,13 +10,9 @@ using Xunit;
 
 // Local data: the XML tables ship and load through Common.InitialLocalData and LocalDataManager, as the game loads them.
 [Collection("Player")]
-public class LocalDataTests : IDisposable
+public class LocalDataTests : PlayerTest
 {
     static readonly string Shipped = Path.Combine(UnityEngine.Player.AssetsRoot, "Assets", "Resources", "Bundles", "XmlDB");
-
-    public LocalDataTests() { Scenes.Reset(); }
-
-    public void Dispose() { Scenes.Reset(); }
 
     static LocalData Load()
     {

@@ -7,18 +7,8 @@ using Xunit;
 
 // Job "start the game at home (offline)": the start program's home scene and frame loop, as `-- home` runs them.
 [Collection("Player")]
-public class StartHomeTests : IDisposable
+public class StartHomeTests : PlayerTest
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "StartHomeTests-" + Guid.NewGuid().ToString("N"));
-    Commands commands;
-
-    public StartHomeTests() { Scenes.Reset(); }
-
-    public void Dispose()
-    {
-        Scenes.Reset();
-        Directory.Delete(data, true);
-    }
 
     string StartHome()
     {
