@@ -134,6 +134,22 @@ namespace GameServer
             r.A.List(list, Rec.Storage);
         }
 
+        /// <summary>A tribe may be attacked unless its player is on line or someone attacks it already.</summary>
+        static bool MayBeAttacked(TribeInst t) { return t != null && !t.IsOnline && t.UnderAttackByTribeInstID <= 0; }
+
+        /// <summary>
+        /// An island's rival search, paid as the data layer's: another player's village that may be attacked, the
+        /// nearest in grade, comes before the NPC tribe that search picks.
+        /// </summary>
+        static TribeInst PKRival(IslandInst i, bool use_res)
+        {
+            TribeInst npc = i.SearchPKTribe(use_res), me = i.MyTribeInst;
+            TribeInst p = npc == null ? null : TribeInfo.Instance.TribeInsts.Values.Where(t => t.AccountID > 0 && t.AccountID != me.AccountID && t.ParentID == 0 && MayBeAttacked(t))
+                .OrderBy(t => Math.Abs(t.Grade - me.Grade)).FirstOrDefault();
+            if (p != null) i.SetTargetID(p.ID);
+            return p ?? npc;
+        }
+
         static readonly Dictionary<NetProtocol, Action<Req>> Handlers = new Dictionary<NetProtocol, Action<Req>>
         {
             // login server
@@ -254,12 +270,7 @@ namespace GameServer
                 r.A.Write(t.GetCurRankByStar());
             },
             [EVENT_MGS_GET_RANK_REWARD] = r => r.A.List(r.Tribe().GetRankReward(r.I()), Rec.Storage),
-            // a tribe may be attacked unless its player is on line or someone attacks it already
-            [EVENT_MGS_CHECK_TRIBE_PK_VALIBLE] = r =>
-            {
-                TribeInst t = TribeInfo.Instance.GetTribeInst(r.I());
-                r.A.B(t != null && !t.IsOnline && t.UnderAttackByTribeInstID <= 0);
-            },
+            [EVENT_MGS_CHECK_TRIBE_PK_VALIBLE] = r => r.A.B(MayBeAttacked(TribeInfo.Instance.GetTribeInst(r.I()))),
             [EVENT_MGS_TRIBE_USE_GIFTCARD] = GiftCard,
             [EVENT_MGS_ADD_TRIBEEXP_OR_STAR_HUNPO_DIAMOND] = r =>
             {
@@ -366,7 +377,10 @@ namespace GameServer
                 int tribe = r.I(), target = r.I();
                 double start = r.D();
                 CombatType type = (CombatType)r.I();
-                r.A.One(Need(CombatInfo.Instance.GenerateCombatInst(type, tribe, target, start, r.I()), NotExistsCombatInst), Rec.Combat);
+                CombatInst c = Need(CombatInfo.Instance.GenerateCombatInst(type, tribe, target, start, r.I()), NotExistsCombatInst);
+                // a raid holds its target until it is finished (FinishCombat ends it)
+                if (type == CombatType.PK || type == CombatType.Island) c.TargetTribeInst?.StartUnderAttack(tribe);
+                r.A.One(c, Rec.Combat);
             },
             [EVENT_MGS_FINISH_COMBATINST] = r => r.A.List(r.Cmb().FinishCombat(r.F(), r.B(), r.I(), r.I()), Rec.Storage),
             [EVENT_MGS_GET_COMBATINST] = r => r.A.One(r.Cmb(), Rec.Combat),
@@ -408,7 +422,7 @@ namespace GameServer
             [EVENT_MGS_GET_ISLANDINST_BY_INSTID] = r => r.Isl(),
             [EVENT_MGS_SUBMIT_ISLANDINST_PRODUCTS] = r => r.Isl().SubmitProducts(r.B()),
             [EVENT_MGS_GET_ISLANDINST_REWARDS] = r => r.A.Pairs(r.Isl().GetRewards()),
-            [EVENT_MGS_SEARCH_ISLANDINST_PKTRIBE] = r => r.A.One(r.Isl().SearchPKTribe(r.B()), Rec.Tribe),
+            [EVENT_MGS_SEARCH_ISLANDINST_PKTRIBE] = r => r.A.One(PKRival(r.Isl(), r.B()), Rec.Tribe),
             [EVENT_MGS_GET_ISLANDSINST_BYTRIBEINST] = r => r.A.List(IslandInfo.Instance.GetIslandsByTribe(r.I(), r.I()), Rec.Island),
             [EVENT_MGS_GET_ISLANDINST_BYTRIBEANDPOSITION] = r => r.A.One(IslandInfo.Instance.GetIslandByTribeAndPosition(r.I(), r.I(), r.I()), Rec.Island),
 

@@ -160,7 +160,8 @@ namespace GameServer
             p.I(c.BoxInstID, c.DefenceDiamonds);
             p.D(c.LastCheckTimeOA);
             p.B(c.IsFake);
-            p.Ints(c.ActionInstIDList);
+            // the recorded actions (the ID list is the client's cache of what it still has to fetch)
+            p.Ids(c.ActionInstList);
             p.Ints(c.AvatarInstIDs);
             p.Ints(c.AvatarInstNums);
             p.Ints(c.AvatarInstGrades);
