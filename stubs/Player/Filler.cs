@@ -163,8 +163,9 @@ Horse: RidePointName=MeshList0(Clone)");
         // not gathered from their building.
         static readonly Dictionary<string, string> empty = Table("HomeManager: MapCamera= MyTaskBoard=\nUIAvatarItem: UISpriteIcon=\nBuildingWarrior: PrefabProductItem=");
 
-        // Parts one prefab of a class goes without: the own tribe's info shows no favourite product.
-        static readonly Dictionary<string, string> bare = Table("UITaskBoard: PrefabTribeHomeInfo=ProductRoot");
+        // Parts one prefab of a class goes without: the own tribe's info and a rival's battle info show no favourite product
+        // (a player's village is led by its hero, which is no product).
+        static readonly Dictionary<string, string> bare = Table("UITaskBoard: PrefabTribeHomeInfo=ProductRoot PrefabTribeBattleInfo=ProductRoot");
 
         // Fields holding a component of their own object: the class takes it from there when empty, or its click handler
         // takes the item from the clicked button's object.
