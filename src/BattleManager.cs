@@ -1262,6 +1262,7 @@ public class BattleManager : MonoBehaviour
 			if (MyPlayMode == BattlePlayMode.Replay || UseFood(inst.GetActualCost(attack_power))) {
 				ret = inst.MyData.Space;
 				TryCreateWarrior(inst, team, ret);
+				UseBattleResources(inst.ID, ret);
 				if (MyPlayMode != BattlePlayMode.Replay && inst.MyTribeInst != null) {
 					if(inst.MyTribeInst.UserPowerByBattleAvatar(1) && AccountInfo.WorkingOnNetwork && inst.MyTribeInst.Permanent) {
 						NetworkDispatcher.Instance.SubmitUseTribeInstPowerByBattle(inst.TribeInstID, 1);
