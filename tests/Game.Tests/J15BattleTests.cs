@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using CroodsLibs;
 using GameStart;
@@ -9,8 +10,9 @@ using UnityEngine;
 using Xunit;
 using static CroodsLibs.LocalData;
 
-// Job J15 (fight a battle): from the map's task (offline and against the server stand-in), from a defence record's revenge
-// and replay, through the Player's scenes and typed commands; the fight is the game's own, frame by frame.
+// Job J15 (fight a battle): from the map's task (offline and against the server stand-in), a raid on another player's village
+// from the sea and that player's replay and revenge (two accounts on one stand-in), through the Player's scenes and typed
+// commands; the fight is the game's own, frame by frame.
 [Collection("Player")]
 public class J15BattleTests : PlayerTest
 {
@@ -62,8 +64,8 @@ public class J15BattleTests : PlayerTest
         }
     }
 
-    // A defence as another village's attack leaves it (the server sends such records): the Wolf Clan sent three
-    // spearmen for 30 s and the village held, which is worth the defence diamonds.
+    // A defence as a raid the village held leaves it (the server sends such records): the Wolf Clan sent three spearmen
+    // for 30 s, which is worth the defence diamonds.
     static CombatInst Defence()
     {
         TribeInst wolf = TribeInfo.Instance.GenerateTribeInst(0, 3, string.Empty, 0, 0, false);
@@ -115,55 +117,18 @@ public class J15BattleTests : PlayerTest
     }
 
     [Fact]
-    public void ReplayOfADefencePlaysTheRecordAfterItsDiamondsAreTaken()
+    public void AHeldDefenceIsWorthItsDiamondsOnce()
     {
         CombatInst defence = Defence();
-        int diamonds = Tribe.Diamond, combats = Tribe.CombatInstList.Count;
+        int diamonds = Tribe.Diamond;
         OpenMessages();
-        Run("click CombatItem(Clone) OnClick", "wait 1");
+        Assert.Contains("UILabelDefenceDiamonds: +2", Run("show"));
+        Assert.Contains("UILabelDiamonds: +2", Run("click CombatItem(Clone) OnClick", "wait 1", "show"));
         Run("click PopCombatFull(Clone) OnClickGetReward", "wait 1");
         Assert.Equal(diamonds + 2, Tribe.Diamond);
         Assert.Equal(0, defence.DefenceDiamonds);
-
-        Run("click CombatItem(Clone) OnClickReplay", "wait 8");
-        Assert.Equal(BattlePlayMode.Replay, Battle.MyPlayMode);
-        Assert.Equal(defence.TargetTribeInstID, Battle.TargetTribe.ID);
-        // the recorded spearmen come at their times, under their recorded numbers, and fight the village
-        Assert.Equal(new[] { 1, 2, 3 }, Fighters(0).Select(a => a.SequenceID).OrderBy(s => s));
-        Run("wait 23");
-        Assert.Equal(BattleManager.BattleStage.Over, Battle.CurBattleStage);
-        Assert.Equal(0, BattleInfo.Instance.FinishStars);
-        Assert.Contains("UILabelTips: NotGetAnyReward", Run("wait 2", "show"));
-
-        // a replay waits for the player, records nothing and stores nothing
-        Run("wait 12");
-        Assert.Equal("battle", Application.loadedLevelName);
-        Run("click GameResult(Clone) OnClickContinue", "wait 4");
-        Assert.Equal("home", Application.loadedLevelName);
-        Assert.Equal(combats, Tribe.CombatInstList.Count);
+        Assert.Empty(defence.GetDefenceRewards());
         Assert.Equal(diamonds + 2, Tribe.Diamond);
-    }
-
-    [Fact]
-    public void TribeBattleOfRevengeOnTheAttackerWinsItsStars()
-    {
-        CombatInst defence = Defence();
-        int stars = Tribe.Star;
-        OpenMessages();
-        Run("click CombatItem(Clone) OnClickRevenge", "wait 2");
-        Assert.Equal(CombatType.PK, BattleInfo.Instance.CurCombatType);
-        Assert.Equal(defence.TribeInstID, Battle.TargetTribe.ID);
-        Fight();
-
-        Assert.Equal(3, BattleInfo.Instance.FinishStars);
-        CombatInst combat = Tribe.CombatInstList.Last();
-        Assert.Equal(CombatType.PK, combat.MyType);
-        Assert.True(combat.AttackWin);
-        Assert.Contains(combat, defence.MyTribeInst.DefenseCombatInstList);
-        Assert.Contains("UILabelNums: " + CommonManager.Instance.PKAttackWin + Environment.NewLine + "      UILabelName: Star", Run("wait 3", "show"));
-        Run("click GameResult(Clone) OnClickContinue", "wait 4");
-        Assert.Equal("home", Application.loadedLevelName);
-        Assert.Equal(stars + CommonManager.Instance.PKAttackWin, Tribe.Star);
     }
 
     [Fact]
@@ -251,7 +216,7 @@ public class J15BattleTests : PlayerTest
 
         StartTaskOne();
         // the server opened the combat record
-        ServerStandIn.Until(commands, () => BattleInfo.Instance.CurCombatInst != null);
+        Until(() => BattleInfo.Instance.CurCombatInst != null);
         Assert.False(BattleInfo.Instance.CurCombatInst.IsLocal);
         Fight();
         ClickDialogs();
@@ -259,7 +224,159 @@ public class J15BattleTests : PlayerTest
         // the rewards shown are the server's reply to the finish request
         Assert.Contains("UILabelNums: " + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1 + Environment.NewLine + "      UILabelName: Money", Run("show"));
         Run("click GameResult(Clone) OnClickContinue");
-        ServerStandIn.Until(commands, () => Application.loadedLevelName == "home" && Tribe.Money == money + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1);
-        ServerStandIn.Until(commands, () => Tribe.FindTaskInstByProtoID(1) != null && Tribe.FindTaskInstByProtoID(1).FinishStars == 3);
+        Until(() => Application.loadedLevelName == "home" && Tribe.Money == money + LocalDataManager.Instance.DataBank.TaskDB[1].ResourceNum1);
+        Until(() => Tribe.FindTaskInstByProtoID(1) != null && Tribe.FindTaskInstByProtoID(1).FinishStars == 3);
+    }
+
+    static bool Found(string name) { return GameObject.Find(name) != null; }
+    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
+
+    // Clicks once the object is there.
+    void Click(string name, string handler)
+    {
+        Until(() => Found(name));
+        Run("click " + name + " " + handler, "wait 0.5");
+    }
+
+    // The player leaves and the account given logs in (or registers) from its own device.
+    void Enter(string name, string click)
+    {
+        Scenes.Reset();
+        commands = server.ReachHome(Path.Combine(data, name), name, "secret", click);
+    }
+
+    // After the fight: the dialogs and the recruit up to the result with its rewards; the Money reward is returned.
+    int Result()
+    {
+        Match m = null;
+        Until(() => { ClickDialogs(); Run("click UIAvatarRecruit(Clone) OnClickConfirm"); return (m = Regex.Match(Run("show"), @"(?s)GameResult.*?UILabelNums: (\d+)\s+UILabelName: Money")).Success; });
+        return int.Parse(m.Groups[1].Value);
+    }
+
+    // The way to a rival's island online (J14, J16): tasks 1 and 2 won with the pause menu's test button, the home raised
+    // with diamonds, the port's sea route sailed up to its rival's spot, paying the pirate and opening the boxes on the way.
+    IslandInst SailToTheRivalsIsland()
+    {
+        Click("BtnMap", "OnClickMap");
+        foreach (int task in new[] { 1, 2 })
+        {
+            Click("PrefabTask" + task + "(Clone)/ChildTribeIcon(Clone)", "OnClickTask");
+            ClickDialogs();
+            Click("TaskInfo(Clone)", "OnClickBattleTribe");
+            Until(() => Found("BtnPause"));
+            Run("wait 8", "click BtnPause OnClickPause");
+            Click("UIPause(Clone)", "OnClickTest");
+            Result();
+            Run("click GameResult(Clone) OnClickContinue");
+            Until(() => Application.loadedLevelName == "home" && Found("UIMap(Clone)"));
+            ClickDialogs();
+        }
+        Run("click BtnBack OnClickBackToHome", "wait 1", "click UITribeInfo OnClickPlusGrade", "wait 1", "click UIBuildingPopMenu(Clone) OnClickUpgrade", "wait 1",
+            "click UIBuildingInfoUpgrade(Clone) OnClickDoUpgradeByDiamonds");
+        Until(() => Tribe.GetHomeGrade() == 2);
+        Run("click BtnMap OnClickMap");
+        Until(() => Tribe.FindTaskInstByProtoID(4) != null && Tribe.FindTaskInstByProtoID(5) != null);
+        TaskInst route = Tribe.FindTaskInstByProtoID(5);
+        Click("PrefabTask4(Clone)/PortIcon(Clone)", "OnClick");
+        ClickDialogs();
+        Click("UIPortInfo(Clone)", "OnClickBoat");
+        Until(() => route.BoxInstList.Count > 0 && UIManager.Instance.CurTaskBoard.CurBoat != null);
+        int spot = route.BoxInstList.Single(x => x.MyType == BoxType.PKTribe).Position;
+        while (route.CurRootSpot < spot)
+        {
+            int at = route.CurRootSpot;
+            Run("click BtnBoat OnClickBoatForward");
+            Until(() => route.CurRootSpot > at || Found("UIGodDialog(Clone)") || Found("ConfirmDlg2Btn(Clone)"));
+            for (Run("wait 3"); ; )
+                if (Found("UIGodDialog(Clone)")) Run("click UIGodDialog(Clone) OnClick", "wait 1");
+                else if (Found("ConfirmDlg2Btn(Clone)")) Run("click ConfirmDlg2Btn(Clone) OnClickNo", "wait 1");
+                else if (Found("UIDiamondInstead(Clone)")) Run("click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
+                else if (Found("BtnBoxIcon")) Run("click BtnBoxIcon OnClickBox", "wait 3");
+                else if (Found("UIGetReward(Clone)")) Run("wait 2", "click UIGetReward(Clone) OnClickClose", "wait 1");
+                else break;
+        }
+        Until(() => Found("PrefabUIIsland5_" + spot + "(Clone)"));
+        return IslandInfo.Instance.GetIslandByTribeAndPosition(Tribe.ID, 5, spot);
+    }
+
+    [Fact]
+    public void AnotherPlayersVillageIsRaidedFromTheSeaAndItsPlayerReplaysTheRaidAndTakesRevenge()
+    {
+        Scenes.Reset();
+        server = new ServerStandIn();
+        Enter("bea", "click BtnNew OnClickRegister");
+        int b = Tribe.ID, money_b = Tribe.Money;
+
+        // al sails to a rival's island; a new search finds bea's village (a player's, off line) before the NPC tribes
+        Enter("al", "click BtnNew OnClickRegister");
+        int a = Tribe.ID;
+        IslandInst island = SailToTheRivalsIsland();
+        string isle = "PrefabUIIsland5_" + island.Position + "(Clone)";
+        Click(isle, "OnClickTribe");
+        Run("click TribeBattleInfo(Clone) OnClickResetPKTribe");
+        Until(() => island.TargetID == b && Run("show").Contains("UILabelTitle: beaHomeOf"));
+        Click(isle, "OnClickTribe");
+        Assert.Contains("UILabelName: beaHomeOf", Run("show"));
+        // the server's PK check lets the raid start, and opens its record
+        Run("click TribeBattleInfo(Clone) OnClickBattleTribe");
+        Until(() => Application.loadedLevelName == "battle" && BattleInfo.Instance.CurCombatInst != null);
+        Assert.Equal(CombatType.Island, BattleInfo.Instance.CurCombatType);
+        Assert.Equal(b, Battle.TargetTribe.ID);
+        int money = Tribe.Money;
+        Fight();
+        Assert.Equal(3, BattleInfo.Instance.FinishStars);
+        int loot = Result();
+        Run("click GameResult(Clone) OnClickContinue");
+        Until(() => ServerStandIn.AtHome() && Tribe.Money == money + loot);
+
+        // bea comes back: her village lost the loot, and her messages list the raid with al's warriors
+        Enter("bea", "click BtnStart OnClickLogin");
+        Until(() => Tribe.DefenseCombatInstList.Count == 1 && Tribe.DefenseCombatInstList[0].ActionInstList.Count == Tribe.DefenseCombatInstList[0].ActionInstIDList.Count);
+        CombatInst raid = Tribe.DefenseCombatInstList[0];
+        Assert.Equal(money_b - loot, Tribe.Money);
+        Assert.True(raid.AttackWin);
+        int sent = raid.ActionInstList.Count(x => x.PlayerActionType == ActionType.CreateAvatar);
+        Assert.True(sent > 0);
+        Assert.Equal(sent, raid.AvatarInstNums.Sum());
+        string list = Run("click UITribeInfo OnClickMessage", "wait 1", "show");
+        Assert.Contains("UILabelMessage: HomeLost", list);
+        Assert.Contains("UILabelName: alHomeOf", list);
+        Assert.Contains("LabelNumber: " + sent, list);
+
+        // the replay fetches the raider's village and plays the record: al's warriors under their recorded numbers, to the
+        // recorded end and stars; it stores nothing and waits for the player
+        Run("click CombatItem(Clone) OnClickReplay");
+        Until(() => Application.loadedLevelName == "battle" && Fighters(0).Length > 0);
+        Assert.Equal(BattlePlayMode.Replay, Battle.MyPlayMode);
+        Assert.Equal(a, Battle.AttackerTribe.ID);
+        Assert.Subset(raid.ActionInstList.Where(x => x.PlayerActionType == ActionType.CreateAvatar).Select(x => x.TargetObjcetID).ToHashSet(), Fighters(0).Select(f => f.SequenceID).ToHashSet());
+        Until(() => Battle.CurBattleStage == BattleManager.BattleStage.Over);
+        Assert.InRange(Battle.CurBattleTime, raid.TotalTime - 1, raid.TotalTime + 1);
+        Assert.Equal(raid.FinishStars, BattleInfo.Instance.FinishStars);
+        Assert.Contains("UILabelTips: NotGetAnyReward", Run("wait 12", "show"));
+        Run("click GameResult(Clone) OnClickContinue");
+        Until(ServerStandIn.AtHome);
+        Assert.Equal(money_b - loot, Tribe.Money);
+
+        // the revenge: a tribe battle on al's village, won; the server stores its loot and stars, which come with her
+        // village at the next login
+        int stars = Tribe.Star;
+        money = Tribe.Money;
+        Run("click UITribeInfo OnClickMessage", "wait 1", "click CombatItem(Clone) OnClickRevenge");
+        Until(() => Application.loadedLevelName == "battle" && BattleInfo.Instance.CurCombatInst != null);
+        CombatInst revenge = BattleInfo.Instance.CurCombatInst;
+        Assert.Equal(CombatType.PK, revenge.MyType);
+        Assert.Equal(a, Battle.TargetTribe.ID);
+        Fight();
+        Assert.Equal(3, BattleInfo.Instance.FinishStars);
+        loot = Result();
+        Assert.Contains("UILabelNums: " + CommonManager.Instance.PKAttackWin + Environment.NewLine + "      UILabelName: Star", Run("show"));
+        Run("click GameResult(Clone) OnClickContinue");
+        Until(() => ServerStandIn.AtHome() && Tribe.Money == money + loot);
+        Assert.True(revenge.AttackWin);
+        Assert.False(revenge.IsLocal);
+        Enter("bea", "click BtnStart OnClickLogin");
+        Assert.Equal(money + loot, Tribe.Money);
+        Assert.Equal(stars + CommonManager.Instance.PKAttackWin, Tribe.Star);
     }
 }
