@@ -187,7 +187,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
         Assert.Equal(OrderState.Rejected, order.MyStatus);
         Assert.True(carrier.IsWalkAway);
         Assert.Equal(0, carrier.CurOrderID);
-        Assert.Single(Live<UIOrderItem>().Where(i => i.MyInst == order && i.name == "RejectItem(Clone)"));
+        Assert.Single(Live<UIOrderItem>(), i => i.MyInst == order && i.name == "RejectItem(Clone)");
         Run("wait 2");
         Assert.Same(order, OrderManager.Instance.CurOrderList.ToArray().Single());
 
@@ -197,8 +197,8 @@ public class J17to19MissionOrderStoreTests : PlayerTest
         Assert.Null(OrderInfo.Instance.GetOrderInst(order.ID));
         OrderInst next = OrderManager.Instance.CurOrderList.ToArray().Single();
         Assert.Equal(OrderState.None, next.MyStatus);
-        Assert.Single(Live<UIOrderItem>().Where(i => i.MyInst == next));
-        Assert.Single(Live<Avatar>().Where(a => a.CurOrderID == next.ID && !a.IsWalkAway));
+        Assert.Single(Live<UIOrderItem>(), i => i.MyInst == next);
+        Assert.Single(Live<Avatar>(), a => a.CurOrderID == next.ID && !a.IsWalkAway);
     }
 
     [Fact]
