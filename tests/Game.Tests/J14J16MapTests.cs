@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using CroodsLibs;
 using GameStart;
@@ -13,28 +12,12 @@ public class J14J16MapTests : PlayerTest
 {
 
     static TribeInst My { get { return AccountInfo.MyTribe; } }
-    static bool Found(string name) { return GameObject.Find(name) != null; }
 
     void Start(float wait = 3)
     {
         Scenes.Start("home", data);
         commands = new Commands(false);
-        Do("wait " + wait);
-    }
-
-    // Runs the lines; the screen text of the last `show`.
-    string Do(params string[] lines)
-    {
-        var screen = new StringWriter();
-        foreach (string line in lines) commands.Execute(line, screen);
-        return screen.ToString();
-    }
-
-    // The home raised a grade with diamonds, as the player does from the top bar (J4).
-    void UpgradeHome()
-    {
-        Do("click UITribeInfo OnClickPlusGrade", "wait 1", "click UIBuildingPopMenu(Clone) OnClickUpgrade", "wait 1",
-            "click UIBuildingInfoUpgrade(Clone) OnClickDoUpgradeByDiamonds", "wait 2");
+        Run("wait " + wait);
     }
 
     // A saved game in which these tasks were won (what the ends of their battles do offline, J15), started again.
@@ -42,7 +25,7 @@ public class J14J16MapTests : PlayerTest
     {
         Start();
         foreach (int task in tasks) TaskInfo.Instance.FinishTask(My.ID, task, 3, 0);
-        Do("quit");
+        Run("quit");
         Scenes.Reset();
         Start();
     }
@@ -52,20 +35,7 @@ public class J14J16MapTests : PlayerTest
     {
         StartWon(1, 2);
         UpgradeHome();
-        Do("click BtnMap OnClickMap", "wait 3", "click UIGodDialog(Clone) OnClick", "wait 1");
-    }
-
-    // Answers what the boat met: the box's dialog, a reward to open and close, a pirate paid off (with diamonds for the
-    // goods not in store) unless it is left waiting.
-    void DealWithTheSea(bool pay = true)
-    {
-        for (int i = 0; i < 12; i++)
-            if (Found("UIGodDialog(Clone)")) Do("click UIGodDialog(Clone) OnClick", "wait 1");
-            else if (Found("ConfirmDlg2Btn(Clone)") && pay) Do("click ConfirmDlg2Btn(Clone) OnClickNo", "wait 1");
-            else if (Found("UIDiamondInstead(Clone)")) Do("click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
-            else if (Found("BtnBoxIcon")) Do("click BtnBoxIcon OnClickBox", "wait 3");
-            else if (Found("UIGetReward(Clone)")) Do("wait 2", "click UIGetReward(Clone) OnClickClose", "wait 1");
-            else return;
+        Run("click BtnMap OnClickMap", "wait 3", "click UIGodDialog(Clone) OnClick", "wait 1");
     }
 
     // Goes forward until the boat is past the spot, dealing with each box on the way.
@@ -73,7 +43,7 @@ public class J14J16MapTests : PlayerTest
     {
         for (int i = 0; route.CurRootSpot < spot && i < 30; i++)
         {
-            Do("click BtnBoat OnClickBoatForward", "wait 3");
+            Run("click BtnBoat OnClickBoatForward", "wait 3");
             DealWithTheSea(pay);
         }
     }
@@ -82,16 +52,16 @@ public class J14J16MapTests : PlayerTest
     public void MapShowsTheChapterAndATaskOpensItsDialogOnceThenItsInfo()
     {
         Start();
-        string map = Do("click BtnMap OnClickMap", "wait 2", "show");
+        string map = Run("click BtnMap OnClickMap", "wait 2", "show");
         Assert.Equal(Common.GameState.Map, Common.Instance.CurGameState);
         foreach (LocalData.TaskData task in LocalDataManager.Instance.DataBank.MainTaskList)
             Assert.Contains(task.PrefabName + "(Clone) [UITaskItem]", map);
         Assert.Contains("UILabelTitle: MyTribe", map);
         Assert.Contains("UILabelTitle: River Clan", map);
 
-        Assert.Contains("UILabelWords: The river folk took our fishing spot.", Do("click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTask", "wait 1", "show"));
-        Assert.Contains("UILabelWords: Come and take it back if you dare.", Do("click UIGodDialog(Clone) OnClick", "wait 1", "show"));
-        string info = Do("click UIGodDialog(Clone) OnClick", "wait 1", "show");
+        Assert.Contains("UILabelWords: The river folk took our fishing spot.", Run("click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTask", "wait 1", "show"));
+        Assert.Contains("UILabelWords: Come and take it back if you dare.", Run("click UIGodDialog(Clone) OnClick", "wait 1", "show"));
+        string info = Run("click UIGodDialog(Clone) OnClick", "wait 1", "show");
         Assert.DoesNotContain("UIGodDialog", info);
         Assert.Contains("TaskInfo(Clone) [UITaskTribeInfo]", info);
         Assert.Contains("UILabelName: River Clan", info);
@@ -101,11 +71,11 @@ public class J14J16MapTests : PlayerTest
         Assert.Contains("UILabelNums: 100\n      UILabelName: Woods", info.Replace("\r", ""));
 
         // the opening dialog plays once: the next click opens the info at once
-        string again = Do("click TaskInfo(Clone) OnClickClose", "wait 1", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTask", "wait 1", "show");
+        string again = Run("click TaskInfo(Clone) OnClickClose", "wait 1", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTask", "wait 1", "show");
         Assert.DoesNotContain("UIGodDialog", again);
         Assert.Contains("TaskInfo(Clone) [UITaskTribeInfo]", again);
 
-        string home = Do("click TaskRoot/ChildTribeIcon(Clone) OnClickTribe", "wait 1", "show");
+        string home = Run("click TaskRoot/ChildTribeIcon(Clone) OnClickTribe", "wait 1", "show");
         Assert.Contains("TribeHomeInfo(Clone) [UITaskTribeInfo]", home);
         Assert.Contains("UILabelName: " + My.Name, home);
         Assert.Contains("UILabelInfo: ChanceToHave", home);
@@ -115,35 +85,35 @@ public class J14J16MapTests : PlayerTest
     public void LocksHoldTasksByParentAndHomeGradeUntilTheyAreMet()
     {
         Start();
-        Do("click BtnMap OnClickMap", "wait 2");
+        Run("click BtnMap OnClickMap", "wait 2");
         // locked by its parent: drawn without its title and not clickable
         UIChildTribeIcon wolf = GameObject.Find("PrefabTask2(Clone)/ChildTribeIcon(Clone)").GetComponent<UIChildTribeIcon>();
         Assert.False(wolf.IsEnable);
         Assert.Empty(wolf.UIBtnClick.onClick);
         // the port wants home grade 2: the lock dialog's "go home" closes the map
-        string locked = Do("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "show");
+        string locked = Run("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "show");
         Assert.Contains("LableTitle: TaskLockedByHomeGrade", locked);
         Assert.Contains("GoHome", locked);
-        Do("click ConfirmDlg2Btn(Clone) OnClickYes", "wait 1");
+        Run("click ConfirmDlg2Btn(Clone) OnClickYes", "wait 1");
         Assert.Equal(Common.GameState.Home, Common.Instance.CurGameState);
 
         // task 1 won: its children open, and the Empty one finishes by itself with its dialog
         TaskInfo.Instance.FinishTask(My.ID, 1, 3, 0);
-        string map = Do("click BtnMap OnClickMap", "wait 2", "show");
+        string map = Run("click BtnMap OnClickMap", "wait 2", "show");
         Assert.True(wolf.IsEnable);
         Assert.Contains("UILabelTitle: Wolf Clan", map);
         Assert.NotNull(My.FindTaskInstByProtoID(3));
         Assert.Contains("UILabelWords: New lands lie beyond the hills.", map);
 
         // home grade 2 but task 2 not won: the port only warns, and gets no instance
-        Do("click UIGodDialog(Clone) OnClick", "click BtnBack OnClickBackToHome", "wait 1");
+        Run("click UIGodDialog(Clone) OnClick", "click BtnBack OnClickBackToHome", "wait 1");
         UpgradeHome();
         Assert.Equal(2, My.GetHomeGrade());
-        string port = Do("click BtnMap OnClickMap", "wait 2", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 0.5", "show");
+        string port = Run("click BtnMap OnClickMap", "wait 2", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 0.5", "show");
         Assert.Contains("LableWarningText: PortLocked", port);
         Assert.Null(My.FindTaskInstByProtoID(4));
         // a sea route only tells its name
-        Assert.Contains("LableWarningText: Sea route", Do("click PrefabTask5(Clone)/PortIcon(Clone) OnClick", "wait 0.5", "show"));
+        Assert.Contains("LableWarningText: Sea route", Run("click PrefabTask5(Clone)/PortIcon(Clone) OnClick", "wait 0.5", "show"));
     }
 
     [Fact]
@@ -151,17 +121,17 @@ public class J14J16MapTests : PlayerTest
     {
         StartWon(1);
         TribeInst river = My.ChildTribeInstList.Single();
-        string info = Do("click BtnMap OnClickMap", "wait 2", "click UIGodDialog(Clone) OnClick", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1", "show");
+        string info = Run("click BtnMap OnClickMap", "wait 2", "click UIGodDialog(Clone) OnClick", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1", "show");
         Assert.Contains("TribeFriendlyInfo(Clone) [UITaskTribeInfo]", info);
         Assert.Contains("UILabelName: River Clan", info);
         Assert.Contains("UILabelPower: 100%", info);
 
-        string there = Do("click TribeFriendlyInfo(Clone) OnClickVisitTribe", "wait 5", "show");
+        string there = Run("click TribeFriendlyInfo(Clone) OnClickVisitTribe", "wait 5", "show");
         Assert.Equal(river.ID, WorldManager.Instance.MyTribeInstID);
         Assert.Contains("UILabelTribeName: River Clan", there);
         Assert.False(HomeManager.Instance.MyPool.gameObject.activeSelf);
         // the map button brings the own village back before the map opens
-        Do("click BtnMap OnClickMap", "wait 5", "click BtnBack OnClickBackToHome", "wait 1");
+        Run("click BtnMap OnClickMap", "wait 5", "click BtnBack OnClickBackToHome", "wait 1");
         Assert.Equal(My.ID, WorldManager.Instance.MyTribeInstID);
         Assert.True(HomeManager.Instance.MyPool.gameObject.activeSelf);
         Assert.Equal(Common.GameState.Home, Common.Instance.CurGameState);
@@ -170,16 +140,16 @@ public class J14J16MapTests : PlayerTest
         river.UserPowerByBattleAvatar(1);
         StorageInst need = river.GetPowerRecoverResources();
         int money = My.Money;
-        string low = Do("click BtnMap OnClickMap", "wait 2", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1", "show");
+        string low = Run("click BtnMap OnClickMap", "wait 2", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1", "show");
         Assert.Contains("UILabelPower: " + (100 - CommonManager.Instance.PerTribePower) + "%", low);
-        Do("click TribePowerInfoRoot/BtnAddPower OnClickAddPower", "wait 1");
+        Run("click TribePowerInfoRoot/BtnAddPower OnClickAddPower", "wait 1");
         Assert.Equal(CommonManager.Instance.MaxTribePower, river.Power);
         Assert.Equal(money - need.Count, My.Money);
 
         // full power pays diamonds for the same refill
         river.UserPowerByBattleAvatar(1);
         int diamonds = My.Diamond;
-        Do("click TribeFriendlyInfo(Clone) OnClickClose", "wait 1", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1",
+        Run("click TribeFriendlyInfo(Clone) OnClickClose", "wait 1", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1",
             "click TribePowerInfoRoot/BtnFullPower OnClickFullPower", "wait 1");
         Assert.Equal(CommonManager.Instance.MaxTribePower, river.Power);
         Assert.Equal(diamonds - CommonManager.Instance.ConvertMoneyToDiamond(need.MyData.Money * need.Count), My.Diamond);
@@ -193,30 +163,30 @@ public class J14J16MapTests : PlayerTest
         river.UserPowerByBattleAvatar(1);
         int low = river.Power;
         My.UseStorage((int)LocalData.ProductType.Money, My.Money);
-        string offer = Do("click BtnMap OnClickMap", "wait 2", "click UIGodDialog(Clone) OnClick", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1",
+        string offer = Run("click BtnMap OnClickMap", "wait 2", "click UIGodDialog(Clone) OnClick", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1",
             "click TribePowerInfoRoot/BtnAddPower OnClickAddPower", "wait 1", "show");
         Assert.Contains("UIDiamondInstead(Clone) [UIDiamondInstead]", offer);
         Assert.Equal(low, river.Power);
         int diamonds = My.Diamond;
-        Do("click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
+        Run("click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
         Assert.Equal(CommonManager.Instance.MaxTribePower, river.Power);
         Assert.True(My.Diamond < diamonds);
 
         // no diamonds for full power: the store is offered
         river.UserPowerByBattleAvatar(1);
         My.UseDiamond(My.Diamond);
-        string store = Do("click TribeFriendlyInfo(Clone) OnClickClose", "wait 1", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1",
+        string store = Run("click TribeFriendlyInfo(Clone) OnClickClose", "wait 1", "click PrefabTask1(Clone)/ChildTribeIcon(Clone) OnClickTribe", "wait 1",
             "click TribePowerInfoRoot/BtnFullPower OnClickFullPower", "wait 1", "show");
         Assert.Contains("LableTitle: NotEnoughDiamond", store);
         Assert.Equal(low, river.Power);
 
         // a vassal below full power when the village starts regains it once its time is up, with a warning
         river.LastUpdatePowerTimeOA = DateTime.Now.AddSeconds(-river.GetTotalPowerTime()).ToOADate();
-        Do("quit");
+        Run("quit");
         Scenes.Reset();
         Start(1.5f);
         Assert.Equal(CommonManager.Instance.MaxTribePower, My.ChildTribeInstList.Single().Power);
-        Assert.Contains("LableWarningText: TribeHasFullPower", Do("show"));
+        Assert.Contains("LableWarningText: TribeHasFullPower", Run("show"));
     }
 
     [Fact]
@@ -226,14 +196,14 @@ public class J14J16MapTests : PlayerTest
         TaskInst port = My.FindTaskInstByProtoID(4), route = My.FindTaskInstByProtoID(5);
         Assert.NotNull(port);
         Assert.NotNull(route);
-        Assert.Contains("UILabelWords: A boat waits at the harbour.", Do("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "show"));
-        string info = Do("click UIGodDialog(Clone) OnClick", "wait 1", "show");
+        Assert.Contains("UILabelWords: A boat waits at the harbour.", Run("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "show"));
+        string info = Run("click UIGodDialog(Clone) OnClick", "wait 1", "show");
         Assert.Contains("UILabelName: Harbour", info);
         Assert.Contains("UILabelName: Sea route", info);
         Assert.Contains("UILabelButton: GoSea", info);
         Assert.Contains("UILabelNums: 200\n      UILabelName: Woods", info.Replace("\r", ""));
 
-        Do("click UIPortInfo(Clone) OnClickBoat", "wait 1");
+        Run("click UIPortInfo(Clone) OnClickBoat", "wait 1");
         Assert.Equal(MapType.Boat, Common.Instance.CurMapType);
         Assert.NotNull(UIManager.Instance.CurTaskBoard.CurBoat);
         BoxInst[] boxes = route.BoxInstList.ToArray();
@@ -244,7 +214,7 @@ public class J14J16MapTests : PlayerTest
         int woods = My.Woods - (pirate.ProductIDs[0] == (int)LocalData.ProductType.Woods ? pirate.ProductNums[0] : 0);
 
         SailTo(route, route.MyData.RootStep);
-        Do("wait 3");
+        Run("wait 3");
         DealWithTheSea();
         Assert.Equal(1, route.FinishStars);
         Assert.Equal(3, port.FinishStars);
@@ -254,7 +224,7 @@ public class J14J16MapTests : PlayerTest
         // the rival's island the boat passed, with its title
         IslandInst island = IslandInfo.Instance.GetIslandsByTribe(My.ID, 5).Single();
         Assert.True(island.TargetID > 0);
-        Assert.Contains("UILabelTitle: " + TribeInfo.Instance.GetTribeInst(island.TargetID).Name, Do("show"));
+        Assert.Contains("UILabelTitle: " + TribeInfo.Instance.GetTribeInst(island.TargetID).Name, Run("show"));
     }
 
     [Fact]
@@ -262,51 +232,51 @@ public class J14J16MapTests : PlayerTest
     {
         ReachThePort();
         TaskInst route = My.FindTaskInstByProtoID(5);
-        Do("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIGodDialog(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
+        Run("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIGodDialog(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
         BoxInst pirate = route.BoxInstList.Single(b => b.MyType == BoxType.Pirate);
         BoxInst pk = route.BoxInstList.Single(b => b.MyType == BoxType.PKTribe);
 
         // up to the pirate: the boat does not pass it while it is neither paid nor fought
         SailTo(route, pirate.Position, false);
         Assert.Equal(pirate.Position, route.CurRootSpot);
-        Assert.Contains("LableTitle: PirateTitle", Do("click ConfirmDlg2Btn(Clone) OnClickClose", "wait 1", "click BtnBoat OnClickBoatForward", "wait 3", "show"));
+        Assert.Contains("LableTitle: PirateTitle", Run("click ConfirmDlg2Btn(Clone) OnClickClose", "wait 1", "click BtnBoat OnClickBoatForward", "wait 3", "show"));
         Assert.Equal(pirate.Position, route.CurRootSpot);
         // out of the boat, a pirate is not to be dealt with
-        Do("click ConfirmDlg2Btn(Clone) OnClickClose", "click BtnReturnTaskMode OnClickReturnTaskMode", "wait 1");
+        Run("click ConfirmDlg2Btn(Clone) OnClickClose", "click BtnReturnTaskMode OnClickReturnTaskMode", "wait 1");
         UIRootBoxItem item = UnityEngine.Player.SceneObjects().Select(o => o.GetComponent<UIRootBoxItem>()).Single(b => b != null && b.MyInst == pirate);
         int n = UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy && o.name == item.name).ToList().IndexOf(item.gameObject) + 1;
-        Assert.Contains("LableWarningText: PirateOnlyInBoat", Do("click " + item.name + "#" + n + " OnClickBox", "wait 0.5", "show"));
+        Assert.Contains("LableWarningText: PirateOnlyInBoat", Run("click " + item.name + "#" + n + " OnClickBox", "wait 0.5", "show"));
 
         // the rival's island: its battle info searches another rival for the diamonds of the time left
-        Do("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIGodDialog(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
+        Run("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIGodDialog(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
         DealWithTheSea();
         SailTo(route, pk.Position);
         IslandInst island = IslandInfo.Instance.GetIslandByTribeAndPosition(My.ID, 5, pk.Position);
-        string rival = Do("click PrefabUIIsland5_" + pk.Position + "(Clone) OnClickTribe", "wait 1", "show");
+        string rival = Run("click PrefabUIIsland5_" + pk.Position + "(Clone) OnClickTribe", "wait 1", "show");
         Assert.Contains("TribeBattleInfo(Clone) [UITaskTribeInfo]", rival);
         Assert.Contains("UILabelName: " + TribeInfo.Instance.GetTribeInst(island.TargetID).Name, rival);
         int cost = CommonManager.Instance.ConvertTimeToDiamond(island.GetResetPKTribeCountdown()), diamonds = My.Diamond;
         Assert.True(cost > 0);
-        string found = Do("click TribeBattleInfo(Clone) OnClickResetPKTribe", "wait 1", "show");
+        string found = Run("click TribeBattleInfo(Clone) OnClickResetPKTribe", "wait 1", "show");
         Assert.InRange(diamonds - My.Diamond, cost - 1, cost);
         Assert.False(Found("TribeBattleInfo(Clone)"));
         Assert.Contains("UILabelTitle: " + TribeInfo.Instance.GetTribeInst(island.TargetID).Name, found);
 
         // a finished voyage waits: the port offers a reset for diamonds, and refuses it without them
         SailTo(route, route.MyData.RootStep);
-        Do("wait 3");
+        Run("wait 3");
         DealWithTheSea();
         Assert.Equal(1, route.TotalFinishCount);
-        string waiting = Do("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "show");
+        string waiting = Run("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "show");
         Assert.DoesNotContain("GoSea", waiting);
         Assert.Contains("UILabelDiamonds: " + route.GetResetBoatDiamonds(), waiting);
         diamonds = My.Diamond;
         My.UseDiamond(diamonds);
-        Assert.Contains("LableTitle: NotEnoughDiamond", Do("click UIPortInfo(Clone) OnClickReset", "wait 1", "show"));
+        Assert.Contains("LableTitle: NotEnoughDiamond", Run("click UIPortInfo(Clone) OnClickReset", "wait 1", "show"));
         Assert.Equal(0, route.ResetCountToday);
         My.Diamond = diamonds;
         int price = route.GetResetBoatDiamonds();
-        string open = Do("click ConfirmDlg(Clone) OnClickClose", "wait 1", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickReset", "wait 1",
+        string open = Run("click ConfirmDlg(Clone) OnClickClose", "wait 1", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickReset", "wait 1",
             "click UIPortInfo(Clone) OnClickClose", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "show");
         Assert.InRange(diamonds - My.Diamond, price - 1, price);
         Assert.Equal(1, route.ResetCountToday);
@@ -316,10 +286,10 @@ public class J14J16MapTests : PlayerTest
         Assert.Contains("UILabelButton: GoSea", open);
 
         // a pirate fought: its battle starts (J15)
-        Do("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
+        Run("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
         pirate = route.BoxInstList.Single(b => b.MyType == BoxType.Pirate);
         SailTo(route, pirate.Position, false);
-        Do("click ConfirmDlg2Btn(Clone) OnClickYes", "wait 8");
+        Run("click ConfirmDlg2Btn(Clone) OnClickYes", "wait 8");
         Assert.Equal("battle", Application.loadedLevelName);
         Assert.Equal(CombatType.Pirate, BattleInfo.Instance.CurCombatType);
     }
@@ -330,21 +300,21 @@ public class J14J16MapTests : PlayerTest
         ReachThePort();
         // home grade 3 (tribe grade 2 first) brings trade boats on the route
         My.AddExp(20);
-        Do("click BtnBack OnClickBackToHome", "wait 1");
+        Run("click BtnBack OnClickBackToHome", "wait 1");
         UpgradeHome();
         Assert.Equal(3, My.GetHomeGrade());
         TaskInst route = My.FindTaskInstByProtoID(5);
-        Do("click BtnMap OnClickMap", "wait 2", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIGodDialog(Clone) OnClick", "wait 1",
+        Run("click BtnMap OnClickMap", "wait 2", "click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIGodDialog(Clone) OnClick", "wait 1",
             "click UIPortInfo(Clone) OnClickBoat", "wait 1");
         BoxInst trade = route.BoxInstList.Single(b => b.MyType == BoxType.Trade);
         StorageInst goods = trade.Products.Single();
         int pay = trade.Rewards.Single(r => r.ProductID == (int)LocalData.ProductType.Money).Count;
         SailTo(route, trade.Position);
-        string offer = Do("show");
+        string offer = Run("show");
         Assert.Contains("ConfirmDlgTrade(Clone) [ConfirmDlg]", offer);
         Assert.Contains("LableTitle: TradeTitle", offer);
         int money = My.Money, diamonds = My.Diamond, store = My.GetRemainProductStorage(goods.ProductID);
-        Do("click ConfirmDlgTrade(Clone) OnClickYes", "wait 1");
+        Run("click ConfirmDlgTrade(Clone) OnClickYes", "wait 1");
         DealWithTheSea();
         Assert.Equal(money + pay, My.Money);
         if (store >= goods.Count) Assert.Equal(store - goods.Count, My.GetRemainProductStorage(goods.ProductID));
@@ -352,71 +322,19 @@ public class J14J16MapTests : PlayerTest
         Assert.DoesNotContain(trade, route.BoxInstList);
     }
 
-    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
-
-    // Clicks once the object is there.
-    void Click(string name, string handler)
-    {
-        Until(() => Found(name));
-        Do("click " + name + " " + handler, "wait 0.5");
-    }
-
-    // A task's battle won with the pause menu's test button (J15), back at home with the map open again.
-    void WinBattle(params string[] afterwards)
-    {
-        Click("TaskInfo(Clone)", "OnClickBattleTribe");
-        Until(() => Found("BtnPause"));
-        Do("wait 8", "click BtnPause OnClickPause");
-        Click("UIPause(Clone)", "OnClickTest");
-        foreach (string line in afterwards) Click(line.Split(' ')[0], line.Split(' ')[1]);
-        Click("GameResult(Clone)", "OnClickContinue");
-        Until(() => Application.loadedLevelName == "home" && Found("UIMap(Clone)"));
-    }
-
     [Fact]
     public void OnlineTheServerOpensThePortAndAnswersTheVoyageAndTheRivalSearch()
     {
         server = new ServerStandIn();
         commands = server.ReachHome(data, "sailor", "secret", "click BtnNew OnClickRegister");
-        Click("BtnMap", "OnClickMap");
-        Click("PrefabTask1(Clone)/ChildTribeIcon(Clone)", "OnClickTask");
-        Click("UIGodDialog(Clone)", "OnClick");
-        Click("UIGodDialog(Clone)", "OnClick");
-        WinBattle("UIGodDialog(Clone) OnClick", "UIAvatarRecruit(Clone) OnClickConfirm");
-        Click("UIGodDialog(Clone)", "OnClick");
-        Click("PrefabTask2(Clone)/ChildTribeIcon(Clone)", "OnClickTask");
-        WinBattle();
-        Do("click BtnBack OnClickBackToHome", "wait 1");
-        UpgradeHome();
-        Until(() => My.GetHomeGrade() == 2);
-
-        // the port's validation opens it with its sea route on the server, whose instances come back in replies
-        Do("click BtnMap OnClickMap");
-        Until(() => My.FindTaskInstByProtoID(4) != null && My.FindTaskInstByProtoID(5) != null);
-        TaskInst route = My.FindTaskInstByProtoID(5);
-        Assert.False(route.IsLocal);
-        Click("PrefabTask4(Clone)/PortIcon(Clone)", "OnClick");
-        Click("UIGodDialog(Clone)", "OnClick");
-        Until(() => Do("show").Contains("UILabelButton: GoSea"));
-        // boat mode and each step forward are the server's replies
-        Do("click UIPortInfo(Clone) OnClickBoat");
-        Until(() => route.BoxInstList.Count > 0 && UIManager.Instance.CurTaskBoard.CurBoat != null);
-        BoxInst pk = route.BoxInstList.Single(b => b.MyType == BoxType.PKTribe);
-        for (int i = 0; route.CurRootSpot < pk.Position && i < 30; i++)
-        {
-            int spot = route.CurRootSpot;
-            Do("click BtnBoat OnClickBoatForward");
-            Until(() => route.CurRootSpot > spot || Found("UIGodDialog(Clone)") || Found("ConfirmDlg2Btn(Clone)"));
-            Do("wait 3");
-            DealWithTheSea();
-        }
-        // the island the server made at the rival's spot, and a new search the server answers
-        Until(() => Found("PrefabUIIsland5_" + pk.Position + "(Clone)"));
-        IslandInst island = IslandInfo.Instance.GetIslandByTribeAndPosition(My.ID, 5, pk.Position);
+        // the port, its sea route, the voyage's steps and the island at the rival's spot are the server's
+        IslandInst island = SailToTheRivalsIsland();
+        Assert.False(My.FindTaskInstByProtoID(5).IsLocal);
         Assert.False(island.IsLocal);
-        Click("PrefabUIIsland5_" + pk.Position + "(Clone)", "OnClickTribe");
+        // a new search the server answers
+        Click("PrefabUIIsland5_" + island.Position + "(Clone)", "OnClickTribe");
         int diamonds = My.Diamond;
-        Do("click TribeBattleInfo(Clone) OnClickResetPKTribe");
-        Until(() => Do("show").Contains("UILabelTitle: " + TribeInfo.Instance.GetTribeInst(island.TargetID)?.Name) && My.Diamond < diamonds);
+        Run("click TribeBattleInfo(Clone) OnClickResetPKTribe");
+        Until(() => Run("show").Contains("UILabelTitle: " + TribeInfo.Instance.GetTribeInst(island.TargetID)?.Name) && My.Diamond < diamonds);
     }
 }

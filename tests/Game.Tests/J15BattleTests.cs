@@ -228,16 +228,6 @@ public class J15BattleTests : PlayerTest
         Until(() => Tribe.FindTaskInstByProtoID(1) != null && Tribe.FindTaskInstByProtoID(1).FinishStars == 3);
     }
 
-    static bool Found(string name) { return GameObject.Find(name) != null; }
-    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
-
-    // Clicks once the object is there.
-    void Click(string name, string handler)
-    {
-        Until(() => Found(name));
-        Run("click " + name + " " + handler, "wait 0.5");
-    }
-
     // The player leaves and the account given logs in (or registers) from its own device.
     void Enter(string name, string click)
     {
@@ -251,52 +241,6 @@ public class J15BattleTests : PlayerTest
         Match m = null;
         Until(() => { ClickDialogs(); Run("click UIAvatarRecruit(Clone) OnClickConfirm"); return (m = Regex.Match(Run("show"), @"(?s)GameResult.*?UILabelNums: (\d+)\s+UILabelName: Money")).Success; });
         return int.Parse(m.Groups[1].Value);
-    }
-
-    // The way to a rival's island online (J14, J16): tasks 1 and 2 won with the pause menu's test button, the home raised
-    // with diamonds, the port's sea route sailed up to its rival's spot, paying the pirate and opening the boxes on the way.
-    IslandInst SailToTheRivalsIsland()
-    {
-        Click("BtnMap", "OnClickMap");
-        foreach (int task in new[] { 1, 2 })
-        {
-            Click("PrefabTask" + task + "(Clone)/ChildTribeIcon(Clone)", "OnClickTask");
-            ClickDialogs();
-            Click("TaskInfo(Clone)", "OnClickBattleTribe");
-            Until(() => Found("BtnPause"));
-            Run("wait 8", "click BtnPause OnClickPause");
-            Click("UIPause(Clone)", "OnClickTest");
-            Result();
-            Run("click GameResult(Clone) OnClickContinue");
-            Until(() => Application.loadedLevelName == "home" && Found("UIMap(Clone)"));
-            ClickDialogs();
-        }
-        Run("click BtnBack OnClickBackToHome", "wait 1", "click UITribeInfo OnClickPlusGrade", "wait 1", "click UIBuildingPopMenu(Clone) OnClickUpgrade", "wait 1",
-            "click UIBuildingInfoUpgrade(Clone) OnClickDoUpgradeByDiamonds");
-        Until(() => Tribe.GetHomeGrade() == 2);
-        Run("click BtnMap OnClickMap");
-        Until(() => Tribe.FindTaskInstByProtoID(4) != null && Tribe.FindTaskInstByProtoID(5) != null);
-        TaskInst route = Tribe.FindTaskInstByProtoID(5);
-        Click("PrefabTask4(Clone)/PortIcon(Clone)", "OnClick");
-        ClickDialogs();
-        Click("UIPortInfo(Clone)", "OnClickBoat");
-        Until(() => route.BoxInstList.Count > 0 && UIManager.Instance.CurTaskBoard.CurBoat != null);
-        int spot = route.BoxInstList.Single(x => x.MyType == BoxType.PKTribe).Position;
-        while (route.CurRootSpot < spot)
-        {
-            int at = route.CurRootSpot;
-            Run("click BtnBoat OnClickBoatForward");
-            Until(() => route.CurRootSpot > at || Found("UIGodDialog(Clone)") || Found("ConfirmDlg2Btn(Clone)"));
-            for (Run("wait 3"); ; )
-                if (Found("UIGodDialog(Clone)")) Run("click UIGodDialog(Clone) OnClick", "wait 1");
-                else if (Found("ConfirmDlg2Btn(Clone)")) Run("click ConfirmDlg2Btn(Clone) OnClickNo", "wait 1");
-                else if (Found("UIDiamondInstead(Clone)")) Run("click UIDiamondInstead(Clone) OnClickConfirm", "wait 1");
-                else if (Found("BtnBoxIcon")) Run("click BtnBoxIcon OnClickBox", "wait 3");
-                else if (Found("UIGetReward(Clone)")) Run("wait 2", "click UIGetReward(Clone) OnClickClose", "wait 1");
-                else break;
-        }
-        Until(() => Found("PrefabUIIsland5_" + spot + "(Clone)"));
-        return IslandInfo.Instance.GetIslandByTribeAndPosition(Tribe.ID, 5, spot);
     }
 
     [Fact]

@@ -174,7 +174,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     public void J18_TheOrderBoardOpensFromHomeGrade3AndARejectedOrderGoesAfterItsTime()
     {
         TribeInst vassal = StartHomeWithVassal();
-        Assert.Contains("no active object named BtnOrder", Execute("click BtnOrder OnClickOrder"));
+        Assert.Contains("no active object named BtnOrder", base.Run("click BtnOrder OnClickOrder"));
         Tribe.GetHomeInst().Upgrade(true);
         Tribe.GetHomeInst().Upgrade(true);
         OrderInst order = OrderManager.Instance.CurOrderList[0];
@@ -291,13 +291,6 @@ public class J17to19MissionOrderStoreTests : PlayerTest
         Assert.Equal(diamonds, Tribe.Diamond);
         ServerReportsOrderComplete(Tribe.ID, diamonds60.Code);
         Assert.Equal(diamonds + diamonds60.Nums, Tribe.Diamond);
-    }
-
-    string Execute(string line)
-    {
-        var screen = new StringWriter();
-        commands.Execute(line, screen);
-        return screen.ToString();
     }
 
     // The game server's push that a payment order for this tribe and product code has completed.

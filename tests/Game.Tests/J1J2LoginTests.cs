@@ -12,15 +12,6 @@ public class J1J2LoginTests : PlayerTest
 
     void StartServer(string options = "") { server = new ServerStandIn(options); }
 
-    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
-
-    string Shown()
-    {
-        var screen = new StringWriter();
-        commands.Execute("show", screen);
-        return screen.ToString();
-    }
-
     void OpenLogin() { commands = server.OpenLogin(data); }
 
     void Type(string name, string password, string click) { ServerStandIn.Type(commands, name, password, click); }
@@ -42,7 +33,7 @@ public class J1J2LoginTests : PlayerTest
         Assert.True(tribe.IsIntegrity);
         Assert.Equal(tribe.TaskInstIDList.Count, tribe.TaskInstList.Count);
         Assert.Equal(tribe.MissionInstIDList.Count, tribe.MissionInstList.Count);
-        Assert.Contains("UILabelTribeName: " + tribe.Name, Shown());
+        Assert.Contains("UILabelTribeName: " + tribe.Name, Run("show"));
 
         Scenes.Reset();
         OpenLogin();
@@ -50,7 +41,7 @@ public class J1J2LoginTests : PlayerTest
         Until(AtHome);
         Assert.Equal(tribe.ID, AccountInfo.TribeInstID);
         Assert.Equal(tribe.Name, AccountInfo.MyTribe.Name);
-        Assert.Contains("UILabelTribeName: " + tribe.Name, Shown());
+        Assert.Contains("UILabelTribeName: " + tribe.Name, Run("show"));
     }
 
     [Fact]
@@ -62,7 +53,7 @@ public class J1J2LoginTests : PlayerTest
         OpenLogin();
         Type("bob", "wrong", "click BtnStart OnClickLogin");
         // 0x65000002: the login server's "wrong password" code, shown with the client's text for it
-        Until(() => Shown().Contains("LableWarningText: " + NetworkDefine.ErrorStrings[0x65000002]));
+        Until(() => Run("show").Contains("LableWarningText: " + NetworkDefine.ErrorStrings[0x65000002]));
         commands.Execute("wait 3", TextWriter.Null);
         Assert.Equal("login", Application.loadedLevelName);
         Assert.Equal(CommonNetwork.ConnectState.ConnectToLogin, CommonNetwork.Instance.CurConnectState);
@@ -72,7 +63,7 @@ public class J1J2LoginTests : PlayerTest
         commands.Execute("input UIInputUsername", TextWriter.Null);
         commands.Execute("input UIInputPassword secret", TextWriter.Null);
         commands.Execute("click BtnNew OnClickRegister", TextWriter.Null);
-        Assert.Equal(2, Shown().Split("LableWarningText: PleaseInputUserAndPsw").Length - 1);
+        Assert.Equal(2, Run("show").Split("LableWarningText: PleaseInputUserAndPsw").Length - 1);
     }
 
     [Fact]
@@ -80,7 +71,7 @@ public class J1J2LoginTests : PlayerTest
     {
         StartServer("--min-version " + (int.Parse(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "version.txt")).Trim()) + 1));
         OpenLogin();
-        Until(() => Shown().Contains("LableTitle: VersionTooLow"));
-        Assert.Contains("LableTips: PleaseGoToUpdate", Shown());
+        Until(() => Run("show").Contains("LableTitle: VersionTooLow"));
+        Assert.Contains("LableTips: PleaseGoToUpdate", Run("show"));
     }
 }

@@ -39,8 +39,6 @@ public class J20to24RankGiftOptionsTests : PlayerTest
         return AccountInfo.MyTribe;
     }
 
-    void Until(Func<bool> done) { ServerStandIn.Until(commands, done); }
-
     static T Shown<T>() where T : Component
     {
         return UnityEngine.Player.SceneObjects().Where(o => o.activeInHierarchy).Select(o => o.GetComponent<T>()).FirstOrDefault(c => c != null);

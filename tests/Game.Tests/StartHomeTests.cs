@@ -14,10 +14,7 @@ public class StartHomeTests : PlayerTest
     {
         Scenes.Start("home", data);
         commands = new Commands(false);
-        var screen = new StringWriter();
-        commands.Execute("wait 3", screen);
-        commands.Execute("show", screen);
-        return screen.ToString();
+        return Run("wait 3", "show");
     }
 
     [Fact]
