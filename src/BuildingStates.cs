@@ -29,6 +29,10 @@ public class BuildingBuildState : BuildingState
 
 	public override void Enter( Building item ) {
 		item.StartInBuild();
+		// Online, a building just placed is created on the server; its reply joins the server's instance to it.
+		if ( AccountInfo.WorkingOnNetwork && item.MyInst != null && item.MyInst.IsLocal && item.MyInst.TribeInstID > 0 ) {
+			NetworkDispatcher.Instance.SubmitCreateTribeInstNewBuilding( item.MyInst.TribeInstID, item.ProtoID, item.MyInst.Position, false );
+		}
 	}
 
 	public override void Execute( Building item, float deltatime ) {

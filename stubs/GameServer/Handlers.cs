@@ -303,7 +303,7 @@ namespace GameServer
                 int id = r.I(), position = r.I();
                 ProductData cost;
                 if (r.B() && !(LocalDataManager.Instance.DataBank.ProductDB.TryGetValue(id, out cost) && t.UseStorage(cost.ProduceResources))) throw new Fail(ResourceNumNotEnough);
-                r.A.One(Need(BuildingInfo.Instance.GenerateBuildingInst(t.ID, id, position, BuildingInstState.Idle), NotExistsBuilding), Rec.Building);
+                r.A.One(Need(BuildingInfo.Instance.GenerateBuildingInst(t.ID, id, position, BuildingInstState.InBuild), NotExistsBuilding), Rec.Building);
             },
             [EVENT_MGS_GET_BUILDINGINST_BY_INSTID] = r => r.A.One(r.Bld(), Rec.Building),
             [EVENT_MGS_CANCEL_BUILDING] = r => r.A.B(BuildingInfo.Instance.CancelBuilding(r.I())),

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static CroodsLibs.LocalData;
 
-// Jobs J3 (build), J4 (upgrade), J5 (move, demolish) at home, offline, through the Player's scene and typed commands.
+// Jobs J3 (build; also online), J4 (upgrade), J5 (move, demolish) at home, offline, through the Player's scene and typed commands.
 [Collection("Player")]
 public class J3to5BuildingTests : PlayerTest
 {
@@ -78,6 +78,32 @@ public class J3to5BuildingTests : PlayerTest
         Assert.DoesNotContain("UIInBuild(Clone)", shown);
         Assert.Contains("LableWarningText: Money mineFinishBuild", shown);
         Assert.Equal(10, tribe.Exp);
+    }
+
+    [Fact]
+    public void J3OnlineThePlacedSawmillIsCreatedOnTheServerWhichChargesItsFinishAtOnce()
+    {
+        Scenes.Reset();
+        server = new ServerStandIn();
+        commands = server.ReachHome(data, "builder", "secret", "click BtnNew OnClickRegister");
+        TribeInst my = AccountInfo.MyTribe;
+        int sawmills = my.FindBuildingInstsByProtoID(Sawmill).Length, diamonds = my.Diamond;
+        Buy(Sawmill);
+        Building sawmill = Of(my.FindBuildingInstsByProtoID(Sawmill).Single(b => b.IsLocal));
+        Run("click BtnMoveOK OnClickMoveOK");
+        // the server's reply joins its instance to the building on screen
+        Until(() => !sawmill.MyInst.IsLocal);
+        int price = CommonManager.Instance.ConvertTimeToDiamond(sawmill.MyInst.RemainBuildTime);
+        Run("click UIInBuild(Clone) OnClickFinish", "wait 1");
+        Run("click " + Typed(sawmill) + " OnClick", "wait 1");
+        Assert.Single(Shown<UIBuildingPopMenu>());
+        int id = sawmill.InstID;
+
+        Scenes.Reset();
+        commands = server.ReachHome(Path.Combine(data, "again"), "builder", "secret", "click BtnStart OnClickLogin");
+        Assert.Equal(diamonds - price, AccountInfo.MyTribe.Diamond);
+        Assert.Contains(AccountInfo.MyTribe.FindBuildingInstsByProtoID(Sawmill), b => b.ID == id && b.MyState == BuildingInstState.Idle);
+        Assert.Equal(sawmills + 1, AccountInfo.MyTribe.FindBuildingInstsByProtoID(Sawmill).Length);
     }
 
     [Fact]
