@@ -2114,6 +2114,16 @@ public class Building : GameBehaviour {
 	public bool BuyQueueNum()
 	{
 		bool sucess = false;
+		int diamonds = GetNewQueueNumDiamonds ();
+		if (diamonds > 0) {
+			if (MyInst.MyTribeInst.UseDiamond (diamonds)) {
+				sucess = MyInst.PlusQueueNum ();
+				QueueNum = MyInst.QueueNum;
+			} else {
+				ConfirmDlg dlg = UIManager.Instance.ShowDiamondNotEnoughDialog();
+				dlg.OnDlgConfirm = OnDlgConfirmStoreDiamond;
+			}
+		}
 
 		return sucess;
 	}

@@ -152,6 +152,8 @@ public class J17to19MissionOrderStoreTests : PlayerTest
         string popup = Run("click UIAvatarIcon(Clone) OnClick", "wait 1", "show");
         Assert.Contains("UILabelName: " + vassal.Name, popup);
         Dictionary<int, int> wanted = CommonManager.Instance.ConvertStorageListToDict(order.Products);
+        // none in store, whichever goods the order's seed (its id) picked
+        foreach (int product in wanted.Keys) Tribe.UseStorage(product, Tribe.GetRemainProductStorage(product));
         Dictionary<int, int> missing = Tribe.ShortOfStorage(wanted);
         Assert.NotEmpty(missing);
         int cost = missing.Sum(kv => CommonManager.Instance.ConvertMoneyToDiamond(Bank.ProductDB[kv.Key].Money * kv.Value));

@@ -107,6 +107,21 @@ public class J6to9ProductionTests : PlayerTest
     }
 
     [Fact]
+    public void J7AThirdQueueSlotIsBoughtWithDiamondsUnlessTheyAreTooFew()
+    {
+        BuildingFactory bakery = (BuildingFactory)WorldManager.Instance.FindBuildingsByID(Bakery)[0];
+        int diamonds = tribe.Diamond, price = bakery.GetNewQueueNumDiamonds();
+        Run("click EmptyItem(Clone) OnClick", "wait 1", "click FactoryItem_1401 OnClickFactoryProduce", "click FactoryItem_1401 OnClickFactoryProduce", "wait 1");
+        Run("click BtnQueueAddNum OnClickAddQueueNum", "wait 1");
+        Assert.Equal(diamonds - price, tribe.Diamond);
+        Assert.Contains("UILabelCount: x3", Run("click FactoryItem_1401 OnClickFactoryProduce", "wait 1", "show"));
+
+        tribe.UseDiamond(tribe.Diamond);
+        Assert.Contains("LableTitle: NotEnoughDiamond", Run("click BtnQueueAddNum OnClickAddQueueNum", "wait 1", "show"));
+        Assert.Equal(3, bakery.MyInst.QueueNum);
+    }
+
+    [Fact]
     public void J8PlotIsWeededSeededGrownByTimeAndNowAndHarvestedIntoStorage()
     {
         int money = tribe.Money, diamonds = tribe.Diamond;
