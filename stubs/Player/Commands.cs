@@ -9,7 +9,7 @@ using UnityEngine;
 namespace GameStart
 {
     /// <summary>
-    /// click &lt;object&gt; &lt;handler&gt; (object: name, path or name#n) | input &lt;object&gt; &lt;text&gt; | wait &lt;seconds&gt; | show | quit.
+    /// click &lt;object&gt; &lt;handler&gt; (object: name, path or name#n) | input &lt;object&gt; &lt;text&gt; | key &lt;KeyCode&gt; | wait &lt;seconds&gt; | show | quit.
     /// </summary>
     public class Commands
     {
@@ -42,6 +42,7 @@ namespace GameStart
                 else field.value = w.Length == 3 ? w[2] : "";
             }
             else if (w[0] == "drag" && w.Length >= 2) Drag(g, w[1], w.Length == 3 ? GameObject.Find(w[2]) : null, output);
+            else if (w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out KeyCode key)) UnityEngine.Player.PressKey(key);
             else if (w[0] == "wait" && w.Length == 2 && float.TryParse(w[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s))
                 for (int i = (int)Math.Ceiling(s / UnityEngine.Player.FrameStep - 1e-4); i > 0 && !Quit; i--) Frame();
             else if (w[0] == "show" && w.Length == 1)

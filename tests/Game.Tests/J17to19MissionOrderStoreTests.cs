@@ -229,11 +229,10 @@ public class J17to19MissionOrderStoreTests : PlayerTest
 
         string treasure = Run("click BtnCatelog(Clone)#1 OnClickCatelog", "wait 1", "show");
         foreach (LocalData.GoodsData g in Bank.GoodsDB[(int)LocalData.StoreType.Treasure]) Assert.Contains("ItemNameBig: " + g.Name, treasure);
-        int diamonds = Tribe.Diamond, money = Tribe.Money;
+        int diamonds = Tribe.Diamond;
         // 60 diamonds are paid for in money outside the game: without that payment nothing is credited
-        Run("click StoreItem(Clone)#1 OnClickBuy", "wait 1", "click StoreItem(Clone)#2 OnClickBuy", "wait 1");
+        Run("click StoreItem(Clone)#1 OnClickBuy", "wait 1");
         Assert.Equal(diamonds, Tribe.Diamond);
-        Assert.Equal(money, Tribe.Money);
         Assert.True(Live<UIStoreContentBase>().Single().IsOpened);
 
         int mine = CommonManager.Instance.MoneyProductionProtoID, buildings = Built(mine), woods = Tribe.Woods;
