@@ -2263,7 +2263,7 @@ public class Avatar : GameBehaviour
 			flip_root.transform.localScale = new Vector3( Mathf.Abs( ori_sca.x )*sca_x , ori_sca.y , ori_sca.z );
 		}
 
-		if( CurAvatarTalk.gameObject.activeSelf )
+		if( CurAvatarTalk != null && CurAvatarTalk.gameObject.activeSelf )
 		{
 			CurAvatarTalk.FlipTalk();
 		}
