@@ -183,11 +183,12 @@ public class AvatarAIWorker : AvatarAI
                 // elapses while the game is not updating this worker.
                 if ((CommonManager.Instance.CurDateTime - Owner.MyInst.StartWorkTime).TotalSeconds >= TotalWorkingTime)
                 {
+                    GameBehaviour finished_target = CurWorkingTarget;
                     EndWork();
                     // Farm blocks are queued again so the worker returns for the next cycle.
-                    if (CurWorkingTarget is FarmBlock)
+                    if (finished_target is FarmBlock)
                     {
-                        AttachWorkQueue(CurWorkingTarget);
+                        AttachWorkQueue(finished_target);
                     }
                 }
             }
