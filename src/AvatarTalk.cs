@@ -138,7 +138,7 @@ public class AvatarTalk : MonoBehaviour {
 		this.UISpriteBG.width = this.UILabelTalk.width + 60;
 		// Shifts the background by half its width change so it grows around its centre rather than
 		// from one side.
-		this.UISpriteBG.gameObject.transform.localPosition = m_org_bg_pos + new Vector3(org_bg_pos.x - (org_width - this.UISpriteBG.width) / 2, org_bg_pos.y, org_bg_pos.z);
+		this.UISpriteBG.gameObject.transform.localPosition = new Vector3(org_bg_pos.x - (org_width - this.UISpriteBG.width) / 2, org_bg_pos.y, org_bg_pos.z);
 		
 		// Raises the bubble by the background height so taller text grows upward from the owner's
 		// body point.
