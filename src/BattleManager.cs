@@ -466,12 +466,11 @@ public class BattleManager : MonoBehaviour
 		} else if (BattleInfo.Instance.CurCombatType == CombatType.Task) {
 			AttackerTribe = TribeInfo.Instance.GetTribeInst (AccountInfo.TribeInstID);
 			TaskID = BattleInfo.Instance.TaskID;
-			// MyTaskData is read here before the null check below, so a TaskID missing from TaskDB
-			// throws at this line.
-			TargetTribe = TribeInfo.Instance.GetTribeInstByProtoID (MyTaskData.TribeID);
-
+			// MyTaskData is read only inside the null check below, since a TaskID may be missing
+			// from TaskDB.
 			int enermy_grade = 0;
 			if (MyTaskData != null) {
+				TargetTribe = TribeInfo.Instance.GetTribeInstByProtoID (MyTaskData.TribeID);
 				enermy_grade = MyTaskData.Grade;
 				// Chapter 2 tasks and boss tasks raise the enemy grade by the task's current root
 				// spot.
@@ -488,7 +487,7 @@ public class BattleManager : MonoBehaviour
 				TargetTribe.Name = MyTaskData.Name;
 			}
 			
-			if (MyTaskData.HeroID > 0) {
+			if (MyTaskData != null && MyTaskData.HeroID > 0) {
 				HeroInst = AvatarInfo.Instance.GenerateAvatarInst(MyTaskData.HeroID, 0, 1, false);
 			} else {
 				HeroInst = AttackerTribe.MasterAvatarInst;
@@ -536,7 +535,7 @@ public class BattleManager : MonoBehaviour
 			UILabelMyName.text = AttackerTribe.Name;
 		}
 		
-		if (UILabelTargetName != null) {
+		if (UILabelTargetName != null && TargetTribe != null) {
 			UILabelTargetName.text = TargetTribe.Name;
 		}
 		
