@@ -322,11 +322,14 @@ public class Buff : MonoBehaviour
 
             if (MyData.MaxHP > 0)
             {
-                m_org_maxhp = TargetBehavior.MaxHP;
-                m_org_curhp = TargetBehavior.CurHP;
-                // The gain is the saved max HP times (1 + MaxHP) times power, so a MaxHP of 0.2 at
-                // power 1 on 100 max HP adds 120, not 20. CurHP rises by the same amount.
-                float value = m_org_maxhp * (1 + MyData.MaxHP) * m_power;
+                if (m_total_affect_times == 0)
+                {
+                    m_org_maxhp = TargetBehavior.MaxHP;
+                    m_org_curhp = TargetBehavior.CurHP;
+                }
+                // The gain is the saved max HP times MaxHP times power, so a MaxHP of 0.2 at
+                // power 1 on 100 max HP adds 20. CurHP rises by the same amount.
+                float value = m_org_maxhp * MyData.MaxHP * m_power;
                 TargetBehavior.MaxHP += value;
                 TargetBehavior.CurHP += value;
                 if (MyData.ShowTips)
@@ -604,9 +607,8 @@ public class Buff : MonoBehaviour
                 {
                     TargetAvatar.CurAtt -= TargetAvatar.Att * MyData.Att * m_power;
                 }
-                // All entries in Defs are reversed here, but DoBuff only adds Defs[0], so for any
-                // nonzero Defs[q] with q > 0 a value that was never added gets subtracted.
-                for(int q=0; q< MyData.Defs.Length; ++q)
+                // Only Defs[0] is reversed here, matching DoBuff, which only adds Defs[0].
+                for(int q=0; q< 1; ++q)
                 {
                     if (MyData.Defs[q] != 0)
                     {
