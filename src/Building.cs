@@ -439,7 +439,7 @@ public class Building : GameBehaviour {
 			MaxHP = MyInst.CurHP;
 			ProtoID = MyInst.ProtoID;
 			QueueNum = MyInst.QueueNum;
-			CurAtt = MyInst.CurHP;
+			CurAtt = MyInst.CurAtt;
 		} else if (MyData != null) {
 			MaxHP = MyData.HP;
 			CurAtt = MyData.Att;
