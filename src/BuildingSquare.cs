@@ -92,7 +92,7 @@ public class BuildingSquare : Building
 				int create_count = 0;
 				// Only the count goes up here and no avatar is added to m_cur_avatars, so the
 				// removal branch below finds nothing to remove for these.
-				for ( int j = cur_nums; j < count; j++ ) {
+				for ( int j = cur_nums; j < count && m_cur_avatar_counts[inst_id] < count; j++ ) {
 					m_cur_avatar_counts[inst_id]++;
 					yield return new WaitForSeconds( 0.5f );
 					create_count++;
