@@ -114,6 +114,9 @@ public class Bullet : GameBehaviour
 		m_in_root = in_root;
 		
 		m_curve_pos = Vector2.zero;
+		m_curve_a = 0f;
+		m_curve_b = 0f;
+		m_curve_c = 0f;
 		m_hit_list.Clear();
 		m_pause = false;
 		m_cur_explode_time = 0f;
@@ -350,7 +353,12 @@ public class Bullet : GameBehaviour
 		{
 			if( OwnerSkill.Owner == null ) // 施放者不在场 子弹停止
 			{
-				m_cur_step = BulletStep.None;
+				if( m_cur_audio_source != null )
+				{
+					m_cur_audio_source.Stop();
+				}
+				m_cur_step = BulletStep.Explode;
+				RemoveBullet();
 				return;
 			}
 			if( m_pause ) return; // 命中后暂停中
