@@ -39,11 +39,11 @@ public class Butterfly : GameBehaviour {
     
     if (ModelRoot != null && PrefabMeshList != null
         && PrefabMeshList.Count > 0) {
-      // Frame count is never negative, so i is 0 or 1: only the first two meshes are ever chosen.
+      // Frame count is never negative, so i is always a valid index into the mesh list.
       Random.seed = Time.frameCount;
           
       int result = Random.Range(Time.frameCount, Time.frameCount + 23456);
-      int i = result % 2;
+      int i = result % PrefabMeshList.Count;
       
       UpdateMesh(PrefabMeshList[i], false);
     }
