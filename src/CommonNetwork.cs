@@ -104,6 +104,10 @@ public class CommonNetwork : MonoBehaviour
 	
 	void OnDestroy()
 	{
+		if(Instance != this)
+		{
+			return;
+		}
 		if(NetworkDispatcher.Instance != null)
 		{
 			NetworkDispatcher.Instance.OnDisconnectLoginServerConfirm -= OnDisconnectLoginServerConfirm;
