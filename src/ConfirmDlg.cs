@@ -183,9 +183,9 @@ public class ConfirmDlg : MonoBehaviour {
 
     public void OnClickClose()
     {
-        // Close only sends a false result when the dialog has no No button; otherwise it closes
-        // without calling back.
-        if (UIBtnNo == null && OnDlgConfirm != null)
+        // Close only sends a false result when the dialog has no visible No button; otherwise it
+        // closes without calling back.
+        if ((UIBtnNo == null || !UIBtnNo.gameObject.activeSelf) && OnDlgConfirm != null)
         {
             OnDlgConfirm(false);
         }

@@ -278,6 +278,14 @@ public class J3to5BuildingTests : PlayerTest
         diamonds = tribe.Diamond;
         string shown = Run("click " + Typed(Of(sawmill)) + " OnClick", "wait 1", "click BtnUpgrade OnClickUpgrade", "wait 1", "show");
         Assert.Contains("UILabelDiamonds: 2", shown);
+        // Too few diamonds: the popup gives way to the dialog, and closing the dialog brings it back.
+        tribe.UseDiamond(diamonds);
+        shown = Run("click UIBuildingInfoUpgrade(Clone) OnClickDoUpgradeByDiamonds", "wait 1", "show");
+        Assert.Contains("LableTitle: NotEnoughDiamond", shown);
+        Assert.Empty(Shown<UIBuildingInfo>());
+        Run("click BtnClose OnClickClose", "wait 1");
+        Assert.Single(Shown<UIBuildingInfo>());
+        tribe.AddDiamond(diamonds);
         Run("click UIBuildingInfoUpgrade(Clone) OnClickDoUpgradeByDiamonds", "wait 1");
         Assert.Equal(2, sawmill.Grade);
         Assert.Equal(BuildingInstState.Idle, sawmill.MyState);
