@@ -465,9 +465,8 @@ namespace CroodsLibs
         {
             get 
             {
-                // The cache is built lazily from the current Grade. Upgrade clears it, but
-                // Evolution changes ProtoID and Grade without clearing it, so the old stats stay
-                // until something resets it.
+                // The cache is built lazily from the current Grade. Upgrade and Evolution clear
+                // it.
                 if (m_cur_grade_attribs_data == null)
                 {
                     m_cur_grade_attribs_data = GetAttribsDataByGrade(Grade);
@@ -518,11 +517,11 @@ namespace CroodsLibs
         public float GetGradeGrowthByAttribType(LocalData.AttribType atype)
         {
             float value = MyData.GetAttribValueByType(atype);
-            // Grade 1 adds no growth. From grade 2 on, the growth is multiplied by Grade itself,
-            // not by Grade - 1 as in the stat tables. This getter looks up GradeGrowthData twice.
+            // Grade 1 adds no growth. From grade 2 on, the growth is multiplied by Grade - 1,
+            // as in the stat tables. This getter looks up GradeGrowthData twice.
             if (GradeGrowthData != null && Grade > 1)
             {
-                value += GradeGrowthData.GetAttribValueByType(atype) * Grade;
+                value += GradeGrowthData.GetAttribValueByType(atype) * (Grade - 1);
             }
             return value;
         }
@@ -866,6 +865,10 @@ namespace CroodsLibs
                         }
                         value = true;
                     }
+                    else if (use_res)
+                    {
+                        this.MyTribeInst.AddSoul(data.Soul);
+                    }
                 }
             }
             return value;
@@ -943,10 +946,10 @@ namespace CroodsLibs
                 for (int i = 0; i < subSkillData.Count; i++)
                 {
                     LocalData.SkillData child = subSkillData[i];
-                    ForgetSkill(child.ID);
-                    // Forgets each child and then recurses, so the whole subtree under skill_id is
-                    // cleared and refunded.
+                    // Recurses into each child and then forgets it, so the whole subtree under
+                    // skill_id is cleared and refunded.
                     ResetSkillTree(child.ID);
+                    ForgetSkill(child.ID);
                 }
             }
 
@@ -1154,8 +1157,8 @@ namespace CroodsLibs
                 {
                     if (use_res)
                     {
-                        // MyTribeInst is dereferenced before its null check on the next branch.
-                        if (this.MyTribeInst.ParentID > 0)
+                        // Resources come from the parent tribe when there is one.
+                        if (this.MyTribeInst != null && this.MyTribeInst.ParentID > 0)
                         {
                             TribeInst tinst = TribeInfo.Instance.GetTribeInst(this.MyTribeInst.ParentID);
                             if (tinst != null && tinst.ValidStorage(data.NeedResources))
@@ -1406,6 +1409,7 @@ namespace CroodsLibs
                         this.Grade = adata.Grade;
                     }
                     this.IsEvoluting = false;
+                    m_cur_grade_attribs_data = null;
 
                     Convert1stTo2ndAttribs();
 

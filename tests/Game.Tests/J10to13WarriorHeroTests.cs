@@ -254,6 +254,10 @@ public class J10to13WarriorHeroTests : PlayerTest
         shown = Run("show").Split("UISkillDetail [UIHomeSkillBlock]")[1];
         Assert.Contains("UILabelGrade: 2", shown);
         Assert.Contains("UILabelInfo: " + bank.SkillDB[1003].Info, shown);
+
+        // each grade past the first adds one step of grade growth
+        hero.AddExp(bank.GetRoleGradeExp(hero.MyData.GradeExpID, hero.Grade + 1).NeedExp);
+        Assert.Equal(hero.MyData.Physx + hero.GradeGrowthData.Physx * (hero.Grade - 1), hero.GetGradeGrowthByAttribType(LocalData.AttribType.Physx));
     }
 
     [Fact]
