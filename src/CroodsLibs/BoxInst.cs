@@ -119,12 +119,15 @@ namespace CroodsLibs
 			{
 				// Rewards is worked out again on each access; a repeated product ID makes Add
 				// throw before any storage is added.
-				for( int i = 0; i < Rewards.Count; ++i)
+				if( Rewards != null)
 				{
-					ret.Add( Rewards[i].ProductID, Rewards[i].Count);
+					for( int i = 0; i < Rewards.Count; ++i)
+					{
+						ret.Add( Rewards[i].ProductID, Rewards[i].Count);
+					}
+					
+					MyTribeInst.AddStorage( Rewards);
 				}
-				
-				MyTribeInst.AddStorage( Rewards);
 			}
 
 			// The box is removed whatever its type, even when nothing was paid out.
@@ -298,10 +301,9 @@ namespace CroodsLibs
 				
 				ret = TribeInfo.Instance.GenerateTribeInst( 0, td.ID, string.Empty, 0, 0, false);
 
-				ret.UpgradeTribeAllBuildings( td.Grade);
-				
 				if( ret != null)
 				{
+					ret.UpgradeTribeAllBuildings( td.Grade);
 					ChangeBindTarget( BindTargetType.TribeInst, ret.ID);
 					GenerateRewardsByTribe( ret);
 				}
