@@ -261,7 +261,7 @@ namespace CroodsLibs {
                         System.Random rd = new System.Random();
                         // Next(1, 5) has an exclusive upper bound, so rateF is between 1 and 4.
                         int rateF = rd.Next(1, 5);
-                        int money = CommonManager.Instance.DiamondToMoney * 10 * (1 + rateF / 10);
+                        int money = (int)(CommonManager.Instance.DiamondToMoney * 10 * (1 + rateF / 10f));
                         ret.Add(new StorageInst((int)LocalData.ProductType.Money, money));
                         this.MyTribeInst.AddStorage(ret);
                         this.SaveRewards(true, ret);
@@ -312,7 +312,7 @@ namespace CroodsLibs {
                     if (TargetTribeInst != null)
                         TargetTribeInst.FinishUnderAttack();
 
-                            if (this.FinishStars > 0 && this.MyTribeInst != null) {
+                            if (this.FinishStars > 0 && this.MyTribeInst != null && this.TargetTribeInst != null) {
                                 TaskInst protoTask = MyTribeInst.FindTaskInstByProtoID(BoxInstID);
                                 if(protoTask != null)
                                 {
