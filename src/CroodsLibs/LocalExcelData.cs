@@ -783,6 +783,7 @@ private Dictionary<int, T> ParseXmlObject<T>(string key_name)
         if (datas_node != null)
         {
             int data_count = 0;
+            List<SecurityElement> accepted_nodes = new List<SecurityElement>();
             foreach (SecurityElement child_node in datas_node.Children)
             {
                 if (child_node.Tag == "Data" && child_node.Attributes[key_name] != null)
@@ -800,6 +801,7 @@ private Dictionary<int, T> ParseXmlObject<T>(string key_name)
                     {
                         T data = GenerateTData<T>(child_node);
                         ret.Add(key_value, data);
+                        accepted_nodes.Add(child_node);
                         data_count++;
                     }
                 }
@@ -812,7 +814,7 @@ private Dictionary<int, T> ParseXmlObject<T>(string key_name)
                 FileStream bin_file = new FileStream(bin_path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 BinaryWriter bw = new BinaryWriter(bin_file);
                 bw.Write(data_count);
-                foreach (SecurityElement child_node in datas_node.Children)
+                foreach (SecurityElement child_node in accepted_nodes)
                 {
                     if (child_node.Tag == "Data" && child_node.Attributes[key_name] != null)
                     {
@@ -970,6 +972,7 @@ private Dictionary<int, Dictionary<int, T>> ParseXmlDictObject<T>(string key1, s
         if (datas_node != null)
         {
             int data_count = 0;
+            List<SecurityElement> accepted_nodes = new List<SecurityElement>();
             foreach (SecurityElement child_node in datas_node.Children)
             {
                 if (child_node.Tag == "Data" && child_node.Attributes[key1] != null && child_node.Attributes[key2] != null)
@@ -989,6 +992,7 @@ private Dictionary<int, Dictionary<int, T>> ParseXmlDictObject<T>(string key1, s
                         {
                             T data = GenerateTData<T>(child_node);
                             data_map.Add(second_key, data);
+                            accepted_nodes.Add(child_node);
                             data_count++;
                         }
                     }
@@ -1006,13 +1010,12 @@ private Dictionary<int, Dictionary<int, T>> ParseXmlDictObject<T>(string key1, s
                 FileStream bin_file = new FileStream(bin_path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 BinaryWriter bw = new BinaryWriter(bin_file);
                 bw.Write(data_count);
-                foreach (SecurityElement child_node in datas_node.Children)
+                foreach (SecurityElement child_node in accepted_nodes)
                 {
                     if (child_node.Tag == "Data" && child_node.Attributes[key1] != null && child_node.Attributes[key2] != null)
                     {
                         int first_key = int.Parse(child_node.Attributes[key1].ToString());
                         int second_key = int.Parse(child_node.Attributes[key2].ToString());
-                        // The indexer throws if no row with this first key was accepted above.
                         Dictionary<int, T> data_map = ret[first_key];
                         if (data_map.ContainsKey(second_key))
                         {
@@ -1523,7 +1526,7 @@ public class MakeupData : ObjectDataWithAllAttribs
 public Dictionary<int, MakeupData> MakeupDB = new Dictionary<int, MakeupData>();
 Dictionary<int, MakeupData> m_flag_makeups;
 /// <summary>
-/// Keeps the first Roof-type makeup found for each Grade. The cache is built once.
+/// Keeps the first Flag-type makeup found for each Grade. The cache is built once.
 /// </summary>
 public Dictionary<int, MakeupData> FlagMakeupsByGrade
 {
@@ -1534,7 +1537,7 @@ public Dictionary<int, MakeupData> FlagMakeupsByGrade
             m_flag_makeups = new Dictionary<int, MakeupData>();
             foreach (KeyValuePair<int, MakeupData> pair in MakeupDB)
             {
-                if (pair.Value.MyType == MakeupType.Roof && !m_flag_makeups.ContainsKey(pair.Value.Grade))
+                if (pair.Value.MyType == MakeupType.Flag && !m_flag_makeups.ContainsKey(pair.Value.Grade))
                     m_flag_makeups.Add(pair.Value.Grade, pair.Value);
             }
         }
@@ -2831,8 +2834,8 @@ public Dictionary<int, TaskData> TaskDB = new Dictionary<int, TaskData>();
 // <TaskType, List<TaskData>>
 Dictionary<TaskType, List<TaskData>> m_task_by_type;
 /// <summary>
-/// The cache is built on the first call, using that call's only_top. Later calls reuse it whatever
-/// only_top they pass. Returns null when no task has the type, because TryGetValue overwrites ret.
+/// The cache holds all tasks and is built on the first call. only_top drops child tasks on each
+/// call. Returns an empty list when no task has the type.
 /// </summary>
 public List<TaskData> GetTasksByType(TaskType ttype, bool only_top)
 {
@@ -2841,15 +2844,21 @@ public List<TaskData> GetTasksByType(TaskType ttype, bool only_top)
         m_task_by_type = new Dictionary<TaskType, List<TaskData>>();
         foreach (KeyValuePair<int, TaskData> pair in TaskDB)
         {
-            if (only_top && pair.Value.ParentID > 0)
-                continue;
             if (!m_task_by_type.ContainsKey(pair.Value.MyTaskType))
                 m_task_by_type.Add(pair.Value.MyTaskType, new List<TaskData>());
             m_task_by_type[pair.Value.MyTaskType].Add(pair.Value);
         }
     }
     List<TaskData> ret = new List<TaskData>();
-    m_task_by_type.TryGetValue(ttype, out ret);
+    List<TaskData> cached;
+    if (m_task_by_type.TryGetValue(ttype, out cached))
+    {
+        for (int i = 0; i < cached.Count; i++)
+        {
+            if (!only_top || cached[i].ParentID <= 0)
+                ret.Add(cached[i]);
+        }
+    }
     return ret;
 }
 
