@@ -218,7 +218,7 @@ namespace CroodsLibs
                     }
 
                     //提交任务过程中，如果是副将NPC，根据商品获取成长属性点
-                    if(OrderTribeInst != null && OrderTribeInst.MasterAvatarInst != null)
+                    if(task_ok && OrderTribeInst != null && OrderTribeInst.MasterAvatarInst != null)
                     {
                         for (int i = 0;i < this.Products.Count;i++)
                         {
