@@ -503,6 +503,7 @@ namespace CroodsLibs
                             // Warriors are filled into buildings in order until the amount runs
                             // out. The event receives the count left unplaced.
                             nums -= add;
+                            result = true;
 
                             if (nums <= 0)
                             {
@@ -856,6 +857,7 @@ namespace CroodsLibs
                     }
 
                     refresh_tasks.Add(et_inst);
+                    refreshed = true;
                 }
 
                 //-----------
@@ -905,6 +907,7 @@ namespace CroodsLibs
 
                         IslandInst island_inst = is_list2[idx];
                         island_inst.UpdateIslandStatus();
+                        refreshed = true;
 
                         //-----------
                         is_list2.RemoveAt(idx);
@@ -1633,11 +1636,18 @@ namespace CroodsLibs
         public bool UseDiamond(int nums)
         {
             bool result = false;
-            // Zero always succeeds. The event still fires.
-            if (Diamond >= nums)
+            lock (m_lock_dimand_obj)
             {
-                Diamond -= nums;
-                result = true;
+                if (Diamond >= nums)
+                {
+                    System.Threading.Interlocked.Add(ref Diamond, -nums);
+                    result = true;
+                }
+            }
+
+            // Zero always succeeds. The event still fires.
+            if (result)
+            {
 
                 //-----------
                 if (TribeInfo.OnTribeDiamondUse != null)
