@@ -359,9 +359,11 @@ public class FightSkill : MonoBehaviour
                 Common.CreateObject(PrefabCameraShake, gameObject); //创建自己震动
             }
 
-            // The position target is consumed by the first bullet, so later bullets of the same
-            // use aim at the zero vector.
-            m_cur_target_pos = Vector2.zero;
+            // The position target is consumed once the last bullet of the same use has been fired.
+            if (m_total_fired_bullect_count >= MyData.BulletCount)
+            {
+                m_cur_target_pos = Vector2.zero;
+            }
 
             // More bullets remain, so the state goes back to waiting. After BulletInterval it runs
             // the fire effect again, then BulletDelay again, before the next shot.
@@ -570,10 +572,11 @@ public class FightSkill : MonoBehaviour
             }
             else
             {
-                // A single bullet skill ends as soon as its action animation stops. With no
-                // animation name it ends on the first ShootBullet frame.
-                if (string.IsNullOrEmpty(ActionAnimName)
-                    || !Owner.IsAnimationPlaying(ActionAnimName))
+                // A single bullet skill ends once its bullet is fired and its action animation
+                // stops. With no animation name it ends as soon as the bullet is fired.
+                if (m_cur_shooting_step == ShootingStep.FinishShooting
+                    && (string.IsNullOrEmpty(ActionAnimName)
+                    || !Owner.IsAnimationPlaying(ActionAnimName)))
                 {
                     FinishUsingSkill();
                 }
