@@ -39,7 +39,7 @@ public class GameDataManager : MonoBehaviour {
   /// No local save happens while network mode is on, here or inside Save.
   /// </summary>
   void OnDestroy() {
-    if (!AccountInfo.WorkingOnNetwork) {
+    if (Instance == this && !AccountInfo.WorkingOnNetwork) {
       SaveAllData();
     }
   }
