@@ -171,14 +171,15 @@ public abstract class HelperBase : MonoBehaviour
                         // If avatar speech refuses the line, the next one is tried at once,
                         // recursing until one shows or the queue runs dry.
                         ShowNextDialog(close_prev);
+                        return;
                     }
                 }
             }
 
             if (AutoPilot)
             {
-                // One coroutine is started per call, including each recursive skip, so several
-                // timers can be pending at once.
+                // One coroutine is started per shown line; a recursive skip leaves the timer to
+                // the call that shows the next line.
                 StartCoroutine(WaitToAutoDialog());
             }
         }
