@@ -267,6 +267,7 @@ public class HelperManager : HelperBase
 
         if (m_cur_indicator != null)
         {
+            m_cur_indicator_target = null;
             if (CurHelperData.MyIndicatorTargetType == LocalData.HelperTargetType.Farm
                 && WorldManager.Instance.FarmList.size > 0)
             {
