@@ -234,7 +234,7 @@ public class Login : MonoBehaviour
         else
         {
             // 直接访问更新地址
-            Application.OpenURL("www.studio.example");
+            Application.OpenURL("http://www.studio.example");
         }
     }
 
