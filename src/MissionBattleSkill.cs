@@ -74,6 +74,7 @@ public class MissionBattleSkill : MissionBase {
 			m_skill_ready = true;
 
 			if(m_find_target){
+				m_cur_step = MissionBase.MStep.WaitToAchieve;
 				TryToShowDialogAndIndicator();
 			}
 		}
