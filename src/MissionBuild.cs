@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 using CroodsLibs;
 using static CroodsLibs.LocalData;
 
@@ -32,6 +33,9 @@ public class MissionBuild : MissionBase {
 	}
 
 	UIStoreContentBase m_cur_store_content;
+
+	// Builds that were not counted at build start and are counted when they finish.
+	HashSet<int> m_uncounted_builds = new HashSet<int> ();
 
 	public override void Create (MissionInst inst)
 	{
@@ -70,6 +74,7 @@ public class MissionBuild : MissionBase {
 				// During the pointer flow with IndicateSkip set, the pointer moves to this
 				// building's finish button instead of counting the build here.
 				if (m_cur_step == MissionBase.MStep.WaitUIBuildingPop && MyData.IndicateSkip) {
+					m_uncounted_builds.Add (building.InstID);
 					GameObject btn_obj = GameObject.Find ("BtnFinish_" + building.InstID.ToString ());
 					if (btn_obj) {
 						Common.Instance.ShowUIPointerDelay (btn_obj.GetComponent<UIButton> (), true, 0.3f);
@@ -83,7 +88,7 @@ public class MissionBuild : MissionBase {
 
 	void OnBuildingFinishBuild (Building building)
 	{
-		if (building.ProtoID == MyData.TargetID) {
+		if (building.ProtoID == MyData.TargetID && m_uncounted_builds.Remove (building.InstID)) {
 			DoMissionAction (1);
 		}
 	}

@@ -105,6 +105,20 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
+    public void J17_ABuildCountsOnceWhenPutDownAndNotAgainWhenFinished()
+    {
+        StartHome();
+        MissionBase build = MissionManager.Instance.CurMissionList[0];
+        build.MyInst.ClearFinishCount();
+        Run("click BtnStore OnClickStore", "wait 1", "click BtnCatelog(Clone)#2 OnClickCatelog", "wait 1", "click StoreItem(Clone)#2 OnClickBuy", "wait 1",
+            "click UIBuildingMove(Clone) OnClickMoveOK", "wait 1");
+        Assert.Equal(1, build.MyInst.FinishCount);
+        Run("click UIInBuild(Clone) OnClickFinish", "wait 1");
+        Assert.Equal(1, build.MyInst.FinishCount);
+        Assert.NotEqual(MissionStep.Achieve, build.MyInst.MyStep);
+    }
+
+    [Fact]
     public void J17_MissionCountsUntilAchievedAndPaysOnceAndOnlyFromAchieve()
     {
         StartHome();
