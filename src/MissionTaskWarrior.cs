@@ -90,9 +90,9 @@ public class MissionTaskWarrior : MissionBase
 		if( tribe_inst.ID == AccountInfo.MyTribe.ID || tribe_inst.ParentID == AccountInfo.MyTribe.ID )
 		{
 			AvatarInst inst = AvatarInfo.Instance.GetAvatarInst(avatar_inst_id) ;
-			// Matches the avatar prototype against TargetID, which Create may have changed to an
-			// instance ID or 0.
-			if( inst != null && inst.ProtoID == MyData.TargetID )
+			// Matches the avatar prototype against the saved prototype ID, since Create may have
+			// changed TargetID to an instance ID or 0.
+			if( inst != null && inst.ProtoID == m_proto_id )
 			{
 				DoMissionAction(count) ;
 			}
