@@ -43,7 +43,7 @@ public class MissionWarrior : MissionBase
 				{
 					MyData.TargetID = child_inst.MasterInstID ;
 					int count = AccountInfo.MyTribe.GetWarriorCountByInst(MyData.TargetID) ;
-					DoMissionAction(count) ;
+					DoMissionAction(count - MyInst.FinishCount) ;
 				}
 				else
 				{
