@@ -69,15 +69,23 @@ public	class	MxNwkAddressIP
 		string[] splits = src.Split('.');
 		if (splits.Length != 4)
 			return false;
-		dest.Sections[0] = Convert.ToByte(splits[0]);
-		dest.Sections[1] = Convert.ToByte(splits[1]);
-		dest.Sections[2] = Convert.ToByte(splits[2]);
-		dest.Sections[3] = Convert.ToByte(splits[3]);
+		byte b0, b1, b2, b3;
+		if (!byte.TryParse(splits[0], out b0) || !byte.TryParse(splits[1], out b1)
+			|| !byte.TryParse(splits[2], out b2) || !byte.TryParse(splits[3], out b3))
+			return false;
+		dest.Sections[0] = b0;
+		dest.Sections[1] = b1;
+		dest.Sections[2] = b2;
+		dest.Sections[3] = b3;
 		return	true;
 	}
 
 	public	static	bool operator ==(MxNwkAddressIP lhs, MxNwkAddressIP rhs)
 	{
+		if (ReferenceEquals(lhs, rhs))
+			return true;
+		if (ReferenceEquals(lhs, null) || ReferenceEquals(rhs, null))
+			return false;
 		return (lhs.Sections[0] == rhs.Sections[0] )
 				&& (lhs.Sections[1] == rhs.Sections[1] )
 				&& (lhs.Sections[2] == rhs.Sections[2] )
@@ -86,6 +94,8 @@ public	class	MxNwkAddressIP
 
 	public	static	bool operator	!=(MxNwkAddressIP lhs, MxNwkAddressIP rhs)
 	{
+		if (ReferenceEquals(lhs, null) || ReferenceEquals(rhs, null))
+			return !ReferenceEquals(lhs, rhs);
 		return (lhs.Sections[0] != rhs.Sections[0] )
 				|| (lhs.Sections[1] != rhs.Sections[1] )
 				|| (lhs.Sections[2] != rhs.Sections[2] )
