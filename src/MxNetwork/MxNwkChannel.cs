@@ -264,10 +264,7 @@ public	class	MxNwkChannelDesc
                                     MxNetworkManager.GetInstance().RemoveTmpChannel(this);
                                     MxNetworkManager.GetInstance().AddChannel(this);
                                     m_pObserver.OnConnected(m_pDesc.hChannel, m_pDesc.LocalType, m_pDesc.LocalID, m_pDesc.RemoteType, m_pDesc.RemoteID, m_pDesc.Remote.GetIP());
-                                    FirstRecv(); // IO完成端口通知之后，去向服务器拿取数据。
-                                    m_cachePacket.SetReadOffset(0);
-                                    m_cachePacket.SetWriteOffset(0);
-                                    return;
+                                    continue; // 继续处理缓存中剩余的数据，循环结束后再向服务器拿取数据。
                                 }
                                 else
                                 {
@@ -283,6 +280,8 @@ public	class	MxNwkChannelDesc
                                     packet.SetRemoteIP(m_pDesc.Remote);
                                     //通知逻辑层的接口回调
                                     m_pObserver.OnRecvPacket(m_pDesc.hChannel, packet);
+                                    if (m_pDesc.Sock == null)
+                                        return;
                                 }
                             }
                         }
