@@ -100,7 +100,12 @@ namespace MxNetwork
             var state = asyncResult.AsyncState as AsyncState;
             try
             {
-                m_sockConnecter.EndConnect(asyncResult);
+                Socket sock = m_sockConnecter;
+                if (sock == null)
+                {
+                    return;
+                }
+                sock.EndConnect(asyncResult);
 
                 // The state is set before the channel is built, so it reads as connected even if
                 // CreateChannel then returns false.
@@ -109,7 +114,7 @@ namespace MxNetwork
 
                 MxNwkChannelDesc cDesc = new MxNwkChannelDesc();
                 cDesc.hChannel = MxNetworkManager.GetInstance().AssignChannelHandle();
-                cDesc.Sock = m_sockConnecter;
+                cDesc.Sock = sock;
                 cDesc.Remote = new MxNwkAddressIP(m_Desc.m_IP);
                 CreateChannel(cDesc);
 
@@ -117,6 +122,9 @@ namespace MxNetwork
                 // across retries until one succeeds.
                 m_reconnectTimes = 0;
 
+            }
+            catch (ObjectDisposedException)
+            {
             }
             catch (SocketException)
             {
