@@ -520,7 +520,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
     void OnParseAddEXPStarSoulDiamond (MxNetwork.MxNwkPacket pkt, MxNetwork.MxNwkPacket pkt_rq){
         int tribeInstID = pkt_rq.ReadInt32();
 	    int count = pkt_rq.ReadInt32();
-        int type  = pkt_rq.ReadInt32();
+        int type  = pkt_rq.ReadUInt8();
 		bool ret;
 
 		int avaInsID = -1;
