@@ -315,8 +315,9 @@ public partial class NetworkDispatcher : MonoBehaviour {
 			items.Add(id, num);
 		}
 		
-		// Only one Int32 is read here, although SubmitGetBoxRewardByMome writes the tribe id
-		// before the box id, so this value comes from the first field written to the request.
+		// SubmitGetBoxRewardByMome writes the tribe id before the box id, so both are read here
+		// in that order.
+		int tribeInstID	= pkt_rq.ReadInt32();
 		int boxInstID	= pkt_rq.ReadInt32();
 
 		if(OnGetBoxRewardByMemo != null)
