@@ -333,11 +333,11 @@ public partial class NetworkDispatcher : MonoBehaviour
 		ii.Position = pkt.ReadInt32();
 		ii.CreateTime0A = pkt.ReadDouble();
 		int SubCount = pkt.ReadInt32();
-		// A count of zero or less leaves the existing ProductIDs array untouched, so a reused
-		// island keeps its earlier product IDs rather than getting an empty list.
+		// A count of zero or less gives an empty ProductIDs array, so a reused island does not
+		// keep its earlier product IDs.
+		ii.ProductIDs = new int[Math.Max(SubCount, 0)];
 		if (SubCount > 0)
 		{
-			ii.ProductIDs = new int[SubCount];
 			for (int i = 0; i < SubCount; ++i)
 			{
 				int product_id = pkt.ReadInt32();
@@ -348,9 +348,9 @@ public partial class NetworkDispatcher : MonoBehaviour
 		// checks that both counts match, so readers pairing IDs with numbers by index must handle
 		// unequal lengths.
 		SubCount = pkt.ReadInt32();
+		ii.ProductNums = new int[Math.Max(SubCount, 0)];
 		if (SubCount > 0)
 		{
-			ii.ProductNums = new int[SubCount];
 			for (int i = 0; i < SubCount; ++i)
 			{
 				int product_num = pkt.ReadInt32();
