@@ -62,7 +62,8 @@ public class SliderColorGradient : MonoBehaviour {
 		else
 		{
 			HpLowWarning = false;
-		
+			swapColor = false;
+			SpriteForeground.color = c;
 		}
 		
 	}
