@@ -112,8 +112,8 @@ public class StoryBase : MonoBehaviour {
         
     }
     protected virtual void FinishTrigger() {
-		// The guard makes this idempotent, which matters because StoryTriggerImmediately calls it
-		// every frame.
+		// The guard makes this idempotent, which matters because StoryTriggerImmediately may call it
+		// from Update.
 		if(MyInst.CurStep != StoryStep.Triggered){
         	MyInst.CurStep = StoryStep.Triggered;
         	StartStory();
@@ -227,10 +227,12 @@ public class StoryTriggerImmediately : StoryBase {
     }
 
     /// <summary>
-    /// Forces the trigger every frame; FinishTrigger's guard prevents restarting.
+    /// Forces the trigger every frame while the story has not started yet.
     /// </summary>
     void Update(){
-        FinishTrigger();
+        if(MyInst.CurStep == StoryStep.None){
+            FinishTrigger();
+        }
     }
     
 }
