@@ -159,7 +159,7 @@ namespace CroodsLibs
             Dictionary<int, int> dict = new Dictionary<int, int>();
             // Dictionary.Add throws on a repeated product id, and Rewards is rebuilt on every
             // access.
-            if (MyType == IslandType.Pirate || MyType == IslandType.Treasure)
+            if ((MyType == IslandType.Pirate || MyType == IslandType.Treasure) && Rewards != null)
             {
                 for (int i = 0; i < Rewards.Count; i++)
                 {
