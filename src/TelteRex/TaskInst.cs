@@ -838,7 +838,7 @@ namespace CroodsLibs
         List<BoxInst> treasure_list = new List<BoxInst>();
         LocalData.TribeData[] pirates = LocalDataManager.Instance.DataBank.GetTribesByTypeAndPreferGrade(
           LocalData.TribeType.Pirate, MyTribeInst.GetHomeGrade());
-        if (pirates != null && pirates.Length > 0)
+        if (pirates != null && pirates.Length > 0 && valid_product_datas.Count > 0)
         {
           {
             // 抽一个海盗，抽一个贸易物专门
