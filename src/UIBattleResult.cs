@@ -327,7 +327,10 @@ public class UIBattleResult : MonoBehaviour
     {
         if (StarList.Count > m_finish_index)
         {
-            m_anim_star_obj_list[m_finish_index].SetActive(false);
+            if (m_finish_index < m_anim_star_obj_list.size)
+            {
+                m_anim_star_obj_list[m_finish_index].SetActive(false);
+            }
             StarList[m_finish_index].SetActive(true);
             ++m_finish_index;
         }
