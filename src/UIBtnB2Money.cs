@@ -24,9 +24,8 @@ public class UIBtnB2Money : MonoBehaviour
 		
 		if(iconAsset.size == valueLeft.size)
 		{
-			// Indexes by slot count, not resource count; with more slots than resources this reads
-			// past the lists' ends.
-			for(int i = 0; i < ListIconPrice0.Count; i++)
+			// Fills only as many slots as there are resources.
+			for(int i = 0; i < ListIconPrice0.Count && i < iconAsset.size; i++)
 			{
 				if(ListIconPrice0[i] != null)
 				{
