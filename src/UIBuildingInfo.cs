@@ -65,6 +65,7 @@ public class UIBuildingInfo : UIBuilding
         // The preview buildings were registered with BuildingInfo, so they are removed there
         // before the objects are destroyed.
         ClearHomeGradeUnlockBuildings();
+        ClearTechnologyGradeUnlockWarriors();
         base.OnDestroy();
         CroodsLibs.BuildingInfo.OnBuildingStorageUpdate -= OnBuildingStorageChange;
     }
