@@ -124,13 +124,12 @@ public class UIButtonBase : MonoBehaviour
 
                 if (OnPressHighlight)
                 {
-                    // Restored on every release, even one that follows a press where m_enabled was
-                    // false.
-                    UISpriteBG.atlas = m_org_atlas;
-
+                    // Restored on release only when a press applied the highlight atlas.
                     if (m_high_atlas != null)
                     {
+                        UISpriteBG.atlas = m_org_atlas;
                         GameObject.Destroy(m_high_atlas.gameObject);
+                        m_high_atlas = null;
                     }
                 }
             }
