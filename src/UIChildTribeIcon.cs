@@ -188,6 +188,9 @@ public class UIChildTribeIcon : MonoBehaviour
 			UISpriteBuilding.MakePixelPerfect();
 		}
 		
+		if (m_box_title != null) {
+			Destroy(m_box_title.gameObject);
+		}
 		m_box_title = m_task_board.CreateBoxTitle(gameObject, Localization.Get("MyTribe"), string.Empty, 0, false, false, false);
 	}
 	
@@ -214,6 +217,9 @@ public class UIChildTribeIcon : MonoBehaviour
 
 		// 别人领地显示文本
 		if (tribe_inst.LordTribeInstID != AccountInfo.TribeInstID) {
+			if (m_box_title != null) {
+				Destroy(m_box_title.gameObject);
+			}
 			m_box_title = m_task_board.CreateEnermyTitle(gameObject, tribe_inst.Name, string.Empty, tribe_inst.Grade, false, true);
 			if (m_box_title.UIBtnIcon != null && m_click_callback != null) {
 				EventDelegate.Add(m_box_title.UIBtnIcon.onClick, m_click_callback);
