@@ -30,6 +30,7 @@ public class UIHelpIndicator : MonoBehaviour
 
     private GameObject m_cur_button_obj;
     private Vector3 m_org_button_scale;
+    private Vector3 m_org_hand_pos;
     
     public delegate void DgtOnDestroy(GameBehaviour target);
     public delegate void DgtOnAnimationFinish();
@@ -167,10 +168,9 @@ public class UIHelpIndicator : MonoBehaviour
                         // button.
                         UIPanelThis.depth = widget.panel.depth + 2;
                     }
-                    else
+                    else if (UIPanelThis != null)
                     {
-                        // This branch also runs when UIPanelThis is null, and the assignment
-                        // assumes it is set.
+                        // This branch runs when the target's widget has no panel.
                         UIPanelThis.depth = NGUITools.CalculateNextDepth(widget.gameObject) + 2;
                     }
                     TweenColor tc = target.gameObject.GetComponent<TweenColor>();
@@ -304,6 +304,10 @@ public class UIHelpIndicator : MonoBehaviour
         if (target != null && m_cur_button_obj == null)
         {
             m_org_button_scale = target.transform.localScale;
+            if (UISpriteHand != null)
+            {
+                m_org_hand_pos = UISpriteHand.gameObject.transform.localPosition;
+            }
         }
         m_cur_button_obj = target;
 
@@ -313,10 +317,10 @@ public class UIHelpIndicator : MonoBehaviour
             Vector3 inner_off = new Vector3(-16f, 16f, 0f);
             if (UISpriteHand != null)
             {
-                // The (-16,16) nudge is added on every call that has a button, so the hand sprite
-                // moves further on each cycle. The drag target is set absolutely from the cached
-                // value instead.
-                UISpriteHand.gameObject.transform.localPosition += inner_off;
+                // The (-16,16) nudge is applied to the hand position cached on the first call, so
+                // the hand sprite stays in place across cycles. The drag target is set absolutely
+                // from the cached value as well.
+                UISpriteHand.gameObject.transform.localPosition = m_org_hand_pos + inner_off;
             }
             if (m_tp_dragging != null)
             {
