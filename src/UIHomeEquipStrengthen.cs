@@ -131,13 +131,48 @@ public class UIHomeEquipStrengthen : UIBuilding {
         CurEquipIsMaxLvl = true;
 
         EquipType idx = type;
+        bool found = false;
         for (int i = 0; i < m_cur_avatar.EquipInstList.Count; i++) {
             EquipInst einst = m_cur_avatar.EquipInstList[i];
             if (einst != null && einst.MyData != null && einst.MyData.MyType == idx) {
                 ShowCurrentEquip(einst);
                 ShowNextEquip();
+                found = true;
                 // Only the first item of the matching type is shown.
                 break;
+            }
+        }
+
+        if (!found) {
+            if (UISpriteIcon != null) {
+                UISpriteIcon.gameObject.SetActive(false);
+            }
+            if (UILabelName != null) {
+                UILabelName.text = "";
+            }
+            if (UILabelGrade != null) {
+                UILabelGrade.text = "";
+            }
+            if (UILabelAttribs != null) {
+                UILabelAttribs.text = "";
+            }
+            if (UILabelNameNext != null) {
+                UILabelNameNext.gameObject.SetActive(false);
+            }
+            if (UILabelInfoNext != null) {
+                UILabelInfoNext.gameObject.SetActive(false);
+            }
+            if (UISpriteIconNext != null) {
+                UISpriteIconNext.gameObject.SetActive(false);
+            }
+            if (UILabelAttribsNext != null) {
+                UILabelAttribsNext.gameObject.SetActive(false);
+            }
+            if (UILabelBtnMake != null) {
+                UILabelBtnMake.gameObject.SetActive(false);
+            }
+            if (UIBtnMake != null) {
+                UIBtnMake.gameObject.SetActive(false);
             }
         }
 
