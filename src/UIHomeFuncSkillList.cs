@@ -194,7 +194,7 @@ public class UIHomeFuncSkillList : UITabContentBase
 	void OnAvatarInstUpgradeSkill(AvatarInst avatar_inst, int skill_id)
 	{
 		// Upgrades are filtered by hero, while study and forget events refresh for any hero.
-		if (avatar_inst.ID == m_cur_avatar_inst.ID)
+		if (m_cur_avatar_inst != null && avatar_inst.ID == m_cur_avatar_inst.ID)
         {
 			UpdateSkillListStatus();
 		}
