@@ -26,6 +26,7 @@ public class UIHomeFuncSkillTree : MonoBehaviour
 	public GameObject PrefabLine;
 	private BetterList<UIHomeFuncSkillItem> m_cur_skill_item_list;
 	private List<int> m_cur_skill_id_list;
+	private List<GameObject> m_line_obj_list = new List<GameObject>();
 	private int m_root_skill_id;
 	private GameObject m_cur_item_obj;
 	protected int m_remain_count;
@@ -114,6 +115,11 @@ public class UIHomeFuncSkillTree : MonoBehaviour
 			Destroy(m_cur_skill_item_list[i].gameObject);
 		}
 		m_cur_skill_item_list.Clear();
+		for(int i=0; i<m_line_obj_list.Count; ++i)
+		{
+			if(m_line_obj_list[i] != null) Destroy(m_line_obj_list[i]);
+		}
+		m_line_obj_list.Clear();
 		m_cur_skill_id_list = new List<int>();
 		m_cur_item_obj = null;
 
@@ -226,6 +232,7 @@ public class UIHomeFuncSkillTree : MonoBehaviour
 			angle += 180;
 		
 		GameObject sprite_finish = Common.CreateObject(PrefabLine, ItemRoot);
+		m_line_obj_list.Add(sprite_finish);
 		sprite_finish.transform.localPosition = lastSkillMapPos;
 		Quaternion q = Quaternion.AngleAxis(angle, new Vector3(0, 0, 1));
 		sprite_finish.transform.localRotation = q;
