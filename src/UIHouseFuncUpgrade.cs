@@ -63,8 +63,12 @@ public class UIHouseFuncUpgrade : UITabContentBase
 
         if (OwnerBuildingHouse != null && OwnerBuildingHouse.BuildingOwner != null)
         {
-            // m_next_grade stays 0 with no resident, which hides the avatar info and the prices.
+            // m_next_grade is 0 with no resident, which hides the avatar info and the prices.
             m_next_grade = OwnerBuildingHouse.BuildingOwner.MyInst.Grade+1;
+        }
+        else
+        {
+            m_next_grade = 0;
         }
 
         UpdateAvatarInfos();
