@@ -81,9 +81,9 @@ public class UIMainStore : UIBuilding
         m_remain_count = 0;
         for (int i = 0; i < m_cur_catelog_list.size; i++)
         {
-            UIStoreContentBase ui_content = m_cur_content_list[i];
-            ui_content.UpdateStatus();
             UIStoreCatelog ui_cate = m_cur_catelog_list[i];
+            UIStoreContentBase ui_content = FindContent(ui_cate.MyStoreType, ui_cate.MyArg);
+            ui_content.UpdateStatus();
             if(ui_cate.UINumsCount)
                 ui_cate.UINumsCount.UpdateNums(ui_content.RemainCount);
             m_remain_count += ui_content.RemainCount;
@@ -167,7 +167,9 @@ public class UIMainStore : UIBuilding
                 objBtn.transform.localPosition = new Vector3(pos_x, pos_Y, 0);
                 m_cur_catelog_list.Add(ui_ctlg);
 
-                UIStoreContentBase ui_content = CreateContent(store_ctlg.MyStoreType, store_ctlg.MyArg, false);
+                UIStoreContentBase ui_content = FindContent(store_ctlg.MyStoreType, store_ctlg.MyArg);
+                if (ui_content == null)
+                    ui_content = CreateContent(store_ctlg.MyStoreType, store_ctlg.MyArg, false);
                 
                 if (ui_ctlg.UINumsCount)
                     ui_ctlg.UINumsCount.UpdateNums(ui_content.RemainCount);
@@ -199,6 +201,21 @@ public class UIMainStore : UIBuilding
         m_cur_content_list.Add(uiContent);
 
         return uiContent;
+    }
+
+    private UIStoreContentBase FindContent(StoreType stype, int arg)
+    {
+        for (int i = 0; i < m_cur_content_list.size; i++)
+        {
+            UIStoreContentBase ui_content = m_cur_content_list[i];
+            if (ui_content.MyStoreType == stype &&
+                (ui_content.MyStoreType == StoreType.Treasure ||
+                ui_content.MyArg == arg))
+            {
+                return ui_content;
+            }
+        }
+        return null;
     }
 
     public void ShowStoreContent(StoreType stype, int arg)
