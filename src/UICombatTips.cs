@@ -32,6 +32,8 @@ public class UICombatTips : MonoBehaviour
 
 	private bool m_is_revenge;
 	private int m_wait_datas;
+	private bool m_wait_my_tribe;
+	private bool m_wait_target_tribe;
 
 	private void Awake ()
 	{
@@ -248,14 +250,18 @@ public class UICombatTips : MonoBehaviour
 	private void TryGetIntegrityDatas ()
 	{
 		m_wait_datas = 0;
+		m_wait_my_tribe = false;
+		m_wait_target_tribe = false;
 		if (m_combat_inst.MyTribeInst == null) {
 			m_wait_datas ++;
+			m_wait_my_tribe = true;
 			if (AccountInfo.WorkingOnNetwork) {
 				NetworkDispatcher.Instance.SubmitGetTribeByID (m_combat_inst.TribeInstID);
 			}
 		}
 		if (m_combat_inst.TargetTribeInst == null) {
 			m_wait_datas ++;
+			m_wait_target_tribe = true;
 			if (AccountInfo.WorkingOnNetwork) {
 				NetworkDispatcher.Instance.SubmitGetTribeByID (m_combat_inst.TargetTribeInstID);
 			}
@@ -263,16 +269,20 @@ public class UICombatTips : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Replies for unrelated tribes do not decrement the counter. When both IDs are the same tribe,
-	/// one reply decrements twice only if it arrives twice.
+	/// Each reply for a tribe still awaited lowers the counter once; replies for unrelated or cached
+	/// tribes and repeat replies are ignored.
 	/// </summary>
 	private void OnGetTribeInstData (TribeInst tribe_inst)
 	{
 		// A zero counter means no replay is pending, so tribe data arriving at other times does
 		// nothing.
 		if (m_wait_datas > 0) {
-			if (tribe_inst.ID == m_combat_inst.TribeInstID ||
-				tribe_inst.ID == m_combat_inst.TargetTribeInstID) {
+			if (m_wait_my_tribe && tribe_inst.ID == m_combat_inst.TribeInstID) {
+				m_wait_my_tribe = false;
+				m_wait_datas --;
+			}
+			if (m_wait_target_tribe && tribe_inst.ID == m_combat_inst.TargetTribeInstID) {
+				m_wait_target_tribe = false;
 				m_wait_datas --;
 			}
 

@@ -35,6 +35,8 @@ public class UIMessageCombatItem : MonoBehaviour
     private bool isAttack = false;
 
     private int m_wait_datas = 0;
+    private bool m_wait_my_tribe = false;
+    private bool m_wait_target_tribe = false;
     private bool m_is_revenge = false;
 
     void Awake()
@@ -125,7 +127,7 @@ public class UIMessageCombatItem : MonoBehaviour
 
         if (UIBtnRevenge != null)
         {
-            UIBtnRevenge.gameObject.SetActive(!isAttack && MyInst.StartTime < CommonManager.Instance.CurDateTime.AddHours(48));
+            UIBtnRevenge.gameObject.SetActive(!isAttack && MyInst.StartTime.AddHours(48) > CommonManager.Instance.CurDateTime);
         }
 
         float distance = 72;
@@ -217,9 +219,12 @@ public class UIMessageCombatItem : MonoBehaviour
     {
         // Counts how many tribe replies are still needed: 0, 1 or 2.
         m_wait_datas = 0;
+        m_wait_my_tribe = false;
+        m_wait_target_tribe = false;
         if (MyInst.MyTribeInst == null)
         {
             m_wait_datas++;
+            m_wait_my_tribe = true;
             if (AccountInfo.WorkingOnNetwork)
             {
                 NetworkDispatcher.Instance.SubmitGetTribeByID(MyInst.TribeInstID);
@@ -228,6 +233,7 @@ public class UIMessageCombatItem : MonoBehaviour
         if (MyInst.TargetTribeInst == null)
         {
             m_wait_datas++;
+            m_wait_target_tribe = true;
             if (AccountInfo.WorkingOnNetwork)
             {
                 NetworkDispatcher.Instance.SubmitGetTribeByID(MyInst.TargetTribeInstID);
@@ -235,17 +241,23 @@ public class UIMessageCombatItem : MonoBehaviour
         }
     }
     /// <summary>
-    /// Each matching reply lowers the count once; a reply for a tribe already cached or a repeat
-    /// reply also counts, so the battle can start before both tribes are loaded.
+    /// Each reply for a tribe still awaited lowers the count once; replies for cached tribes or
+    /// repeat replies are ignored.
     /// </summary>
     private void OnGetTribeInstData(TribeInst tribe_inst)
     {
         if (m_wait_datas > 0)
         {
-            if (tribe_inst.ID == MyInst.TribeInstID || tribe_inst.ID == MyInst.TargetTribeInstID)
+            if (m_wait_my_tribe && tribe_inst.ID == MyInst.TribeInstID)
             {
+                m_wait_my_tribe = false;
                 m_wait_datas--;
-            }            
+            }
+            if (m_wait_target_tribe && tribe_inst.ID == MyInst.TargetTribeInstID)
+            {
+                m_wait_target_tribe = false;
+                m_wait_datas--;
+            }
             if (m_wait_datas == 0)
             {
                 if (m_is_revenge)
