@@ -201,12 +201,18 @@ public class UIMissionBoard : UIBuilding {
 	void UpdateNextMission()
 	{
 		int cur_count = m_cur_item_list.size;
-		// The next mission to show is the one right after the listed rows in the manager's list,
-		// which assumes the rows match the front of that list.
+		// The next mission to show is the first one in the manager's list that has no row yet.
 		if(cur_count < MissionManager.Instance.CurMissionList.size)
 		{
-			MissionBase next_mission = MissionManager.Instance.CurMissionList[cur_count];
-        	CreateMiisionItem(next_mission, true);
+			for(int i = 0; i < MissionManager.Instance.CurMissionList.size; i++)
+			{
+				MissionBase next_mission = MissionManager.Instance.CurMissionList[i];
+				if(GetIndexByMission(next_mission) < 0)
+				{
+					CreateMiisionItem(next_mission, true);
+					break;
+				}
+			}
 		}
 
 		if(m_cur_mission == null)
