@@ -235,14 +235,16 @@ public class UIOrderInfo : UIBuildingItem
 
 	public void OnClickAccept()
 	{
-		// Dictionary.Add throws if the same ProductID appears twice in Products.
+		// Counts for a ProductID that appears more than once in Products are summed.
 		Dictionary<int, int> dict = new Dictionary<int, int>();
 		
 		for(int i=0;i<MyInst.Products.Count ;i++)
 		{
 			StorageInst sinst = MyInst.Products[i];
 			
-			dict.Add(sinst.ProductID, sinst.Count);
+			int prev_count;
+			dict.TryGetValue(sinst.ProductID, out prev_count);
+			dict[sinst.ProductID] = prev_count + sinst.Count;
 		}
 
 		// Enough stock completes the order from storage; otherwise the shortfall goes to the
