@@ -179,9 +179,9 @@ public class UIPortIcon : MonoBehaviour
             if (m_task_data.OpenDialogID > 0)
             {
                 TaskInst task_inst = m_task_board.MyTribe.FindTaskInstByProtoID(m_task_data.ID);
-                // The opening dialog plays only before the port has any stars; this assumes the
-                // port's task instance exists.
-                if (task_inst.FinishStars == 0)
+                // The opening dialog plays only before the port has any stars; a port whose task
+                // instance has not arrived yet counts as having none.
+                if (task_inst == null || task_inst.FinishStars == 0)
                 {
                     UIGodDialog dialog = Common.Instance.ShowGodDialog(m_task_data.OpenDialogID);
                     dialog.OnDialogFinish = new UIGodDialog.DgtOnDialogFinish(OnDialogFinished);
