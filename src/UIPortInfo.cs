@@ -277,6 +277,11 @@ public class UIPortInfo : UIGameBehavier
                 {
                     UILabelBoatTips.gameObject.SetActive(false);
                 }
+                if (m_is_repeating)
+                {
+                    CancelInvoke("OnRepeatCountdown");
+                    m_is_repeating = false;
+                }
             }
         }
     }
@@ -342,7 +347,7 @@ public class UIPortInfo : UIGameBehavier
     /// </summary>
     void OnValidBoatRootData(int tribe_inst_id, int task_id, bool is_succeed)
     {
-        if (m_target_data.ID == task_id)
+        if (m_target_data != null && m_target_data.ID == task_id)
         {
             m_is_enable = is_succeed;
             NetworkDispatcher.Instance.SubmitTaskInstByTribeInstandProto(m_task_board.MyTribe.ID, task_id);
@@ -351,7 +356,7 @@ public class UIPortInfo : UIGameBehavier
 
     void OnGetTaskInstByTribeData(int tribe_inst_id, int task_id, TaskInst task_inst)
     {
-        if (m_target_data.ID == task_id)
+        if (m_target_data != null && m_target_data.ID == task_id)
         {
             m_target_task_inst = task_inst;
             UpdateTargetStatus(task_inst.MyData);
