@@ -185,8 +185,8 @@ public class UIRankBoard : UIGameBehavier {
         {
             if (m_my_tribe_item != null)
             {
-                // Destroying it leaves its entry in the content list, and the new row is placed
-                // one slot lower.
+                // Its entry is taken out of the content list so the new row takes the same slot.
+                m_cur_content_list.Remove(m_my_tribe_item.gameObject);
                 Destroy(m_my_tribe_item.gameObject);
             }
             m_my_tribe_item = CreateContentItem(AccountInfo.TribeInstID);
