@@ -20,10 +20,11 @@ public class UIResources : UIBuilding
 
     public void UpdateResources(Dictionary<int, int> resources)
     {
-        // Destroy is deferred to the end of the frame, so old items are still there while new ones
-        // are added.
+        // Destroy is deferred to the end of the frame, so old items are detached from the grid
+        // before new ones are added.
         for (int i = 0; i < m_obj_list.size; ++i)
         {
+            m_obj_list[i].transform.parent = null;
             Destroy(m_obj_list[i]);
         }
         m_obj_list.Clear();
