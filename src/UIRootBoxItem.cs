@@ -112,7 +112,7 @@ public class UIRootBoxItem : MonoBehaviour
             {
                 // Trade boats sit halfway between the island and the route point of the same
                 // position.
-                transform.localPosition = Vector3.Lerp(prefab_island_item.transform.localPosition, prefab_root_item.transform.position, 0.5f);
+                transform.localPosition = Vector3.Lerp(prefab_island_item.transform.position, prefab_root_item.transform.position, 0.5f);
             }
             UIBtnClick.normalSprite = "Boat1";
             UISpriteBG.depth = 5;
