@@ -64,8 +64,9 @@ public class UISkillInfo :UIBuilding
             // Shown chance is the base chance plus Intel times the rate, floored to a percent.
             // Example: 0.2 + 10*0.01 gives 30%.
             float tmpActionChance = m_skill_data.ActionChance;
-            // This line uses CurAvatarInst before its null check further down.
-            tmpActionChance += CurAvatarInst.GetAttribValueByType(AttribType.Intel) * CommonManager.Instance.IntelToSkillChance;
+            // Intel is added only when an avatar is given.
+            if (CurAvatarInst != null)
+                tmpActionChance += CurAvatarInst.GetAttribValueByType(AttribType.Intel) * CommonManager.Instance.IntelToSkillChance;
             UILabelActionChance.text = Mathf.FloorToInt( tmpActionChance*100).ToString()+"%";
         }
        if (UILabelSoul != null)
