@@ -156,10 +156,11 @@ public class UIBuildingModelItem:MonoBehaviour
 
     private void SetChildTrue(GameObject obj)
     {
-        // Assumes every child has a renderer.
+        // Children without a renderer are skipped, but their descendants are still visited.
         foreach (Transform tran in obj.transform)
         {
-            tran.renderer.enabled = true;
+            if (tran.renderer != null)
+                tran.renderer.enabled = true;
             SetChildTrue(tran.gameObject);
         }
     }

@@ -377,8 +377,10 @@ public class UIStoreItem:MonoBehaviour
 
     private void SetChildTrue(GameObject obj){
         foreach(Transform child in obj.transform){
-            // Assumes every child has a renderer; a child without one throws here.
-            child.renderer.enabled = true;
+            // Children without a renderer are skipped, but their descendants are still visited.
+            if(child.renderer != null){
+                child.renderer.enabled = true;
+            }
             SetChildTrue(child.gameObject);
         }
     }

@@ -236,12 +236,13 @@ public class UIStructureIcon : UIBuildingDragItem
 		}
 	}
 	/// <summary>
-	/// Recursive; it reads renderer on every descendant, so each child under the "DiMian" part
-	/// needs a renderer.
+	/// Recursive; children under the "DiMian" part without a renderer are skipped, but their
+	/// descendants are still visited.
 	/// </summary>
 	void SetChildTrue(GameObject obj){
 		foreach (Transform child_t in obj.transform) {
-			child_t.renderer.enabled=true;
+			if(child_t.renderer != null)
+				child_t.renderer.enabled=true;
 			SetChildTrue(child_t.gameObject);
 		}
 	}
