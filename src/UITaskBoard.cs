@@ -1068,11 +1068,11 @@ public class UITaskBoard : UIGameBehavier
     }
 
     /// <summary>
-    /// Called with a proto ID, while box items are stored by instance ID.
+    /// Called with the task instance, whose instance ID keys the box items.
     /// </summary>
     private void OnTaskInstRootGenerated(TaskInst task_inst)
     {
-        ClearBoxItems(task_inst.ProtoID);
+        ClearBoxItems(task_inst.ID);
     }
 
     /// <summary>
@@ -2365,13 +2365,17 @@ public class UITaskBoard : UIGameBehavier
                 Common.PlaySound(Common.Instance.AudioOnGoToBattle);
 
                 // m_tribe_pk_valiable is not reset in this path, so the result of the previous
-                // check stays in force until the server reply arrives. Offline, it is not set at
-                // all.
+                // check stays in force until the server reply arrives. Offline, it is set to
+                // true.
                 if (AccountInfo.WorkingOnNetwork)
                 {
                     m_cur_move_tribe_inst_id = island_inst.TargetID;
                     m_is_waiting_check_valiable = true;
                     NetworkDispatcher.Instance.SubmitCheckTribePKValidate(m_cur_move_tribe_inst_id);
+                }
+                else
+                {
+                    m_tribe_pk_valiable = true;
                 }
 
                 UpdateCurrentBorderIndex();
