@@ -129,8 +129,11 @@ public class UITaskInfo : UIGameBehavier
             m_reward_obj_list.Add(obj);
         }
 
-        // Runs even when no item was added, so a null root throws here.
-        root.GetComponent<UIGrid>().Reposition();
+        // Runs even when no item was added, as long as the root is assigned.
+        if (root != null)
+        {
+            root.GetComponent<UIGrid>().Reposition();
+        }
     }
 
     protected override void Start()
