@@ -153,8 +153,8 @@ public class UITaskTribeInfo : UIGameBehavier
             if (UILabelInfo != null)
                 UILabelInfo.text = Localization.Get("ChanceToHave");
 
-            // A Dictionary keyed by product ID means a random reward with the same product as the
-            // boss spirit throws on Add.
+            // A Dictionary keyed by product ID means a random reward with the same product as an
+            // earlier entry replaces that entry.
             Dictionary<int, int> random_rewards = new Dictionary<int, int>();
             if (m_task_data.EnermyID > 0)
             {
@@ -170,7 +170,7 @@ public class UITaskTribeInfo : UIGameBehavier
             for (int i = 0; i < rand_rewards.Count; ++i)
             {
                 StorageInst si = rand_rewards[i];
-                random_rewards.Add(si.ProductID, si.Count);
+                random_rewards[si.ProductID] = si.Count;
             }
             UpdateRandomPrices(random_rewards);
         }
@@ -229,7 +229,7 @@ public class UITaskTribeInfo : UIGameBehavier
         }
 
         // Runs after the branch above, so m_avatar_product_data follows whichever avatar was
-        // chosen. UpdateFavourProduct reads it without a null check.
+        // chosen. UpdateFavourProduct shows no favour item while it is null.
         if (m_avatar_inst != null && LocalDataManager.Instance.DataBank.ProductDB.ContainsKey(m_avatar_inst.ProtoID))
             m_avatar_product_data = LocalDataManager.Instance.DataBank.ProductDB[m_avatar_inst.ProtoID];
         if (UISpriteIcon != null && m_avatar_inst != null)
@@ -259,7 +259,7 @@ public class UITaskTribeInfo : UIGameBehavier
                 else
                     UILabelInfo.text = m_tribe_inst.MyData.Info;
             }
-            else
+            else if (UILabelInfo != null)
                 UILabelInfo.text = string.Empty;
 
             int tributeByHours = m_tribe_inst.GetTributeByHours(1);
@@ -383,7 +383,7 @@ public class UITaskTribeInfo : UIGameBehavier
             Destroy(m_favour_product_item.gameObject);
         m_favour_product_item = null;
 
-        if(PrefabProductItem != null && ProductRoot != null)
+        if(PrefabProductItem != null && ProductRoot != null && m_avatar_product_data != null)
         {
             int remainStorage = m_task_board.MyTribe.GetRemainProductStorage(m_avatar_product_data.ResourceID1);
             GameObject go1 = Common.CreateObject(PrefabProductItem, ProductRoot);
