@@ -184,9 +184,10 @@ public class UITribeOrderList : UIGameBehavier
     {
         if (order_inst.OrderTribeInstID == m_tribe_inst.ID)
         {
-            // The removed item's object is not destroyed, and positions are not updated
+            // The removed item's object is destroyed, and positions are updated
             // afterwards.
             RemoveItemByOrder(order_inst);
+            UpdateItemPosition();
         }
     }
 
@@ -196,7 +197,8 @@ public class UITribeOrderList : UIGameBehavier
         {
             if (m_cur_item_list[i].MyInst.ID == order_inst.ID)
             {
-                // Only the list entry is dropped; the item's GameObject stays under ItemRoot.
+                // The list entry is dropped and the item's GameObject is destroyed.
+                Destroy(m_cur_item_list[i].gameObject);
                 m_cur_item_list.RemoveAt(i);
                 break;
             }
