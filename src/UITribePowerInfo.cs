@@ -65,9 +65,8 @@ public class UITribePowerInfo : MonoBehaviour
     {
         if (m_tribe_inst != null && tribe_inst.ID == m_tribe_inst.ID)
         {
-            // Only positive changes trigger a full refresh; losses are seen by the countdown tick
-            // through m_last_power.
-            if (nums > 0)
+            // Any change triggers a full refresh, which also starts or stops the countdown tick.
+            if (nums != 0)
             {
                 UpdatePower();
             }
