@@ -101,7 +101,7 @@ public class UIWarehouse : UIBuilding
             // Integer division picks the row: item 5 lands in row 1, column 1, at offset (210,
             // -120).
             float y_offset = -cur_nums / line_nums * p_h;
-            obj.transform.localPosition += new Vector3(x_offset, y_offset, 0);
+            obj.transform.localPosition += new Vector3(start_x + x_offset, start_y + y_offset, 0);
 
             m_cur_obj_list.Add(obj);
 
