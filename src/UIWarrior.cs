@@ -95,7 +95,7 @@ public class UIWarrior : UIFactory
 		if ( OwnerBuildingWarrior != null )
 		{
 			// 已经生产的
-			int cur_nums = 0;
+			int cur_nums = m_cur_icon_list.size;
 			for ( int i = 0; i < OwnerBuildingWarrior.MyAvatarInstList.size; ++i )
 			{
 				AvatarInst avatarinst = OwnerBuildingWarrior.MyAvatarInstList[i];
@@ -126,8 +126,8 @@ public class UIWarrior : UIFactory
                     icon.UILabelGrade.gameObject.SetActive(false);
                 }
 				
-				// Three columns; cur_nums restarts at 0 each call, so icons added in a later
-				// refresh are positioned from the first cell again.
+				// Three columns; cur_nums starts after the icons already placed, so icons added in
+				// a later refresh follow the existing ones.
 				float x_offset = (cur_nums%3) * m_product_width;
 				float y_offset = -(cur_nums/3) * m_product_height;
 				obj.transform.localPosition += new Vector3(m_product_start_x+x_offset, y_offset, 0);
