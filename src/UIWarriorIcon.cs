@@ -276,6 +276,10 @@ public class UIWarriorIcon : UIBuildingItem
 
     void UpdateCount()
     {
+        if (MyAvatarInst == null)
+        {
+            return;
+        }
         int nums = AccountInfo.MyTribe.GetWarriorCountByInst(MyAvatarInst.ID);
         int production = 0;
         for (int i = 0; i < OwnerBuilding.MyInst.ProductQueueList.Count; ++i)
