@@ -55,6 +55,14 @@ public class UIWarriorUpMain : UIBuilding
         // Only ids that are already owned go into this list. Each catalogue entry that is not in
         // it becomes a locked item, so nothing appears twice.
         m_child_id_list.Clear();
+        for (int i = 0; i < m_warrior_item_list.size; i++)
+        {
+            if (m_warrior_item_list[i] != null)
+            {
+                UnityEngine.Object.Destroy(m_warrior_item_list[i].gameObject);
+            }
+        }
+        m_warrior_item_list.Clear();
         if (IsBoss)
         {
             // For bosses, the ProtoID is matched against the AvatarData ID.
