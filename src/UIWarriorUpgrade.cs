@@ -97,7 +97,7 @@ public class UIWarriorUpgrade : UIBuilding
         AvatarInfo.OnAvatarInstUpgrade -= OnAvatarInstUpgrade;
         TribeInst.OnTribeInstPowerUpdated -= OnTribeInstPowerUpdated;
         //删除临时生成的士兵信息
-        if (m_is_temp_inst && m_avatar_inst.MyType == AvatarType.Warrior)
+        if (m_is_temp_inst)
         {
             AvatarInfo.Instance.RemoveAvatarInst(m_avatar_inst.ID);
         }
