@@ -52,12 +52,27 @@ public class VersionCtl {
 	}
 
 
+	private class Runner : MonoBehaviour {}
+	private static Runner m_runner;
+
 	static public void NotifyVersionEntitesUpdate(VersionInfo vi)
+	{
+		if(m_runner == null)
+		{
+			GameObject go = new GameObject("VersionCtl");
+			UnityEngine.Object.DontDestroyOnLoad(go);
+			m_runner = go.AddComponent<Runner>();
+		}
+		m_runner.StartCoroutine(LoadEntities(vi));
+	}
+
+	private static System.Collections.IEnumerator LoadEntities(VersionInfo vi)
 	{
 
 		for(int i=0; i<vi.Entities.Count; i++)
 		{
 			WWW www = WWW.LoadFromCacheOrDownload(vi.Addr + vi.Entities[i], vi.Version);
+			yield return www;
 			UnityEngine.Object[] objs = www.assetBundle.LoadAll();
 			foreach(UnityEngine.Object obj in objs)
 			{
