@@ -362,7 +362,7 @@ public class WorldManager : MonoBehaviour
         {
             scene_name = MyTribeData.Icon;
         }
-        else
+        else if(String.IsNullOrEmpty(scene_name))
         {
             scene_name = "Home0";
         }
@@ -1342,7 +1342,7 @@ public class WorldManager : MonoBehaviour
             if(target_pos > -1)
             {
                 Building next_building = GetBuildingByPosition(target_pos);
-                if(building.MyInst != null && next_building.MyInst != null )
+                if(building.MyInst != null && next_building != null && next_building.MyInst != null )
                 {
                     // The local swap is made only if BuildingInfo accepts it. The server is told
                     // only when neither building is local.
