@@ -104,7 +104,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x640000A6u);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_CREATE_TRIBEINST_NEWBUILDING);
         pkt.Write(tribeInstID);
         pkt.Write(BuildingID);
         pkt.Write(Postion);
@@ -133,7 +133,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x640000A9u);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_DO_CHECK_COMBAT_INFO);
         pkt.Write(combat_inst_id);
         MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
     }
@@ -156,7 +156,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x640000AAu);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_TRIBE_USE_GIFTCARD);
         // The card code is passed through CheckStringValidate with 12 before it is written, so the
         // server receives that result rather than the raw input.
         cardCode = CommonManager.Instance.CheckStringValidate(cardCode, 12);
@@ -196,7 +196,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x65000025u);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MLS_GET_SERVERLIST);
         MxNetworkManager.GetInstance().SendRequest(m_connect_login_info.HandleChannel, pkt);
     }
 
@@ -254,7 +254,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x65000036u);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MLS_GET_BOARDCAST_MESSAGE_LIST);
         pkt.Write(MsgType);
         MxNetworkManager.GetInstance().SendRequest(m_connect_login_info.HandleChannel, pkt);
         Common.DebugLog(LogLevel.Log, "SubmitGetBoardCastMsgList");
@@ -297,7 +297,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x65000007u);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MLS_GET_CURRENT_VERSION);
         MxNetworkManager.GetInstance().SendRequest(m_connect_login_info.HandleChannel, pkt);
         Common.DebugLog(LogLevel.Log, "SubmitGetVersionFromLoginServer");
     }
@@ -309,7 +309,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x640000ABu);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_CURRENT_VERSION);
         MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
     }
 
@@ -343,7 +343,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x640000ACu);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_RANK_REWARD);
         pkt.Write(TribeInstID);
         pkt.Write(index);
         MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -373,7 +373,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x640000AEu);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_CURRENT_MISSIONINST_LIST);
         pkt.Write(tribe_inst_id);
         MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
     }
@@ -409,7 +409,7 @@ public partial class NetworkDispatcher : MonoBehaviour
             return;
         }
         MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt.SetPacketID(0x640000AFu);
+        pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_CHECK_TRIBE_PK_VALIBLE);
         pkt.Write(tribe_inst_id);
         MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
     }

@@ -30,7 +30,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return ;
          
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721618u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_GET_ROLEINST_BY_INSTID ); //要求遞IDL
         pkt_rq.Write (roleID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -195,7 +195,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721620u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_CREATE_EQUIPINST ); //要求遞IDL
         // Argument write order is the wire order. Equipment prototype first, then tribe, then
         // owning character.
         pkt_rq.Write (equipID);
@@ -218,7 +218,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return ;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721621u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_GET_EQUIPINST_BY_INSTID ); //要求遞IDL
         pkt_rq.Write (equipID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -272,7 +272,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721645u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_NEWCHILDTRIBE ); //要求遞IDL
         pkt_rq.Write (tribeID);
 	    pkt_rq.Write (childID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -303,7 +303,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721646u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_CANCEL_BUILDING ); //要求遞IDL
         pkt_rq.Write (buildingInst);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -320,7 +320,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721647u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_FINISH_BUILDINGIMMEDIATELY ); //要求遞IDL
         pkt_rq.Write (buildingInst);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -336,7 +336,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721648u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_EXCHANGE_BUILDINGPOSITION ); //要求遞IDL
         pkt_rq.Write (buildingInst1);
 	    pkt_rq.Write (buildingInst2);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -356,7 +356,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721649u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_START_BUILDINGUPGRADE ); //要求遞IDL
         pkt_rq.Write (buildingInst);
 	    pkt_rq.Write (bool2B(isUseResource));
 
@@ -375,7 +375,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721650u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_FINISH_BUILDINGUPGRADING ); //要求遞IDL
         pkt_rq.Write (buildingInst);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -391,7 +391,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721651u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_CHANGE_BUILDINGMAKEUP ); //要求遞IDL
         pkt_rq.Write (buildingInst);
 	    pkt_rq.Write (makeupID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -408,7 +408,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721652u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_START_AVATARUPGRADINGBYTIME ); //要求遞IDL
         pkt_rq.Write (avaInstID);
 	    pkt_rq.Write (bool2B(isUseResource));
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -429,7 +429,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket pkt_rq = new MxNetwork.MxNwkPacket(MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID(1677721754u); //要求遞IDL
+        pkt_rq.SetPacketID((uint)NetProtocol.EVENT_MGS_DO_AVATARINST_EVOLUTIONSKILL); //要求遞IDL
         pkt_rq.Write(AvatarInstID);
         pkt_rq.Write(SkillID);
         pkt_rq.Write(bool2B(UseRes));
@@ -450,7 +450,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721653u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_FINISH_AVATARUPGRADINGIMMEDIATELY ); //要求遞IDL
         pkt_rq.Write (avaInstID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -469,7 +469,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721654u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_START_EQUIPUPGRADE ); //要求遞IDL
         pkt_rq.Write (equipID);
 	    pkt_rq.Write (bool2B(isUseResource));
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -487,7 +487,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721655u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_START_EQUIPEVOLUTION ); //要求遞IDL
         pkt_rq.Write (equipID);
 	    pkt_rq.Write (bool2B(isUseResource));
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -507,7 +507,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721656u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_TRIBEEXP_OR_STAR_HUNPO_DIAMOND ); //要求遞IDL
         pkt_rq.Write (tribeInstID);
 	    pkt_rq.Write (count);
         pkt_rq.Write ((byte)type);
@@ -543,7 +543,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721657u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_TRIBESTORAGE ); //要求遞IDL
         pkt_rq.Write (tribeInstID);
 	    pkt_rq.Write (productID);
 		pkt_rq.Write (count);
@@ -563,7 +563,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721658u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_TRIBEMONEY ); //要求遞IDL
         pkt_rq.Write (tribeInstID);
 	    pkt_rq.Write (count);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -582,7 +582,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721659u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_TRIBEWOODS ); //要求遞IDL
         pkt_rq.Write (tribeInstID);
 	    pkt_rq.Write (count);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -601,7 +601,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket pkt_rq = new MxNetwork.MxNwkPacket(MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID(1677721753u); //要求遞IDL
+        pkt_rq.SetPacketID((uint)NetProtocol.EVENT_MGS_DO_BUILDINGINST_UPGRADEBYDIAMOND); //要求遞IDL
         pkt_rq.Write(BuildingInstID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -620,7 +620,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721661u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_BUILDINGINSTSTORAGE ); //要求遞IDL
         pkt_rq.Write (BuildingInstID);
 	    pkt_rq.Write (productID);
 	    pkt_rq.Write (count);
@@ -640,7 +640,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721662u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_CHANGE_BUILDINGINSTSTATE ); //要求遞IDL
         pkt_rq.Write (BuildingInstID);
 	    pkt_rq.Write ((int)bstate);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -659,7 +659,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721663u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_CHANGE_BUILDINGINST_BINDFIGHTERID ); //要求遞IDL
         pkt_rq.Write (BuildingInstID);
 	    pkt_rq.Write (avatarInstID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -678,7 +678,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721664u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_SEEDING_FARMINST ); //要求遞IDL
         pkt_rq.Write (BuildingInstID);
 	    pkt_rq.Write (productID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -696,7 +696,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721665u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_CHANGE_FARMINSTSTATE ); //要求遞IDL
         pkt_rq.Write (BuildingInstID);
 	    pkt_rq.Write ((int)stateValue);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -714,7 +714,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721666u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_FINISH_FARMINST_GROWNUPIMMEDIATELY ); //要求遞IDL
         pkt_rq.Write (FarmInstID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -731,7 +731,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721667u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_CHANGE_BUILDINGINST_PRODUCTID ); //要求遞IDL
         pkt_rq.Write (buildingInstID);
 	    pkt_rq.Write (productID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -749,7 +749,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721668u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_BUILDINGINST_PRODUCTSLOT ); //要求遞IDL
         pkt_rq.Write (buildingInstID);
 	    pkt_rq.Write (productID);
         pkt_rq.Write (bool2B(UseRes));
@@ -768,7 +768,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721669u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_ADD_BUILDINGINST_WARRIORSLOT ); //要求遞IDL
         pkt_rq.Write (buildingInstID);
 	    pkt_rq.Write (avatarInstID);
         pkt_rq.Write (Count);
@@ -788,7 +788,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721670u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_START_BUILDINGINST_PRODUCE ); //要求遞IDL
         pkt_rq.Write (buildingInstID);
 	    pkt_rq.Write (bool2B(isContinous));
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -806,7 +806,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721671u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_FINISH_BUILDINGINST_PRODUCE ); //要求遞IDL
         pkt_rq.Write (buildingInstID);
 	    pkt_rq.Write (bool2B(useDiamond));
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
@@ -824,7 +824,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
             return;
 
         MxNetwork.MxNwkPacket        pkt_rq = new MxNetwork.MxNwkPacket (MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID ( 1677721672u ); //要求遞IDL
+        pkt_rq.SetPacketID ( (uint)NetProtocol.EVENT_MGS_TRY_BUILDINGINST_PRODUCEWITHMINE ); //要求遞IDL
         pkt_rq.Write (buildingInstID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest (m_connect_game_server_info.HandleChannel, pkt_rq);
     }
@@ -839,7 +839,7 @@ public partial class NetworkDispatcher : MonoBehaviour{
         if (!CheckGameServerConnect())
             return;
         MxNetwork.MxNwkPacket pkt_rq = new MxNetwork.MxNwkPacket(MxNetwork.MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-        pkt_rq.SetPacketID(1677721673u); //要求遞IDL
+        pkt_rq.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_STORAGEINST_BY_INSTID); //要求遞IDL
         pkt_rq.Write(StoreInstID);
         MxNetwork.MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt_rq);
     }

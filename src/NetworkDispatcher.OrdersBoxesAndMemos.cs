@@ -17,7 +17,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721702u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_CREATE_ORDERINST);
 
 		req_pkt.Write(tribeInstID);
 		req_pkt.Write(orderTribeInstID);
@@ -108,7 +108,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!CheckGameServerConnect())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721703u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_ORDERINST_BY_INSTID);
 		req_pkt.Write(orderInstID);
 		
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, req_pkt);
@@ -127,7 +127,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721704u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_REMOVE_ORDERINST_BY_INSTID);
 		req_pkt.Write(orderInstID);
 		// bool2B turns the flag into the byte form used on the wire; B2bool reads it back on the
 		// other side.
@@ -147,7 +147,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721705u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_CHANGE_ORDERINST_BY_INSTID);
 		req_pkt.Write(orderInstID);
 		// The state is sent as a full Int32, unlike the order type, which goes out as a byte.
 		req_pkt.Write((int)state);
@@ -164,7 +164,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!CheckGameServerConnect())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721706u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_BOXINST_BY_TRIBEINSTID);
 		
 		req_pkt.Write(tribeInstID);
 		
@@ -238,7 +238,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721707u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_BOXINST_BY_BOXINSTID);
 		
 		req_pkt.Write(boxInstID);
 		
@@ -259,7 +259,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721708u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_BOXINSTREWARD_BY_BOXINSTID);
 		
 		req_pkt.Write(tribeInstID);
 		req_pkt.Write(boxInstID);
@@ -297,7 +297,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721709u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_BOXINSTREWARD_BY_MEMOINFO);
 		
 		req_pkt.Write(tribeInstID);
 		req_pkt.Write(boxInstID);
@@ -329,7 +329,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!CheckGameServerConnect())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721710u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_LOSTTRIBEIDS_BY_MEMOINFO);
 		
 		req_pkt.Write(tribeInstID);
 		
@@ -344,7 +344,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!CheckGameServerConnect())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721711u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_OCCUPYTRIBEIDS_BY_MEMOINFO);
 		
 		req_pkt.Write(tribeInstID);
 		
@@ -359,7 +359,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!CheckGameServerConnect())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721712u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_PKTRIBEINST_BY_MEMOINFO);
 		
 		req_pkt.Write(tribeInstID);
 		req_pkt.Write(bool2B(isChild));
@@ -391,7 +391,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721713u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_CURPKREWARDS_BY_MEMOINFO);
 		
 		req_pkt.Write(tribeInstID);
 		
@@ -416,7 +416,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721714u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_FINISH_COMBATPKTRIBE_BY_MEMOINFO);
 		
 		req_pkt.Write(tribeInstID);
 		req_pkt.Write(combatInstID);
@@ -437,7 +437,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 			return;
 
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721715u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_REFRESHPKTRIBEINST_BY_TASKINSTID);
 		
 		req_pkt.Write(taskInstID);
 		
@@ -471,7 +471,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721716u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_FINISH_COMBATPKTRIBE_BY_TASKID_COMBATID);
 		
 		req_pkt.Write(taskInstID);
 		req_pkt.Write(combatInstID);
@@ -497,7 +497,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!CheckGameServerConnect())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721717u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_MEMOINST_BY_MEMOINSTID);
 		
 		req_pkt.Write(memoInstID);
 		
@@ -580,7 +580,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721718u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_CURROOTSPOT_BY_MEMOINSTID);
 		
 		req_pkt.Write(memoInstID);
 		
@@ -598,7 +598,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721719u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GO_MEMOINST_FORWARDROOT);
 		
 		req_pkt.Write(memoInstID);
 		req_pkt.Write(bool2B(isUseRes));
@@ -631,7 +631,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721720u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_REMOVE_BOXINST_BY_BOXINSTID);
 		
 		req_pkt.Write(boxInstID);
 		
@@ -648,7 +648,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721721u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_BOXINST_REFRESHPKTRIBE_BY_BOXINSTID);
 		
 		req_pkt.Write(boxInstID);
 		
@@ -680,7 +680,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721722u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_BUY_HORSE_BY_TRIBEINSTID_HORSEID);
 		
 		req_pkt.Write(tribeInstID);
 		req_pkt.Write(horseInstID);
@@ -701,7 +701,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 			return;
 
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721723u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_CHANGE_HORSE_BY_AVATARINSTID_HORSEID);
 		
 		req_pkt.Write(avatarInstID);
 		req_pkt.Write(horseInstID);
@@ -720,7 +720,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721724u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GATHER_FARMINST_BY_FARMINSTID);
 		
 		req_pkt.Write(farmInstID);
 		
@@ -738,7 +738,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721725u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_CLEAR_MISSIONINST_FINISHCOUNT);
 		
 		req_pkt.Write(missionInstID);
 		
@@ -756,7 +756,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721726u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_CHANGE_TRIBEINST_LORDTRIBE);
 		
 		req_pkt.Write(TribeInstID);
 		req_pkt.Write(LordTribeInstID);
@@ -784,7 +784,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721727u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GATHER_TRIBEINST_TRIBUTE);
 		
 		req_pkt.Write(TribeInstID);
 		
@@ -802,7 +802,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721728u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_FINISH_ORDERINST_ORDER);
 		
 		req_pkt.Write(OrderInstID);
 		req_pkt.Write(bool2B(UseRes));
@@ -828,7 +828,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721729u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_DO_TRIBEINST_POPGRADEUP);
 		
 		req_pkt.Write(TribeInstID);
 		
@@ -850,7 +850,7 @@ public partial class NetworkDispatcher : MonoBehaviour {
 		if(!Common.Instance.CheckCurrentMyTribe())
 			return;
 		MxNwkPacket req_pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		req_pkt.SetPacketID(1677721730u);
+		req_pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_REFRESH_TASKINST_ENERMYTRIBE);
 		
 		req_pkt.Write(TaskInstID);
 		req_pkt.Write(bool2B(UseRes));

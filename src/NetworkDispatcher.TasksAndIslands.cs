@@ -23,7 +23,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
 		// The packet ID selects the server handler; the values written after it must keep this
 		// order and these types, as the reply handler reads them back from the request.
-		pkt.SetPacketID(1677721731u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_FINISH_TASKINST_COMBATTASKNPC);
 		pkt.Write(taskInstID);
 		pkt.Write(combatInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -50,7 +50,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721732u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_ADD_MEMOINST_ROOTBOXINSTS);
 		pkt.Write(memoInstID);
 		pkt.Write(TaskID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -73,7 +73,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721733u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_TRIBEINST_POPGRADEREWARDS);
 		pkt.Write(tribeInstID);
 		pkt.Write(Grade);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -100,7 +100,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721734u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_UP_AVATARINST_UPGRADESKILL);
 		pkt.Write(avatarInstID);
 		pkt.Write(skillID);
 		// Bools go over the wire as one byte through bool2B, to match B2bool on the reading side.
@@ -125,7 +125,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721735u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_FINISH_BUILDINGINST_FINISHPRODUCEALL);
 		pkt.Write(buildingInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -147,7 +147,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721736u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_USE_TRIBEINST_WARRIORSTORAGE);
 		pkt.Write(tribeInstID);
 		pkt.Write(avatarInstID);
 		pkt.Write(Nums);
@@ -172,7 +172,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721737u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_RESET_TASKINST_BOATCOUNT);
 		pkt.Write(taskInstID);
 		pkt.Write(bool2B(useRes));
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -210,7 +210,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721738u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_START_TASKINST_BOATMODE);
 		pkt.Write(taskInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -240,7 +240,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721739u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GO_TASKINST_FOWARDBOAT);
 		pkt.Write(taskInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -270,7 +270,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721755u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_DO_TASKINST_VALIDBOATROOT);
 		pkt.Write(TribeInstID);
 		pkt.Write(TargetID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -299,7 +299,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721740u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_ISLANDINST_BY_INSTID);
 		pkt.Write(IslandInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -375,7 +375,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721741u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_SUBMIT_ISLANDINST_PRODUCTS);
 		pkt.Write(IslandInstID);
 		pkt.Write(bool2B(useRes));
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -398,7 +398,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721742u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_ISLANDINST_REWARDS);
 		pkt.Write(IslandInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -430,7 +430,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721743u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_SEARCH_ISLANDINST_PKTRIBE);
 		pkt.Write(IslandInstID);
 		pkt.Write(bool2B(user_res));
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -468,7 +468,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721744u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_REFRESH_TRIBEINST_TASKBATTLES);
 		pkt.Write(tribeInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -506,7 +506,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721745u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_ADD_TRIBEINST_POWER);
 		pkt.Write(taskInstID);
 		pkt.Write(nums);
 		pkt.Write(bool2B(useRes));
@@ -531,7 +531,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721746u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_USER_TRIBEINST_POWER_BY_BATTLEAVATAR);
 		pkt.Write(taskInstID);
 		pkt.Write(Nums);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -554,7 +554,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721747u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_COMBATINST_DEFENCEREWARDS);
 		pkt.Write(CombatInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -586,7 +586,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721748u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_ADD_TRIBEINST_EXPBYTYPE);
 		pkt.Write(tribeInstID);
 		pkt.Write(EventValue);
 		pkt.Write(Count);
@@ -611,7 +611,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721749u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_RECRUIT_BUILDINGINST_BOSSTOBIND);
 		pkt.Write(BuildingInstID);
 		pkt.Write(ProtoID);
 		pkt.Write(bool2B(UseRes));
@@ -651,7 +651,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721750u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_RECYCLE_BUILDINGINST_BINDBOSS);
 		pkt.Write(BuildingInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -670,7 +670,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721751u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_TRIBEINST_IDLISTBYRANK);
 		pkt.Write(start);
 		pkt.Write(count);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -710,7 +710,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721752u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_TRIBEINST_CURRANKBYSTAR);
 		pkt.Write(TribeInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -739,7 +739,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721756u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_ISLANDSINST_BYTRIBEINST);
 		pkt.Write(TribeInstID);
 		pkt.Write(TaskID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -783,7 +783,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721757u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_DO_TASKINST_VALIDBOATPORT);
 		pkt.Write(TribeInstID);
 		pkt.Write(PortID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -815,7 +815,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721758u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_TASKINST_BYTRIBEINSTANDPROTO);
 		pkt.Write(TribeInstID);
 		pkt.Write(ProtoID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -853,7 +853,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721759u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_SUBMIT_BOXINST_PRODUCTS);
 		pkt.Write(BoxInstID);
 		pkt.Write(bool2B(UseRes));
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
@@ -876,7 +876,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721760u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_BOXINST_REWARDS);
 		pkt.Write(boxInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -903,7 +903,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721761u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_GET_ISLANDINST_BYTRIBEANDPOSITION);
 		pkt.Write(tribeInstID);
 		pkt.Write(taskID);
 		pkt.Write(position);
@@ -943,7 +943,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721763u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_RERESH_TRIBEINST_POWERBYTIME);
 		pkt.Write(tribeInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}
@@ -965,7 +965,7 @@ public partial class NetworkDispatcher : MonoBehaviour
 			return;
 		}
 		MxNwkPacket pkt = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_REQUEST);
-		pkt.SetPacketID(1677721764u);
+		pkt.SetPacketID((uint)NetProtocol.EVENT_MGS_RERESH_TRIBEINST_CHILDTRIBEPOWERTIME);
 		pkt.Write(tribeInstID);
 		MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, pkt);
 	}

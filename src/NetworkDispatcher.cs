@@ -228,7 +228,7 @@ public partial class NetworkDispatcher : MonoBehaviour
         MxNwkPacket req = new MxNwkPacket(MxNwkPacket.MxNwkPacketType.NPT_MESSAGE);
         // This packet ID is the disconnect notice the game server expects. It is sent as a bare
         // message with no payload. Change it only together with the server's protocol.
-        req.SetPacketID(1677721768u);
+        req.SetPacketID((uint)NetProtocol.EVENT_MGS_OFFLINE_CLIENTSEND_TO_GAMESERVEROFFLINE);
         // The request goes out on the channel stored for the current game-server connection. It
         // must go to the same channel the session was opened on.
         MxNetworkManager.GetInstance().SendRequest(m_connect_game_server_info.HandleChannel, req);
