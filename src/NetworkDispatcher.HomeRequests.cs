@@ -289,9 +289,9 @@ public partial class NetworkDispatcher : MonoBehaviour{
             CroodsLibs.TribeInst inst = ParseTribePackage(instID, ref pkt);
             // This value is read back from the request packet, not the reply, so it depends on how
             // the request packet was written.
-            int childID = pkt_rq.ReadInt32();
+            int tribeInstID = pkt_rq.ReadInt32();
             if (OnAddNewTribeData != null)
-                OnAddNewTribeData(childID, inst);        
+                OnAddNewTribeData(tribeInstID, inst);        
         }  
     }
 
