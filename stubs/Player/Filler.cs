@@ -27,7 +27,7 @@ namespace GameStart
 
         // The component(s) a prefab field's instances carry, where its name does not say it (Prefab<T> or PrefabX for UIX),
         // then the components the code takes from the objects of other fields: "Owner: Field=Type+Type ...", a line
-        // without owner for every owner (ref/jobs.md 3.2).
+        // without owner for every owner.
         static readonly Dictionary<string, string> carries = Table(@"
 : PrefabAttItem=UIAvatarAttribItem PrefabAttribItemWithBar=UICommonAttribItem PrefabGameData=GameDataManager PrefabHero=UIAvatarItem PrefabMoneyBar=UIPriceItem PrefabProcessItem=UIProcessBar PrefabRewardItem=UIPriceItem PrefabUIAttribItem=UIAvatarAttribItem PrefabUIInWork=UIBuildingInWork PrefabUIIndicator=UIHelpIndicator PrefabUIWarningDlg=WarningDlg PrefabWarriorItem=UIWarriorIcon
 Avatar: PrefabTalk=AvatarTalk

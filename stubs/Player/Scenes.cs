@@ -25,7 +25,7 @@ namespace GameStart
             UnityEngine.Player.RegisterScene("home", Home);
             UnityEngine.Player.RegisterScene("battle", Battle);
             UnityEngine.Player.RegisterScene("loading", Loading);
-            // Resource prefabs whose names the code builds (ref/jobs.md 1.4).
+            // Resource prefabs whose names the code builds.
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Task/", typeof(UITaskItem));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Root/PrefabUIBoat", typeof(UIBoatRootItem));
             UnityEngine.Player.RegisterPrefabComponent("Bundles/Root/PrefabUIIsland", typeof(UIIslandItem));
