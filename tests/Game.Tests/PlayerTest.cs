@@ -43,7 +43,7 @@ public abstract class PlayerTest : IDisposable
         Run("click " + name + " " + handler, "wait 0.5");
     }
 
-    // The home raised a grade with diamonds, as the player does from the top bar (J4).
+    // The home raised a grade with diamonds, as the player does from the top bar.
     protected void UpgradeHome()
     {
         Run("click UITribeInfo OnClickPlusGrade", "wait 1", "click UIBuildingPopMenu(Clone) OnClickUpgrade", "wait 1",
@@ -63,7 +63,7 @@ public abstract class PlayerTest : IDisposable
             else return;
     }
 
-    // A task's battle won with the pause menu's test button (J15), back at home with the map open again.
+    // A task's battle won with the pause menu's test button, back at home with the map open again.
     void WinBattle(params string[] afterwards)
     {
         Click("TaskInfo(Clone)", "OnClickBattleTribe");
@@ -75,7 +75,7 @@ public abstract class PlayerTest : IDisposable
         Until(() => Application.loadedLevelName == "home" && Found("UIMap(Clone)"));
     }
 
-    // The way to a rival's island online (J14, J16), for a new account at home: tasks 1 and 2 won, the home raised with
+    // The way to a rival's island online, for a new account at home: tasks 1 and 2 won, the home raised with
     // diamonds, the port's sea route (the server's) sailed up to its rival's spot; the island the server made there.
     protected IslandInst SailToTheRivalsIsland()
     {

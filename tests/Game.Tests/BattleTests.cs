@@ -10,14 +10,14 @@ using UnityEngine;
 using Xunit;
 using static CroodsLibs.LocalData;
 
-// Job J15 (fight a battle): from the map's task (offline and against the server stand-in), a raid on another player's village
+// Fighting a battle: from the map's task (offline and against the server stand-in), a raid on another player's village
 // from the sea and that player's replay and revenge (two accounts on one stand-in), through the Player's scenes and typed
 // commands; the fight is the game's own, frame by frame.
 [Collection("Player")]
-public class J15BattleTests : PlayerTest
+public class BattleTests : PlayerTest
 {
 
-    public J15BattleTests()
+    public BattleTests()
     {
         UnityEngine.Random.seed = 15;
         Scenes.Start("home", data);

@@ -5,10 +5,10 @@ using GameStart;
 using UnityEngine;
 using Xunit;
 
-// Jobs J14 (the world map: tasks and their locks, task and tribe info, visits, tribe power) and J16 (the port, the boat
+// The world map (tasks and their locks, task and tribe info, visits, tribe power) and the sea (the port, the boat
 // voyage, sea boxes, islands), from the home scene as `-- home` starts it.
 [Collection("Player")]
-public class J14J16MapTests : PlayerTest
+public class MapTests : PlayerTest
 {
 
     static TribeInst My { get { return AccountInfo.MyTribe; } }
@@ -20,7 +20,7 @@ public class J14J16MapTests : PlayerTest
         Run("wait " + wait);
     }
 
-    // A saved game in which these tasks were won (what the ends of their battles do offline, J15), started again.
+    // A saved game in which these tasks were won (what the ends of their battles do offline), started again.
     void StartWon(params int[] tasks)
     {
         Start();
@@ -136,7 +136,7 @@ public class J14J16MapTests : PlayerTest
         Assert.True(HomeManager.Instance.MyPool.gameObject.activeSelf);
         Assert.Equal(Common.GameState.Home, Common.Instance.CurGameState);
 
-        // a battle took its power (J15): the refill costs the resource its warrior's product names
+        // a battle took its power: the refill costs the resource its warrior's product names
         river.UserPowerByBattleAvatar(1);
         StorageInst need = river.GetPowerRecoverResources();
         int money = My.Money;
@@ -285,7 +285,7 @@ public class J14J16MapTests : PlayerTest
         Assert.DoesNotContain(route.BoxInstList, b => b.MyType == BoxType.Treature && b.ProductIDs[0] == (int)LocalData.ProductType.Diamond);
         Assert.Contains("UILabelButton: GoSea", open);
 
-        // a pirate fought: its battle starts (J15)
+        // a pirate fought: its battle starts
         Run("click PrefabTask4(Clone)/PortIcon(Clone) OnClick", "wait 1", "click UIPortInfo(Clone) OnClickBoat", "wait 1");
         pirate = route.BoxInstList.Single(b => b.MyType == BoxType.Pirate);
         SailTo(route, pirate.Position, false);

@@ -10,10 +10,10 @@ using MxNetwork;
 using UnityEngine;
 using Xunit;
 
-// Jobs J17 (missions), J18 (orders from vassal tribes) and J19 (store, paying with diamonds), played offline from the
+// Missions, orders from vassal tribes and the store (paying with diamonds), played offline from the
 // home scene with the Player's typed commands.
 [Collection("Player")]
-public class J17to19MissionOrderStoreTests : PlayerTest
+public class MissionOrderStoreTests : PlayerTest
 {
 
     public override void Dispose()
@@ -63,7 +63,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     static MissionBase Mission(int proto) { return MissionManager.Instance.CurMissionList.ToArray().Single(m => m.MyInst.ProtoID == proto); }
 
     [Fact]
-    public void J17_MissionGoPointsTheWayAndTheBuiltMineEarnsItsReward()
+    public void MissionGoPointsTheWayAndTheBuiltMineEarnsItsReward()
     {
         StartHome();
         MissionBase build = MissionManager.Instance.CurMissionList[0];
@@ -105,7 +105,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J17_ABuildCountsOnceWhenPutDownAndNotAgainWhenFinished()
+    public void ABuildCountsOnceWhenPutDownAndNotAgainWhenFinished()
     {
         StartHome();
         MissionBase build = MissionManager.Instance.CurMissionList[0];
@@ -119,7 +119,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J17_MissionCountsUntilAchievedAndPaysOnceAndOnlyFromAchieve()
+    public void MissionCountsUntilAchievedAndPaysOnceAndOnlyFromAchieve()
     {
         StartHome();
         MissionBase move = Mission(7);
@@ -139,7 +139,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J17_AMissionListRefreshGoesOnAfterTheLastMissionMade()
+    public void AMissionListRefreshGoesOnAfterTheLastMissionMade()
     {
         StartHome();
         int[] open = Tribe.CurMissionInstList.Select(m => m.ProtoID).ToArray();
@@ -154,7 +154,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J18_TheVassalMasterBringsAnOrderThatDiamondsPayFor()
+    public void TheVassalMasterBringsAnOrderThatDiamondsPayFor()
     {
         TribeInst vassal = StartHomeWithVassal();
         OrderInst order = OrderManager.Instance.CurOrderList.ToArray().Single();
@@ -187,7 +187,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J18_TheOrderBoardOpensFromHomeGrade3AndARejectedOrderGoesAfterItsTime()
+    public void TheOrderBoardOpensFromHomeGrade3AndARejectedOrderGoesAfterItsTime()
     {
         TribeInst vassal = StartHomeWithVassal();
         Assert.Contains("no active object named BtnOrder", base.Run("click BtnOrder OnClickOrder"));
@@ -218,7 +218,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J18_AnOrderTheStorageCoversIsPaidFromItWithoutDiamonds()
+    public void AnOrderTheStorageCoversIsPaidFromItWithoutDiamonds()
     {
         StartHomeWithVassal();
         OrderInst order = OrderManager.Instance.CurOrderList[0];
@@ -234,7 +234,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J19_StoreTabsListTheGoodsDiamondsNeedAPaymentAndABuildingGoesToBeBuilt()
+    public void StoreTabsListTheGoodsDiamondsNeedAPaymentAndABuildingGoesToBeBuilt()
     {
         StartHome();
         string tabs = Run("click BtnStore OnClickStore", "wait 1", "show");
@@ -257,7 +257,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J19_MissingResourcesArePaidWithDiamondsAndTooFewDiamondsLeadToTheDiamondTab()
+    public void MissingResourcesArePaidWithDiamondsAndTooFewDiamondsLeadToTheDiamondTab()
     {
         StartHome();
         int price = Bank.ProductDB[CommonManager.Instance.MoneyProductionProtoID].ProduceResources[(int)LocalData.ProductType.Woods];
@@ -286,7 +286,7 @@ public class J17to19MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
-    public void J19_AnUnpaidAnswerCreditsNothingAndAPaidOneIsCreditedWhenTheServerReportsTheOrderComplete()
+    public void AnUnpaidAnswerCreditsNothingAndAPaidOneIsCreditedWhenTheServerReportsTheOrderComplete()
     {
         StartHome();
         Run("click BtnStore OnClickStore", "wait 1", "click BtnCatelog(Clone)#1 OnClickCatelog", "wait 1");

@@ -5,9 +5,9 @@ using CroodsLibs;
 using GameStart;
 using Xunit;
 
-// Jobs J10 to J13 at home (offline): warriors and bosses, the hero's points and skills, equipment and mounts.
+// At home (offline): warriors and bosses, the hero's points and skills, equipment and mounts.
 [Collection("Player")]
-public class J10to13WarriorHeroTests : PlayerTest
+public class WarriorHeroTests : PlayerTest
 {
 
 
@@ -29,7 +29,7 @@ public class J10to13WarriorHeroTests : PlayerTest
         return c.gameObject.name + "#" + (same.IndexOf(c.gameObject) + 1);
     }
 
-    // The war camp (J3): bought in the store's defence tab, placed, and built on the clock.
+    // The war camp: bought in the store's defence tab, placed, and built on the clock.
     Building BuildCamp()
     {
         Run("click BtnStore OnClickStore", "wait 1");
@@ -41,7 +41,7 @@ public class J10to13WarriorHeroTests : PlayerTest
         return camp;
     }
 
-    // What winning task 1 does (J15, TaskInst.FinishTask): the River Clan becomes a child tribe and its master a warrior.
+    // What winning task 1 does (TaskInst.FinishTask): the River Clan becomes a child tribe and its master a warrior.
     static AvatarInst Conquer()
     {
         Tribe.AddNewChildTribe(2);
@@ -49,7 +49,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J10_TrainWarriorsInTheWarriorBuilding()
+    public void TrainWarriorsInTheWarriorBuilding()
     {
         StartHome();
         AvatarInst spearman = Conquer();
@@ -70,7 +70,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J10_MoneyShortPaysWithDiamondsAndAFullQueueRefuses()
+    public void MoneyShortPaysWithDiamondsAndAFullQueueRefuses()
     {
         StartHome();
         Conquer();
@@ -94,7 +94,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J10_RecruitChangeAndRecycleTheBossAtTheIdol()
+    public void RecruitChangeAndRecycleTheBossAtTheIdol()
     {
         StartHome();
         BuildingBoss idol = Building<BuildingBoss>();
@@ -120,7 +120,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J10_RecruitAWarriorThroughTheCampMakeups()
+    public void RecruitAWarriorThroughTheCampMakeups()
     {
         StartHome();
         Building camp = BuildCamp();
@@ -139,7 +139,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J10_BossRecruitSpendsAStoredSpirit()
+    public void BossRecruitSpendsAStoredSpirit()
     {
         StartHome();
         Tribe.AddStorage(1301, 1);
@@ -152,7 +152,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J11_UpgradeAConqueredWarriorInTheAcademyByTime()
+    public void UpgradeAConqueredWarriorInTheAcademyByTime()
     {
         StartHome();
         AvatarInst spearman = Conquer();
@@ -173,7 +173,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J11_EvolveTheCampWarriorAndFinishItWithDiamonds()
+    public void EvolveTheCampWarriorAndFinishItWithDiamonds()
     {
         StartHome();
         Building camp = BuildCamp();
@@ -194,7 +194,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J11_ABusyQueueRefusesAndShortMoneyOrASkipPayDiamonds()
+    public void ABusyQueueRefusesAndShortMoneyOrASkipPayDiamonds()
     {
         StartHome();
         AvatarInst spearman = Conquer();
@@ -223,7 +223,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J12_HeroSpendsAttributePointsAndLearnsUpgradesAndEvolvesASkill()
+    public void HeroSpendsAttributePointsAndLearnsUpgradesAndEvolvesASkill()
     {
         StartHome();
         AvatarInst hero = Tribe.MasterAvatarInst;
@@ -261,7 +261,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J12_PointsEndAtTheTableAndTheSkillListResetStaysOffline()
+    public void PointsEndAtTheTableAndTheSkillListResetStaysOffline()
     {
         StartHome();
         AvatarInst hero = Tribe.MasterAvatarInst;
@@ -282,11 +282,11 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J13_StrengthenAndMakeTheHerosAxeThenBuyAndRideAPony()
+    public void StrengthenAndMakeTheHerosAxeThenBuyAndRideAPony()
     {
         StartHome();
         AvatarInst hero = Tribe.MasterAvatarInst;
-        hero.AddExp(10); // task 1's hero exp (J15): grade 2, which the axe may reach
+        hero.AddExp(10); // task 1's hero exp: grade 2, which the axe may reach
         EquipInst axe = hero.EquipInstList.Single();
         LocalData bank = LocalDataManager.Instance.DataBank;
         int money = Tribe.Money;
@@ -316,7 +316,7 @@ public class J10to13WarriorHeroTests : PlayerTest
     }
 
     [Fact]
-    public void J13_TheAxeStaysBelowTheHeroAndShortMoneyPaysWithDiamonds()
+    public void TheAxeStaysBelowTheHeroAndShortMoneyPaysWithDiamonds()
     {
         StartHome();
         AvatarInst hero = Tribe.MasterAvatarInst;

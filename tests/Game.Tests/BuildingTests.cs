@@ -7,14 +7,14 @@ using UnityEngine;
 using Xunit;
 using static CroodsLibs.LocalData;
 
-// Jobs J3 (build; also online), J4 (upgrade), J5 (move, demolish) at home, offline, through the Player's scene and typed commands.
+// Build (also online), upgrade, move and demolish at home, offline, through the Player's scene and typed commands.
 [Collection("Player")]
-public class J3to5BuildingTests : PlayerTest
+public class BuildingTests : PlayerTest
 {
     const int MoneyMine = 131, Sawmill = 132, Bakery = 141, Warrior = 121;
     readonly TribeInst tribe;
 
-    public J3to5BuildingTests()
+    public BuildingTests()
     {
         Scenes.Start("home", data);
         Run("wait 3");
@@ -55,7 +55,7 @@ public class J3to5BuildingTests : PlayerTest
     }
 
     [Fact]
-    public void J3BoughtMoneyMineIsPlacedAtTheRowEndBuiltAndFinishedByTime()
+    public void BoughtMoneyMineIsPlacedAtTheRowEndBuiltAndFinishedByTime()
     {
         int woods = tribe.Woods, end = WorldManager.Instance.MaxBuildingPosition, forest = WorldManager.Instance.MyWoods.MyInst.Position;
         string shown = Buy(MoneyMine);
@@ -81,7 +81,7 @@ public class J3to5BuildingTests : PlayerTest
     }
 
     [Fact]
-    public void J3OnlineThePlacedSawmillIsCreatedOnTheServerWhichChargesItsFinishAtOnce()
+    public void OnlineThePlacedSawmillIsCreatedOnTheServerWhichChargesItsFinishAtOnce()
     {
         Scenes.Reset();
         server = new ServerStandIn();
@@ -107,7 +107,7 @@ public class J3to5BuildingTests : PlayerTest
     }
 
     [Fact]
-    public void J4HomeIsUpgradedWithMoneyAndFinishesByTimeRaisingTheBuildingCounts()
+    public void HomeIsUpgradedWithMoneyAndFinishesByTimeRaisingTheBuildingCounts()
     {
         BuildingInst home = WorldManager.Instance.MyHome.MyInst;
         int money = tribe.Money;
@@ -132,7 +132,7 @@ public class J3to5BuildingTests : PlayerTest
     }
 
     [Fact]
-    public void J5WarriorHouseSwapsWithItsLeftNeighbourAndTheDemolishedBakeryClosesItsGap()
+    public void WarriorHouseSwapsWithItsLeftNeighbourAndTheDemolishedBakeryClosesItsGap()
     {
         BuildingInst warrior = Newest(Warrior), bakery = Newest(Bakery);
         int wpos = warrior.Position, bpos = bakery.Position;

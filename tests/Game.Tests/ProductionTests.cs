@@ -7,15 +7,15 @@ using UnityEngine;
 using Xunit;
 using static CroodsLibs.LocalData;
 
-// Jobs J6 (gather products and tribute), J7 (factory), J8 (farm), J9 (fishing) at home, offline, through the Player's
+// Gathering products and tribute, the factory, the farm and fishing at home, offline, through the Player's
 // scene and typed commands. Time the game reads off the clock is passed by moving the instance's start time back.
 [Collection("Player")]
-public class J6to9ProductionTests : PlayerTest
+public class ProductionTests : PlayerTest
 {
     const int Money = 4, Woods = 5, MoneyMine = 131, Bakery = 141, Bread = 1401, Wheat = 2101, Carrot = 2102, Carp = 2201;
     readonly TribeInst tribe;
 
-    public J6to9ProductionTests()
+    public ProductionTests()
     {
         Scenes.Start("home", data);
         Run("wait 3");
@@ -40,7 +40,7 @@ public class J6to9ProductionTests : PlayerTest
     void FillStore() { tribe.AddStorage(Bread, tribe.MaxStorage - tribe.CurStorage); }
 
     [Fact]
-    public void J6MoneyTheMineMadeIsGatheredIntoTheTribe()
+    public void MoneyTheMineMadeIsGatheredIntoTheTribe()
     {
         Mine.StartWorkTimeOA = Ago(60);
         Run("wait 4");
@@ -58,7 +58,7 @@ public class J6to9ProductionTests : PlayerTest
     }
 
     [Fact]
-    public void J6TributeOfTheVassalIsCarriedHomeAndGathered()
+    public void TributeOfTheVassalIsCarriedHomeAndGathered()
     {
         // River Clan becomes a vassal by task 1's win; an hour later 62.5 woods an hour are due.
         TaskInfo.Instance.FinishTask(tribe.ID, 1, 3, 0);
@@ -78,7 +78,7 @@ public class J6to9ProductionTests : PlayerTest
     }
 
     [Fact]
-    public void J7BakeryQueuesBreadFinishesItByTimeAndNowWithDiamondsAndDropsAQueuedLoaf()
+    public void BakeryQueuesBreadFinishesItByTimeAndNowWithDiamondsAndDropsAQueuedLoaf()
     {
         BuildingFactory bakery = (BuildingFactory)WorldManager.Instance.FindBuildingsByID(Bakery)[0];
         int money = tribe.Money, diamonds = tribe.Diamond;
@@ -107,7 +107,7 @@ public class J6to9ProductionTests : PlayerTest
     }
 
     [Fact]
-    public void J7AThirdQueueSlotIsBoughtWithDiamondsUnlessTheyAreTooFew()
+    public void AThirdQueueSlotIsBoughtWithDiamondsUnlessTheyAreTooFew()
     {
         BuildingFactory bakery = (BuildingFactory)WorldManager.Instance.FindBuildingsByID(Bakery)[0];
         int diamonds = tribe.Diamond, price = bakery.GetNewQueueNumDiamonds();
@@ -122,7 +122,7 @@ public class J6to9ProductionTests : PlayerTest
     }
 
     [Fact]
-    public void J8PlotIsWeededSeededGrownByTimeAndNowAndHarvestedIntoStorage()
+    public void PlotIsWeededSeededGrownByTimeAndNowAndHarvestedIntoStorage()
     {
         int money = tribe.Money, diamonds = tribe.Diamond;
         Assert.Contains("UIFarmWeeds(Clone) [UIFarmBlockWeeds]\n    UILabelDiamonds: 100", Run("click FarmBlock(Clone) OnClick", "wait 1", "show"));
@@ -167,7 +167,7 @@ public class J6to9ProductionTests : PlayerTest
     }
 
     [Fact]
-    public void J9FishBitesIsPulledUpAndStored()
+    public void FishBitesIsPulledUpAndStored()
     {
         CastUntilBite();
         string shown = Run("click BtnPullUp OnClickPullUpFloat", "wait 2", "show");

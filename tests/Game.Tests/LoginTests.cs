@@ -5,9 +5,9 @@ using GameStart;
 using UnityEngine;
 using Xunit;
 
-// Jobs J1 (log in) and J2 (register) from the login scene, against the server stand-in run as its own process.
+// Log in and register from the login scene, against the server stand-in run as its own process.
 [Collection("Player")]
-public class J1J2LoginTests : PlayerTest
+public class LoginTests : PlayerTest
 {
 
     void StartServer(string options = "") { server = new ServerStandIn(options); }

@@ -8,10 +8,10 @@ using UnityEngine;
 using Xunit;
 using static CroodsLibs.LocalData;
 
-// Jobs J20 (rank board), J21 (friendship board), J22 (gift card, rename), J23 (tutorial helper, god dialogs, reminders)
-// and J24 (options) through the Player's scenes and typed commands; the online parts against the server stand-in.
+// The rank board, the friendship board, the gift card and renaming, the tutorial helper, god dialogs and reminders,
+// and the options, through the Player's scenes and typed commands; the online parts against the server stand-in.
 [Collection("Player")]
-public class J20to24RankGiftOptionsTests : PlayerTest
+public class RankGiftOptionsTests : PlayerTest
 {
     const int MoneyMine = 131, RiverClan = 2;
 
@@ -45,7 +45,7 @@ public class J20to24RankGiftOptionsTests : PlayerTest
     }
 
     [Fact]
-    public void J20RankBoardListsTheServersTribesClaimsYesterdaysRewardAndVisitsARankedTribe()
+    public void RankBoardListsTheServersTribesClaimsYesterdaysRewardAndVisitsARankedTribe()
     {
         TribeInst bob = Online("alice", "bob");
         int diamonds = bob.Diamond;
@@ -94,7 +94,7 @@ public class J20to24RankGiftOptionsTests : PlayerTest
     }
 
     [Fact]
-    public void J21FriendshipBoardShowsTheVassalsGradesAndClaimsTheReachedGradesReward()
+    public void FriendshipBoardShowsTheVassalsGradesAndClaimsTheReachedGradesReward()
     {
         TribeInst child = Vassal(Home());
         int diamonds = child.Diamond;
@@ -130,7 +130,7 @@ public class J20to24RankGiftOptionsTests : PlayerTest
     }
 
     [Fact]
-    public void J22GiftCardCodeTheServerKnowsGivesItsRewardsOnceElseCDKeyExpired()
+    public void GiftCardCodeTheServerKnowsGivesItsRewardsOnceElseCDKeyExpired()
     {
         server = new ServerStandIn();
         commands = server.ReachHome(data, "carol", "secret", "click BtnNew OnClickRegister");
@@ -164,7 +164,7 @@ public class J20to24RankGiftOptionsTests : PlayerTest
     }
 
     [Fact]
-    public void J22RenameTheTribeUpdatesTheTopBar()
+    public void RenameTheTribeUpdatesTheTopBar()
     {
         TribeInst tribe = Home();
         string shown = Run("click UITribeInfo ChangeTribeName", "wait 0.5", "show");
@@ -194,7 +194,7 @@ public class J20to24RankGiftOptionsTests : PlayerTest
     }
 
     [Fact]
-    public void J23TutorialPointsAtTheMintThenAWorkerTalksAfterItsCoinsAreGathered()
+    public void TutorialPointsAtTheMintThenAWorkerTalksAfterItsCoinsAreGathered()
     {
         Home();
         HelperManager helper = UnityEngine.Player.SceneObjects().Select(o => o.GetComponent<HelperManager>()).First(h => h != null);
@@ -259,7 +259,7 @@ public class J20to24RankGiftOptionsTests : PlayerTest
     }
 
     [Fact]
-    public void J24OptionsToggleSoundAndMusicThenReturnToLogin()
+    public void OptionsToggleSoundAndMusicThenReturnToLogin()
     {
         server = new ServerStandIn();
         Home();
