@@ -608,12 +608,9 @@ public class Buff : MonoBehaviour
                     TargetAvatar.CurAtt -= TargetAvatar.Att * MyData.Att * m_power;
                 }
                 // Only Defs[0] is reversed here, matching DoBuff, which only adds Defs[0].
-                for(int q=0; q< 1; ++q)
+                if (MyData.Defs[0] != 0)
                 {
-                    if (MyData.Defs[q] != 0)
-                    {
-                        TargetAvatar.CurDefs[q] -= MyData.Defs[q] * m_power;
-                    }
+                    TargetAvatar.CurDefs[0] -= MyData.Defs[0] * m_power;
                 }
                 if (MyData.MoveSpeed != 0)
                 {
