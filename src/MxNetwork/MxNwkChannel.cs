@@ -215,7 +215,7 @@ public	class	MxNwkChannelDesc
                         while (m_cachePacket.GetWriteOffset() - m_cachePacket.GetReadOffset() > 4)
                         {
                             var size = m_cachePacket.ReadUInt32ByPos(m_cachePacket.GetReadOffset())/*sizeof(4bytes)*/;
-                            if (size < 4u)
+                            if (size < 4u || size > MxNwkPacket._MaxSize)
                             {
                                 //包长度不合法，断开连接
                                 MxNwkChannel pBadChannel = MxNetworkManager.GetInstance().RemoveChannel(state.channel.m_pDesc.hChannel);

@@ -484,6 +484,7 @@ namespace MxNetwork
 
         public const Int32 _DataPos = 28;
         public const Int32 _DataPosForMsg = 20;
+        public const Int32 _MaxSize = 0x1000000;     // largest accepted packet (16 MB); a longer size drops the connection
 
         // packet type
         public enum MxNwkPacketType : Int32
