@@ -624,7 +624,7 @@ public class MxNetworkManager
 			int i = 0;
 			while (i < m_lstForTmpChannels.Count)
 			{
-				if (TsCurrent.Seconds - m_lstForTmpChannels[i].GetChannelDesc().CreateTimeSec > 120) // 120秒
+				if ((long)TsCurrent.TotalSeconds - m_lstForTmpChannels[i].GetChannelDesc().CreateTimeSec > 120) // 120秒
 				{
 					m_lstForTmpChannels[i].Dispose();
 					m_lstForTmpChannels.RemoveAt(i);

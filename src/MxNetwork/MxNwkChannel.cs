@@ -22,7 +22,7 @@ public	class	MxNwkChannelDesc
 		public	MxNwkConnecter	ConnectorID;    // 链接者ID
 
 		public	bool	IsClient;					// 是否是Client
-		public	int	CreateTimeSec;				// 临时的链接，参与临时链接的管理。创建的时间
+		public	long	CreateTimeSec;				// 临时的链接，参与临时链接的管理。创建的时间
 
 		public	int	State;						// 通道状态
 

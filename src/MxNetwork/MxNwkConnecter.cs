@@ -175,7 +175,7 @@ namespace MxNetwork
 
             // 时间
             TimeSpan curTime = new TimeSpan(DateTime.Now.Ticks);
-            pDesc.CreateTimeSec = (int)curTime.Seconds;
+            pDesc.CreateTimeSec = (long)curTime.TotalSeconds;
 
             pDesc.ConnectorID = m_ObsConnecter.Handle;
 

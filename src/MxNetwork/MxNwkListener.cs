@@ -136,7 +136,7 @@ namespace MxNetwork
 
             // 时间
             TimeSpan curTime = new TimeSpan(DateTime.Now.Ticks);
-            pDesc.CreateTimeSec = (int)curTime.Seconds;
+            pDesc.CreateTimeSec = (long)curTime.TotalSeconds;
 
             if (!pChl.Create(pDesc, m_ObsChannel))
             {
