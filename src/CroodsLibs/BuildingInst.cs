@@ -1013,11 +1013,11 @@ namespace CroodsLibs
                     }
                 }
 
-                // Removing the last unit deletes the slot. If that slot's product was in
-                // production, the building goes idle.
+                // Removing the last unit deletes the slot. If that slot was in production (the
+                // queue head), the building goes idle.
                 if (slot.Count <= 1)
                 {
-                    if (ProductID == slot.ProductID)
+                    if (ProductID == slot.ProductID && ProductQueueList[0] == slot)
                     {
                         ChangeProductID(0);
                     }
