@@ -1087,7 +1087,7 @@ namespace CroodsLibs
                 {
                     LocalData.ProductData pdata = LocalDataManager.Instance.DataBank.ProductDB[ProductID];
                     // The remaining time covers only the current item and is clamped at 0.
-                    tm = pdata.ProduceTime - (float)CommonManager.Instance.CompareDateTime(StartWorkTime).TotalSeconds;
+                    tm = ProduceTime - (float)CommonManager.Instance.CompareDateTime(StartWorkTime).TotalSeconds;
                     if (tm < 0)
                     {
                         tm = 0;
