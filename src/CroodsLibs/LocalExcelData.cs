@@ -367,8 +367,7 @@ namespace CroodsLibs
 #endregion region
 
 /// <summary>
-/// Chooses where LoadXmlNode reads XML from. FromBytes has no branch there, so that mode reads no
-/// XML.
+/// Chooses where LoadXmlNode reads XML from.
 /// </summary>
 enum LoadType
 {
@@ -456,11 +455,12 @@ public SecurityElement LoadXmlNode(string db_name)
         }
         else if (m_load_type == LoadType.FromString)
         {
-            // Reads from m_xml_path the same way as FromPath. The text dictionary passed to the
-            // constructor is not used here.
-            string xml_name = m_xml_path + "\\Local" + db_name + ".xml";
-            string xml_text_string = File.ReadAllText(xml_name);
-            xml_reader.LoadXml(xml_text_string);
+            // The texts passed to the constructor are keyed by table name.
+            xml_reader.LoadXml(m_xmltext_db[db_name]);
+        }
+        else if (m_load_type == LoadType.FromBytes)
+        {
+            xml_reader.LoadXml(new StreamReader(m_stream_db[db_name]).ReadToEnd());
         }
         else if (m_load_type == LoadType.FromResource)
         {
