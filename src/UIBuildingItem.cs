@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Menu icon that tells a tap from a long press. Holding for more than 0.5 s fires OnHoldPressItem
-/// once per press.
+/// once per press, and its release fires it again with hold = false.
 /// </summary>
 public class UIBuildingItem : MonoBehaviour
 {
@@ -107,9 +107,9 @@ public class UIBuildingItem : MonoBehaviour
     protected virtual void DoHoldItemAction(bool hold)
     {
         m_is_hold = hold;
+        if (OnHoldPressItem != null) OnHoldPressItem(m_is_hold, ObjectID);
         if(m_is_hold)
         {           
-            if (OnHoldPressItem != null) OnHoldPressItem(m_is_hold, ObjectID);
             // Clearing the press flag stops the timer. Release still reaches OnPress, which sends
             // hold = false.
             m_is_press = false;
