@@ -161,8 +161,8 @@ public class UIBuildingMakeups : UIBuilding
         for (int i = 0; i < m_cur_icon_list.size; i++)
         {
             UIBuildingMakeupIcon uicon = m_cur_icon_list[i];
-            uicon.UpdateSelectOnStatus();
             uicon.UpdateStatus();
+            uicon.UpdateSelectOnStatus();
             uicon.SetHighlight(uicon.MyData.ID == mdata.ID);
         }
         //<<<<<
