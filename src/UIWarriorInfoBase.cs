@@ -295,9 +295,9 @@ public class UIWarriorInfoBase : UIBuilding
 
             if (PrefabLockItem != null && LockRoot != null && OwnerBuilding != null)
             {
-                // 10 is the fallback shown when no evolution product data is present.
+                // 10 is the fallback shown when no next-grade data is present.
                 int need_grade = 10;
-                if (m_next_product_data != null)
+                if (m_next_upgrade_exp_data != null)
                 {
                     need_grade = m_next_upgrade_exp_data.BuildingGrade;
                 }
