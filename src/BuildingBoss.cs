@@ -55,7 +55,7 @@ public class BuildingBoss : BuildingSpawn
 	{
 		get
 		{
-			if (MyInst != null && MyInst.ProductID > 0)
+			if (MyInst != null && MyInst.ProductID > 0 && CurAvatarInst != null)
 			{
 				return CurAvatarInst.TotalUpgradeTime;
 			}
@@ -66,7 +66,7 @@ public class BuildingBoss : BuildingSpawn
 	{
 		get
 		{
-			if (MyInst != null && MyInst.ProductID > 0)
+			if (MyInst != null && MyInst.ProductID > 0 && CurAvatarInst != null)
 			{
 				// Elapsed time: with a total of 3600 and 600 remaining, this gives 3000.
 				return CurAvatarInst.TotalUpgradeTime - CurAvatarInst.RemainUpgradeTime;
