@@ -243,8 +243,8 @@ public class UIHouseFuncMakeupContent : UIBuilding
             {
                 LockItem = Common.CreateObject(PrefabLockItem, gameObject) as GameObject;
                 LockItem.transform.localPosition = UIBtnConfirm.gameObject.transform.localPosition;
-                LockItem.GetComponent<UILockItem>().Create(OwnerBuilding.MyData.Name, mdata.HomeGrade);
             }
+            LockItem.GetComponent<UILockItem>().Create(OwnerBuilding.MyData.Name, mdata.HomeGrade);
 
         }
         else
