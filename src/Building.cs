@@ -537,10 +537,10 @@ public class Building : GameBehaviour {
 	void OnGetBuildingInstData(CroodsLibs.BuildingInst inst)
 	{
 		// A locally created instance waiting for its server copy is swapped to the server ID when
-		// the proto matches. The local record is removed before InstID changes, because MyInst
-		// resolves by InstID.
-		if (MyInst == null || MyInst.IsLocal) {
-			if (ProtoID == inst.ProtoID) {
+		// the proto and the position match. The local record is removed before InstID changes,
+		// because MyInst resolves by InstID.
+		if (MyInst != null && MyInst.IsLocal && !m_only_for_disp) {
+			if (ProtoID == inst.ProtoID && MyInst.Position == inst.Position) {
 				CroodsLibs.BuildingInfo.Instance.RemoveBuilding (InstID);
 				InstID = inst.ID;
 			}
