@@ -602,18 +602,22 @@ public class Bullet : GameBehaviour
 		Avatar ret_avatar = null;
 		for( int i = 0; i < target_list.Length; i++ )
 		{
-			if( !IsValidTarget( target_list[i] ) )
+			if( m_hit_list.Contains( target_list[i].GameBehaviorID ) )
 			{
 				continue;
 			}
-			// Calls IsValidTarget on every candidate, so all valid ones are recorded as hit, not
-			// only the one returned.
+			// Only the nearest candidate goes through IsValidTarget below, so only it is recorded
+			// as hit.
 			float dis = Mathf.Abs(target_list[i].cachedTransform.localPosition.z - GetLocalPosition.z );
 			if( dis < err_dis )
 			{
 				err_dis = dis;
 				ret_avatar = target_list[i];
 			}
+		}
+		if( ret_avatar != null && !IsValidTarget( ret_avatar ) )
+		{
+			ret_avatar = null;
 		}
 		return ret_avatar;
 	}
