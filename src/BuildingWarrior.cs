@@ -7,6 +7,9 @@ using static CroodsLibs.LocalData;
 /// </summary>
 public class BuildingWarrior : BuildingFactory
 {
+	public delegate void DgtOnProduceAddQueue( Building building, int inst_id );
+	public static DgtOnProduceAddQueue OnProduceAddQueue;
+
 	[HideInInspector]
 	public BetterList<AvatarInst> MyAvatarInstList;
 	private BuildingInst m_last_square_inst;
@@ -136,6 +139,9 @@ public class BuildingWarrior : BuildingFactory
 				GenNewProduction( false );
 			} else if ( OnProduceQueueUpdate != null ) {
 				OnProduceQueueUpdate( this );
+			}
+			if ( OnProduceAddQueue != null ) {
+				OnProduceAddQueue( this, avatar_inst.ID );
 			}
 			// The tribe's remind count drops only on an avatar's first production.
 			if(avatar_inst.ProducedCount == 0)

@@ -17,6 +17,7 @@ public class MissionWarrior : MissionBase
     {
         base.Awake();
 		Building.OnFinishProduct	+= OnFinishProduct ;
+		BuildingWarrior.OnProduceAddQueue += OnProduceAddQueue ;
 		UIWarrior.OnUIWarriorOpened += OnUIWarriorOpened ;
 		TribeInst.OnChildTribeAdded += OnChildTribeAdded ;
 	}
@@ -25,6 +26,7 @@ public class MissionWarrior : MissionBase
 	{
 		base .OnDestroy () ;
 		Building.OnFinishProduct	-= OnFinishProduct ;
+		BuildingWarrior.OnProduceAddQueue -= OnProduceAddQueue ;
 		UIWarrior.OnUIWarriorOpened -= OnUIWarriorOpened ;
 		TribeInst.OnChildTribeAdded -= OnChildTribeAdded ;
 	}

@@ -119,6 +119,22 @@ public class MissionOrderStoreTests : PlayerTest
     }
 
     [Fact]
+    public void TheWarriorMissionsPointerClosesOnceItsWarriorIsQueued()
+    {
+        StartHome();
+        Tribe.AddNewChildTribe(2);
+        MissionInfo.Instance.GenerateMissionInst(Tribe.ID, 16);
+        commands.Stop();
+        Scenes.Reset();
+        StartHome();
+        Mission(16).StartIndicator(false);
+        Run("wait 1", "click BuildingWarrior(Clone) OnClick", "wait 1", "click BtnOperation OnClickOperation", "wait 1");
+        Assert.Equal("Warrior_301", Common.Instance.CurIndicator.transform.parent.name);
+        Run("click Warrior_301 OnClickWarriorProduce", "wait 1");
+        Assert.Null(Common.Instance.CurIndicator);
+    }
+
+    [Fact]
     public void MissionCountsUntilAchievedAndPaysOnceAndOnlyFromAchieve()
     {
         StartHome();
