@@ -1085,7 +1085,6 @@ namespace CroodsLibs
                 float tm = 0;
                 if (ProductID > 0 && LocalDataManager.Instance.DataBank.ProductDB.ContainsKey(ProductID))
                 {
-                    LocalData.ProductData pdata = LocalDataManager.Instance.DataBank.ProductDB[ProductID];
                     // The remaining time covers only the current item and is clamped at 0.
                     tm = ProduceTime - (float)CommonManager.Instance.CompareDateTime(StartWorkTime).TotalSeconds;
                     if (tm < 0)
